@@ -1,0 +1,105 @@
+namespace EVMETOR.DataImportSevice
+{
+    using EVMETOR.Core.Data;
+    using EVMETOR.Core.Data.Schema;
+    using DataConverter.Core.Utils;
+    using log4net;
+    using System;
+    using System.Collections.Generic;
+    using System.Data.Common;
+    using System.Data.SqlClient;
+    using System.Net.NetworkInformation;
+    using System.Security.Cryptography;
+    public partial class DataImportTooler : IDisposable
+    {
+        public const int MAX_TEXT_LENGTH = 1000;
+        private EVMETOR.Core.Data.MsSqlHelper _dbHelper;
+        public int ImportDataErrorCount = 0;
+
+        private bool Delete(string tableName, string typeName)
+        {
+            try
+            {
+                Dictionary<string, DbParameter[]> dictionary = new Dictionary<string, DbParameter[]>();
+                this.WriteUIMessage(string.Format("开始清除：{0}", typeName));
+                string item = string.Empty;
+                switch (typeName)
+                {
+                    case "机构仓库数据":
+                        dictionary.Add("DELETE FROM dbo.t_bd_branch_info WHERE branch_no NOT IN('0000','000001')", null);
+                        break;
+
+                    case "商品类别数据":
+                        dictionary.Add("DELETE FROM t_bd_item_cls WHERE item_clsno NOT IN('LB')", null);
+                        break;
+
+                    case "品牌信息数据":
+                        dictionary.Add("DELETE FROM t_bd_item_brand WHERE [item_brand] NOT IN('PP')", null);
+                        break;
+
+                    case "供应商数据":
+                        dictionary.Add("DELETE FROM t_bd_supcust_info WHERE [supcust_no] NOT IN('0') AND [supcust_flag] = 'S'", null);
+                        break;
+
+                    case "客户数据":
+                        dictionary.Add("DELETE FROM t_bd_supcust_info WHERE [supcust_flag] = 'C'", null);
+                        break;
+
+                    case "商品数据":
+                        dictionary.Add("DELETE FROM t_bd_item_info", null);
+                        dictionary.Add("DELETE FROM t_bd_item_barcode", null);
+                        dictionary.Add("DELETE FROM t_bd_item_combsplit", null);
+                        break;
+
+                    case "会员数据":
+                        dictionary.Add("DELETE FROM t_rm_vip_info", null);
+                        dictionary.Add("DELETE FROM t_rm_vip_acclist", null);
+                        dictionary.Add("DELETE FROM t_rm_vip_savelist", null);
+                        break;
+
+                    case "寄存数据":
+                        dictionary.Add("DELETE FROM t_rm_tend_luggage_info", null);
+                        break;
+
+                    case "计次定义":
+                        dictionary.Add("DELETE FROM t_bd_base_code WHERE [type_no] = 'JC'", null);
+                        break;
+
+                    case "计次方案":
+                        dictionary.Add("DELETE FROM t_rm_vip_storedinfo", null);
+                        break;
+
+                    case "计次查询":
+                        dictionary.Add("DELETE FROM t_rm_vip_stored", null);
+                        break;
+
+                    case "礼券":
+                        dictionary.Add("DELETE FROM t_rm_gift_certificate where isnull(memo,'') = '工具导入'", null);
+                        break;
+
+                    case "宝宝信息":
+                        dictionary.Add("truncate table t_rm_vip_info_spec_mombaby", null);
+                        break;
+
+                    case "PLUS会员":
+                        dictionary.Add("truncate table t_rm_vip_plusinfo", null);
+                        dictionary.Add("delete t_rm_vip_plusflow where flow_no like '%P'", null);
+                        dictionary.Add("delete t_rm_payflow where flow_no like '%P'", null);
+                        break;
+
+                    case "组合商品数据":
+                        dictionary.Add("delete t_bd_item_combsplit where isnull(memo,'') like '%工具导入%'", null);
+                        break;
+                }
+                this._dbHelper.ExecuteNonQuery(dictionary, this._dbHelper.CommandTimeout);
+                this.WriteUIMessage(string.Format("{0}：清除完成", typeName));
+                return true;
+            }
+            catch (Exception)
+            {
+                this.WriteUIMessage(string.Format("{0}：清除失败，将跳过并继续导入其它数据", typeName));
+                return false;
+            }
+        }
+    }
+}
