@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using EVMETOR.Core;
-using EVMETOR.Toolkit;
 
 namespace DataConverter.Core
 {

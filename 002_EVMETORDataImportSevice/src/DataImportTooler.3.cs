@@ -11,7 +11,6 @@ using log4net;
 using JalviNo.eShop.CloudVIpService;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
-using EVMETOR.Core.Service;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -4,7 +4,6 @@ using System.Linq;
 using DataConverter.Core.Common;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
-using EVMETOR.Core.Data.Query;
 using EVMETOR.Core.Data.Schema;
 using System.Text.RegularExpressions;
 

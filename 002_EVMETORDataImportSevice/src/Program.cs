@@ -1,6 +1,5 @@
 using System;
 using EVMETOR.Core.Data;
-using EVMETOR.Core.Data.Query;
 using System.Linq;
 using System.Runtime.InteropServices;
 

@@ -4,9 +4,7 @@ using System.Data;
 using System.Linq;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
-using EVMETOR.Core.Data.SqlBuilder;
 using DataConverter.Core;
-using DataConverter.Core.Exceptions;
 using EVMETOR.Core.Data.Schema;
 using System.Data.Common;
 

@@ -11,11 +11,8 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Collections.Generic;
-using EVMETOR.SystemManagement;
-using EVMETOR.Core.Common.Application;
 using System.Security.Cryptography;
 using EVMETOR.Core.Data;
-using DataConvert;
 using DataConverter.Core;
 
 namespace EVMETOR.DataImportTool.Utils

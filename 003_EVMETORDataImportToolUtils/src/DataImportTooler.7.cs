@@ -1,5 +1,4 @@
 using DataConverter.Core.Common;
-using JalviNo.eShop.CloudVIPService.Utils;
 using EVMETOR.Core;
 using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Schema;
@@ -12,10 +11,6 @@ namespace EVMETOR.DataImportTool.Utils
     public partial class DataImportTooler : IDisposable
     {
         #region Private Members
-
-        public string _ProductCode;
-
-        public bool bi_subitem_isnull_set { get; set; }
 
         private void t_rm_vip_info(System.Data.DataRow row, System.Data.DataColumn dc, EVMETOR.Core.Data.Schema.Table schema)
         {

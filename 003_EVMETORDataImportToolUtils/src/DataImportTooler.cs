@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 
-using DataConverter.Core.Tools;
-using DataConverter.Core.Extentions;
 using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Schema;
-using EVMETOR.Core.Utility;
 
 namespace EVMETOR.DataImportTool.Utils
 {

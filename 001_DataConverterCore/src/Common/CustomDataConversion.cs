@@ -1,7 +1,6 @@
 using EVMETOR.Core;
 using DataConverter.Core.Common.CustomConversion;
 using DataConverter.Core.Model;
-using EVMETOR.Toolkit.Extensions;
 using System;
 using System.Linq;
 

@@ -17,15 +17,9 @@ using System.Data;
 using System.Data.SqlClient;
 using DataConverter.Core.Model;
 using DataConverter.Core.DBHelper;
-using DataConverter.Core.Component;
-using DataConverter.Core.Files;
-using EVMETOR.Core.Data.Operation;
 using EVMETOR.Core.Data;
 using System.Windows.Forms;
 using EVMETOR.Core.Data.Schema;
-using EVMETOR.Toolkit.Log;
-using DataConverter.Core.IService;
-using SiXun.eShop.CloudVIpService;
 
 namespace DataConverter.Core.Common
 {

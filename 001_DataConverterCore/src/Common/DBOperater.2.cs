@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using DataConverter.Core.Message;
 using DataConverter.Core.Model;
 using DataConverter.Core.Utils;
 using System.Text;

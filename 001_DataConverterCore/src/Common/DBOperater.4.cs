@@ -8,12 +8,9 @@ using DataConverter.Core.Utils;
 using System.Data.Common;
 using System.Data.SqlClient;
 using DataConverter.Core.DBHelper;
-using DataConverter.Core.Entity;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
-using DataConverter.Core.Settings;
 using JalviNo.eShop.CloudVIpService;
-using DataConverter.Core.XmlSetting;
 using NPOI.XSSF.UserModel;
 
 namespace DataConverter.Core.Common

@@ -1,12 +1,6 @@
 using DataConverter.Core.DBHelper;
-using DataConverter.Core.DBHelper.SqlServerHelper;
-using DataConverter.Core.DBHelper.SQLiteHelper;
 using DataConverter.Core.Model;
 using EVMETOR.Core;
-using EVMETOR.Core.DataAccess;
-using EVMETOR.Toolkit;
-using EVMETOR.Toolkit.System;
-using EVMETOR.Toolkit.System.Logging;
 using JalviNo.eShop.CloudVIpService;
 using System;
 using System.Collections.Generic;

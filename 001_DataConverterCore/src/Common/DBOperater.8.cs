@@ -5,9 +5,7 @@ using System.Data.SQLite;
 using System.Linq;
 using DataConverter.Core.DBHelper;
 using DataConverter.Core.Model;
-using EVMETOR.Toolkit;
 using System.Data.SqlClient;
-using EVMETOR.Toolkit.DBHelp;
 using System.Security.Cryptography;
 using EVMETOR.Core;
 

@@ -11,12 +11,8 @@ namespace DataConverter.Core.Common
     /// <summary>
     /// 数据库操作
     /// </summary>
-    public class DBOperater
+    public partial class DBOperater
     {
-        public IHelper SourceDBHelper { get; set; }
-
-        public IHelper TargetDBHelper { get; set; }
-
         public ResponseInfo ClearDB(ITransHelper transHelper)
         {
             ResponseInfo resp = new ResponseInfo { Success = true, Message = string.Empty };
@@ -112,7 +108,7 @@ namespace DataConverter.Core.Common
                         if(XNVersionConfig.TargetVersionName.Contains("小牛"))
                         {
                             string dbHost = XNVersionConfig.userSetting.TargetDB.DBIP;
-                            int dbPort = XNVersionConfig.userSetting.TargetDB.DBPort;
+                            string dbPort = XNVersionConfig.userSetting.TargetDB.DBPort;
                             string dbName = XNVersionConfig.userSetting.TargetDB.DBName;
                             string dbUser = XNVersionConfig.userSetting.TargetDB.DBAccount;
                             string dbPass = XNVersionConfig.userSetting.TargetDB.DBPassWord;

@@ -3,31 +3,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using JalviNo.eShop.CloudVIpService.Models;
-using DataConverter.Core.Properties;
 using DataConverter.Core.Model;
-using DataConverter.Core.Model.Custom;
 using DataConverter.Core.DBHelper;
 using EVMETOR.Core.Data;
 using System.Windows.Forms;
 using EVMETOR.Core.Data.Schema;
-using DataConverter.Core.Model.Custom.OlderData;
 using JalviNo.eShop.CloudVIpService;
-using JalviNo.eShop.CloudVIpService.Attributes;
 using System.Linq.Expressions;
-using static DataConverter.Core.Common.Sql.FsqlDBSchema;
-using DataConverter.Core.Common.Sql;
-using static DataConverter.Core.Common.Sql.Appel2015BillManageSchema;
-using static DataConverter.Core.Common.Sql.BeautySchema;
-using static DataConverter.Core.Common.Sql.CommonSchema;
-using static DataConverter.Core.Common.Sql.FsqlAllBillManageSchema;
-using static DataConverter.Core.Common.Sql.Hls2015BillManageSchema;
-using static DataConverter.Core.Common.Sql.RxSchema;
-using static DataConverter.Core.Common.Sql.ShopceCommonSchema;
-using static DataConverter.Core.Common.Sql.T8BillManageSchema;
-using static DataConverter.Core.Common.Sql.T8SchemaConvert;
-using EVMETOR.Toolkit.Db.Xls;
-using EVMETOR.Toolkit.Db.Linq;
 
 namespace DataConverter.Core.Common
 {

@@ -3,7 +3,6 @@ using EVMETOR.Core;
 using System;
 using System.Linq;
 using System.Text;
-using EVMETOR.Toolkit.Extensions;
 using DataConverter.Core.Common.CustomFilter;
 
 namespace DataConverter.Core.Common

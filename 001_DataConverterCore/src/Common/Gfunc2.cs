@@ -1,7 +1,4 @@
 using DataConverter.Core.Utils;
-using JalviNo.eShop.CloudVIpService.Entites;
-using JalviNo.eShop.CloudVIpService.Services;
-using JalviNo.eShop.CloudVipService;
 using EVMETOR.Core;
 using System;
 using System.Collections.Generic;
@@ -10,8 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Net;
-using JalviNo.eShop.CloudVIpService.Entites.Support;
-using JalviNo.eShop.CloudVIpService.Services.Support;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.UserModel;

@@ -12,31 +12,6 @@ using System.Windows.Forms;
 
 namespace DataConverter.Core.DBHelper
 {
-    /// <summary>
-    /// 基于BulkCopy协议的海量数据导入委托
-    /// </summary>
-    public delegate void BulkWriteDataDelegateBegin();
-
-    /// <summary>
-    /// 基于BulkCopy协议的海量数据导入完成委托
-    /// </summary>
-    public delegate void BulkWriteDataDelegateCommit();
-
-    /// <summary>
-    /// 基于BulkCopy协议的海量数据导入完成委托
-    /// </summary>
-    public delegate void BulkWriteDataDelegateEnd();
-
-    /// <summary>
-    /// 基于BulkCopy协议的海量数据导入发生异常委托
-    /// </summary>
-    public delegate void BulkWriteDataDelegateError(Exception ex);
-
-    /// <summary>
-    /// 基于BulkCopy协议的海量数据导入事件委托
-    /// </summary>
-    public delegate void BulkWriteDataDelegateMessage(String message);
-
     public class MsSqlHelper : IHelper
     {
         /// <summary>

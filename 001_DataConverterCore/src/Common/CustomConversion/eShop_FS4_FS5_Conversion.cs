@@ -1,6 +1,5 @@
 using System.Data;
 using System.Data.SqlClient;
-using DataConverter.Core.Common.EntityAttribute;
 using DataConverter.Core.Model;
 using EVMETOR.Core.Data;
 

@@ -1,4 +1,3 @@
-using DataConverter.Core.Common.EntityAttribute;
 using DataConverter.Core.Model;
 
 using System.Text;

@@ -1,5 +1,4 @@
 using System;
-using DataConverter.Core.Common.EntityAttribute;
 using DataConverter.Core.Model;
 using System.Text;
 
