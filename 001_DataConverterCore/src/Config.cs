@@ -119,7 +119,7 @@ namespace DataConverter.Core
             {
                 File.WriteAllText(configPath, "<?xml version=\"1.0\" encoding=\"utf-8\" ?><configuration></configuration>");
             }
-            var configFile = ConfigurationManager.OpenExeConfiguration(configPath);
+            var configFile = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
             if (configFile.ConnectionStrings.ConnectionStrings.Cast<ConnectionStringSettings>().Any(x => x.Name.Equals(DB_CONFIG_KEY)))
             {
                 configFile.ConnectionStrings.ConnectionStrings[DB_CONFIG_KEY].ConnectionString = DbConnectionString;

@@ -67,7 +67,7 @@ namespace DataConverter.Core.Model
                     return response;
                 }
 
-                string rsaveFilePath = string.Format("{0}\\{1}.bat", "TransSetting", "UserSetting");
+                string rsaveFilePath = Path.Combine("TransSetting", "UserSetting.bat");
                 if (!File.Exists(rsaveFilePath))
                 {
                     return response;
@@ -78,6 +78,14 @@ namespace DataConverter.Core.Model
                     object rdata = serializer.ReadObject(fileStream);
                     if (rdata != null && rdata is UserSetting)
                     {
+                        //保存时加密的字段解密后返回
+                        foreach (DBSetting db in new[] { ((UserSetting)rdata).SourceDB, ((UserSetting)rdata).TargetDB })
+                        {
+                            db.DBIP = Gfunc.DESDecrypt(db.DBIP);
+                            db.DBAccount = Gfunc.DESDecrypt(db.DBAccount);
+                            db.DBPassWord = Gfunc.DESDecrypt(db.DBPassWord);
+                            db.DBPort = Gfunc.DESDecrypt(db.DBPort);
+                        }
                         response.Success = true;
                         response.Data = rdata as UserSetting;
                         return response;
@@ -111,7 +119,7 @@ namespace DataConverter.Core.Model
                     Directory.CreateDirectory(rtransSettingPath);
                 }
 
-                string rsaveFilePath = string.Format("{0}\\{1}_Temp.bat", "TransSetting", "UserSetting");
+                string rsaveFilePath = Path.Combine("TransSetting", "UserSetting_Temp.bat");
                 if (File.Exists(rsaveFilePath))
                 {
                     File.Delete(rsaveFilePath);
@@ -121,6 +129,7 @@ namespace DataConverter.Core.Model
                     DataContractSerializer serializer = new DataContractSerializer(typeof(UserSetting));
                     UserSetting setting = new UserSetting()
                     {
+                        IsCreateHQStock = this.IsCreateHQStock,
                         SourceDB=
                         new DBSetting() {
                             VersionName=this.SourceDB.VersionName,
@@ -145,7 +154,7 @@ namespace DataConverter.Core.Model
                     };
                     serializer.WriteObject(fileStream, setting);
                 }
-                string settingfilePath = string.Format("{0}\\{1}.bat", "TransSetting", "UserSetting");
+                string settingfilePath = Path.Combine("TransSetting", "UserSetting.bat");
                 if (File.Exists(settingfilePath))
                 {
                     File.Delete(settingfilePath);

@@ -161,9 +161,9 @@ namespace DataConverter.Core.Utils
                 {
                     foreach (var column in excelColumns)
                     {
-                        // Uses the index found from the header; a cell missing from this row
-                        // becomes DBNull.
-                        var cell = row.GetCell(column.Index);
+                        // Uses the index found from the header; a caption the sheet lacks
+                        // (Index -1) or a cell missing from this row becomes DBNull.
+                        var cell = column.Index < 0 ? null : row.GetCell(column.Index);
                         if (cell == null)
                         {
                             dataRow[column.ColumnName] = DBNull.Value;
@@ -334,7 +334,7 @@ namespace DataConverter.Core.Utils
             }
             else if (filePath.EndsWith(".xls"))
             {
-                new HSSFWorkbook(inputStream);
+                return new HSSFWorkbook(inputStream);
             }
             throw new Exception("Your InputStream was neither an OLE2 stream, nor an OOXML stream");
         }
