@@ -458,7 +458,7 @@ namespace DataConverter.Core.Common
                 TransferHistoryVipScoreBLD8(transHelper);
                 return;
             }
-            var helper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+            var helper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             var table = helper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             var columns = table.Columns.Select(c => c.CSharpType.Equals("string", StringComparison.CurrentCultureIgnoreCase) ? "RTRIM([" + c.ColumnName + "]) AS " + c.ColumnName.ToLower() : "[" + c.ColumnName.ToLower() + "]").Aggregate((s1, s2) => s1 + ", " + s2);
             DataTable dt = SourceDBHelper.ExecuteQueryAsDataTable(
@@ -510,7 +510,7 @@ namespace DataConverter.Core.Common
                 TransferHistoryVipAmountBLD8(transHelper);
                 return;
             }
-            var helper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+            var helper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             var table = helper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             var columns = table.Columns.Select(c => c.CSharpType.Equals("string", StringComparison.CurrentCultureIgnoreCase) ? "RTRIM([" + c.ColumnName + "]) AS " + c.ColumnName.ToLower() : "[" + c.ColumnName.ToLower() + "]").Aggregate((s1, s2) => s1 + ", " + s2);
             DataTable dt = SourceDBHelper.ExecuteQueryAsDataTable(
@@ -529,7 +529,7 @@ namespace DataConverter.Core.Common
             var config = Singleton<Config>.Instance;
             var srcTableName = "t_fm_recpay_flow";
             DateTime limitDay = DateTime.Now.AddDays(-config.TransferCustomerHistoryDays);
-            var helper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+            var helper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             var table = helper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             var columns = table.Columns.Select(c => c.CSharpType.Equals("string", StringComparison.CurrentCultureIgnoreCase) ? "RTRIM([" + c.ColumnName + "]) AS " + c.ColumnName.ToLower() : "[" + c.ColumnName.ToLower() + "]").Aggregate((s1, s2) => s1 + ", " + s2);
             DataTable dt = SourceDBHelper.ExecuteQueryAsDataTable(

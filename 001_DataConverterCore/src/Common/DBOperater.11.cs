@@ -23,7 +23,7 @@ namespace DataConverter.Core.Common
             Config config = Singleton<Config>.Instance;
             var srcTableName = "t_rm_saleflow";
             var date = DateTime.Now.AddDays(-config.TransferSaleHistoryDays);
-            MsSqlHelper srcMsSqlHelper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+            EVMETOR.Core.Data.MsSqlHelper srcMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             Table table = srcMsSqlHelper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             var strColumns = table.Columns.Select(c => c.CSharpType.Equals("string", StringComparison.CurrentCultureIgnoreCase) ? "RTRIM([" + c.ColumnName + "]) AS " + c.ColumnName.ToLower() : "[" + c.ColumnName.ToLower() + "]").Aggregate((s1, s2) => s1 + ", " + s2);
 
@@ -41,7 +41,7 @@ namespace DataConverter.Core.Common
             Config config = Singleton<Config>.Instance;
             var srcTableName = "t_rm_payflow";
             var date = DateTime.Now.AddDays(-config.TransferPayHistoryDays);
-            MsSqlHelper srcMsSqlHelper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+            EVMETOR.Core.Data.MsSqlHelper srcMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             Table table = srcMsSqlHelper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             var strColumns = table.Columns.Select(c => c.CSharpType.Equals("string", StringComparison.CurrentCultureIgnoreCase) ? "RTRIM([" + c.ColumnName + "]) AS " + c.ColumnName.ToLower() : "[" + c.ColumnName.ToLower() + "]").Aggregate((s1, s2) => s1 + ", " + s2);
             DataTable data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format("SELECT {0} FROM {1} WHERE [oper_date] >= @oper_date or ({2})", strColumns, srcTableName, config.IsTransferMemberHistoryFlowAll ? "isnull(card_id,'')<>''" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
@@ -60,7 +60,7 @@ namespace DataConverter.Core.Common
 
         private void FillMissingColumns(DataTable data)
         {
-            MsSqlHelper targetMsSqlHelper = new MsSqlHelper(TargetDBHelper.ConnectionString);
+            EVMETOR.Core.Data.MsSqlHelper targetMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(TargetDBHelper.ConnectionString);
             Table newTbl = targetMsSqlHelper.Tables.Where(h => h.TableName.EndsWith("_his") && (h.TableName.Split('_').Length >= 4 && string.Join("_", h.TableName.Split('_').Take(h.TableName.Split('_').Length - 2)).Equals(data.TableName, StringComparison.CurrentCultureIgnoreCase))).SingleOrDefault();
             if (newTbl == null)
             {
@@ -160,7 +160,7 @@ namespace DataConverter.Core.Common
                         WHERE (card_type='1' OR vip_acc<>0) AND (pay_time>= @oper_date or ({0}))", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
 
             var srcTableName = "t_rm_vip_good_flow";
-            MsSqlHelper srcMsSqlHelper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+            EVMETOR.Core.Data.MsSqlHelper srcMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             Table table = srcMsSqlHelper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             string sql = string.Empty;
             if (table != null)
@@ -201,7 +201,7 @@ namespace DataConverter.Core.Common
             var data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format(@"SELECT  card_id , branch_no , flow_no , 1 AS db_flag , vip_acc AS acc_num , oper_des =CASE WHEN card_type='1' THEN '会员消费积分' ELSE '会员其它消费积分' end, '2' AS oper_type , '1001' AS oper_id , pay_time AS ope_date , amount AS sale_amount FROM    t_rm_card_paylist WHERE (card_type='1' OR vip_acc<>0) AND (pay_time>= @oper_date or ({0}))", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
 
             var srcTableName = "t_rm_vip_good_flow";
-            MsSqlHelper srcMsSqlHelper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+            EVMETOR.Core.Data.MsSqlHelper srcMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             Table table = srcMsSqlHelper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             string sql = string.Empty;
             if (table != null)

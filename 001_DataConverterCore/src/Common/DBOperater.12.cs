@@ -170,7 +170,7 @@ namespace DataConverter.Core.Common
             try
             {
                 _transHelper = transHelper;
-                MsSqlHelper sourceDBHelper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+                EVMETOR.Core.Data.MsSqlHelper sourceDBHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
                 sourceDBHelper.CommandTimeout = CommandTimeout;
                 StringBuilder str_Column, oldpkValue, whereString;
                GetSelectSQLString(out str_Column, out oldpkValue, out whereString, tableInfo, transHelper);

@@ -45,7 +45,7 @@ namespace DataConverter.Core.Common
                 StringBuilder columnValues;
                 StringBuilder wheres;
                 GetSelectSQLString(out lolumnNames, out columnValues, out wheres, tableInfo, transHelper);
-                MsSqlHelper sourceDbHelper = new MsSqlHelper(SourceDBHelper.ConnectionString);
+                EVMETOR.Core.Data.MsSqlHelper sourceDbHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
                 sourceDbHelper.CommandTimeout = this.CommandTimeout;
                 // Paging query for older databases. w1 holds one store's rows keyed by item_no. w2
                 // numbers the first pageIndex*pageSize keys. w3 keeps the rows numbered after
