@@ -1,0 +1,166 @@
+// Replaces the cloud member client: members, branches and member levels that would be sent to the
+// cloud are kept in the LocalStore instead, and read back from it.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using JalviNo.eShop.CloudVIpService.models;
+
+namespace JalviNo.eShop.CloudVIpService
+{
+    /// <summary>
+    /// 云会员接口
+    /// </summary>
+    public class Main
+    {
+        private string _connectionString;
+
+        public Main(Dictionary<string, object> apiSettings = null)
+        {
+            if (apiSettings != null)
+            {
+                InitApi(apiSettings);
+            }
+        }
+
+        /// <summary>
+        /// 初始化，mode：2表示盘店导入；connectionString：门店数据库连接
+        /// </summary>
+        public void Init(string mode, string connectionString)
+        {
+            _connectionString = connectionString;
+        }
+
+        /// <summary>
+        /// 初始化接口参数（MerchantId：商户ID）
+        /// </summary>
+        public void InitApi(Dictionary<string, object> dic)
+        {
+            object merchantId;
+            if (dic.TryGetValue("MerchantId", out merchantId))
+            {
+                Global.MerchantId = SIString.TryStr(merchantId);
+            }
+        }
+
+        /// <summary>
+        /// 上传门店数据库中的会员资料
+        /// </summary>
+        public bool VipInfoUpload(ref string message)
+        {
+            if (string.IsNullOrEmpty(_connectionString))
+            {
+                message = "未初始化数据库连接";
+                return false;
+            }
+            try
+            {
+                DataTable dt = new DataTable();
+                using (SqlDataAdapter da = new SqlDataAdapter("select card_id, card_no, card_type, branch_no, vip_name, mobile, social_id from t_rm_vip_info", _connectionString))
+                {
+                    da.Fill(dt);
+                }
+                List<MemberDetailedInfoDTO> vipInfos = dt.Rows.Cast<DataRow>().Select(row => new MemberDetailedInfoDTO
+                {
+                    cardNo = SIString.TryStr(row["card_id"]).Trim(),
+                    cardFaceNo = SIString.TryStr(row["card_no"]).Trim(),
+                    levelNo = SIString.TryStr(row["card_type"]).Trim(),
+                    branchNo = SIString.TryStr(row["branch_no"]),
+                    memberName = SIString.TryStr(row["vip_name"]),
+                    memberMobile = SIString.TryStr(row["mobile"]),
+                    telephone = SIString.TryStr(row["mobile"]),
+                    certNo = SIString.TryStr(row["social_id"]).Trim(),
+                    status = 1,
+                }).ToList();
+                Dictionary<string, string> failed = new Dictionary<string, string>();
+                BatchCreateVipInfo(vipInfos, ref message, ref failed);
+                if (failed.Count > 0)
+                {
+                    message = string.Join(";", failed.Select(f => string.Format("会员[{0}]上传失败[{1}]", f.Key, f.Value)));
+                    return false;
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                message = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 批量创建会员，失败的会员按卡号写入failed
+        /// </summary>
+        public bool BatchCreateVipInfo(List<MemberDetailedInfoDTO> vipInfos, ref string message, ref Dictionary<string, string> failed)
+        {
+            int failCount = 0;
+            lock (LocalStore.Locker)
+            {
+                List<MemberDetailedInfoDTO> members = LocalStore.Load<MemberDetailedInfoDTO>(LocalStore.Members);
+                foreach (MemberDetailedInfoDTO vip in vipInfos)
+                {
+                    string error = string.IsNullOrEmpty(vip.cardNo) ? "会员卡号为空"
+                        : members.Any(m => m.cardNo == vip.cardNo) ? "会员卡号已存在" : null;
+                    if (error != null)
+                    {
+                        failed[vip.cardNo ?? string.Empty] = error;
+                        failCount++;
+                        continue;
+                    }
+                    members.Add(vip);
+                }
+                LocalStore.Save(LocalStore.Members, members);
+            }
+            message = string.Format("共{0}条，成功{1}条，失败{2}条", vipInfos.Count, vipInfos.Count - failCount, failCount);
+            return failCount == 0;
+        }
+
+        /// <summary>
+        /// 创建门店（按门店编码覆盖已有门店）
+        /// </summary>
+        public bool BranchCreate(List<BranchVODTO> branchs, ref string errmsg)
+        {
+            lock (LocalStore.Locker)
+            {
+                List<BranchVODTO> stored = LocalStore.Load<BranchVODTO>(LocalStore.Branches);
+                foreach (BranchVODTO branch in branchs)
+                {
+                    stored.RemoveAll(b => b.branchNo == branch.branchNo);
+                    stored.Add(branch);
+                }
+                LocalStore.Save(LocalStore.Branches, stored);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 创建会员等级（按等级编码覆盖已有等级）
+        /// </summary>
+        public bool CreateMemberLevel(List<VipMemberLevel> levels, ref string errmsg)
+        {
+            lock (LocalStore.Locker)
+            {
+                List<VipMemberLevel> stored = LocalStore.Load<VipMemberLevel>(LocalStore.Levels);
+                foreach (VipMemberLevel level in levels)
+                {
+                    stored.RemoveAll(l => l.levelNo == level.levelNo);
+                    stored.Add(level);
+                }
+                LocalStore.Save(LocalStore.Levels, stored);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 下载云会员
+        /// </summary>
+        public List<MemberDetailedInfoDTO> DownloadVipInfo()
+        {
+            lock (LocalStore.Locker)
+            {
+                return LocalStore.Load<MemberDetailedInfoDTO>(LocalStore.Members);
+            }
+        }
+    }
+}
