@@ -1,13 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
+using System.Data;
 using System.IO;
+using System.Linq;
 using DataConverter.Core;
+using DataConverter.Core.Common;
+using DataConverter.Core.Model.CloudVip;
+using DataConverter.Core.Utils;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace DataConverter.Tests
 {
     public class SettingsExcelTests
     {
+        static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SettingsExcelTests")).FullName;
+
         // Config works on the running program's .config; under xunit that is DataConverter.Tests.dll.config.
         // A reload (RefreshSection) stands for the next start of the program.
         [Fact]
@@ -29,6 +40,81 @@ namespace DataConverter.Tests
                 File.WriteAllText(path, before);
                 ConfigurationManager.RefreshSection("connectionStrings");
             }
+        }
+
+        static DataTable Read(string file, IList<ExcelColumnMapping> mapping, List<string> errors)
+        {
+            var infos = new List<string>();
+            return ExcelHelper.ReadExcelToDataTable(file, mapping, ref errors, ref infos);
+        }
+
+        static string WriteSheet(IWorkbook book, string file, params string[][] rows)
+        {
+            var sheet = book.CreateSheet("Sheet1");
+            for (int r = 0; r < rows.Length; r++)
+                for (int c = 0; c < rows[r].Length; c++)
+                    (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
+            file = Path.Combine(Dir, file);
+            using (var fs = File.Create(file)) book.Write(fs);
+            return file;
+        }
+
+        // PLUS购买记录's first caption, flow_no, is one the sheet may leave out; its column then stays empty.
+        [Theory]
+        [InlineData(".xls")]
+        [InlineData(".xlsx")]
+        public void AnImportSheetWithoutAnOptionalCaptionIsReadThroughItsColumnMapping(string ext)
+        {
+            var mapping = Gfunc2.GetColumnMapping("PLUS购买记录", "ESXN6");
+            var captions = mapping.Value.Select(m => m.Caption).Where(c => c != "flow_no").ToArray();
+            IWorkbook book = ext == ".xls" ? (IWorkbook)new HSSFWorkbook() : new XSSFWorkbook();
+            string file = WriteSheet(book, "plus" + ext, captions, captions.Select((c, i) => "v" + i).ToArray());
+            var errors = new List<string>();
+            var table = Read(file, mapping.Value, errors);
+            Assert.Equal("t_rm_vip_plusflow", mapping.Key);
+            Assert.Empty(errors);
+            Assert.Equal(DBNull.Value, table.Rows[0]["flow_no"]);
+            Assert.Equal("v0", table.Rows[0]["plus_no"]);
+            Assert.Equal("v9", table.Rows[0]["oper_date"]);
+        }
+
+        [Fact]
+        public void ASheetWithoutARequiredCaptionIsRefused()
+        {
+            var mapping = Gfunc2.GetColumnMapping("商品类别数据", "eShop5").Value;
+            var errors = new List<string>();
+            Assert.Null(Read(WriteSheet(new XSSFWorkbook(), "cls.xlsx", new[] { "类别编号" }, new[] { "01" }), mapping, errors));
+            Assert.Contains("类别名称", errors.Single());
+        }
+
+        [Fact]
+        public void ExportedTableAndListAreReadBack()
+        {
+            var data = new DataTable();
+            data.Columns.Add("card_no");
+            data.Columns.Add("up_error");
+            data.Rows.Add("8001", "手机号错误");
+            data.Rows.Add("8002", null);
+            string table = Path.Combine(Dir, "table.xls"), list = Path.Combine(Dir, "list.xls");
+            Assert.True(ExcelHelper.ExportExcel(table, data));
+            Assert.Equal(3, ExcelHelper.GetExcelRowCount(table));
+            var byName = data.Columns.Cast<DataColumn>().Select(c => new ExcelColumnMapping { Caption = c.ColumnName, ColumnName = c.ColumnName }).ToList();
+            var back = Read(table, byName, new List<string>());
+            Assert.Equal(new object[] { "8002", "" }, back.Rows[1].ItemArray);
+
+            Assert.True(ExcelHelper.ExportExcel(list, new List<ModifyErrorInfo> { new ModifyErrorInfo { cardNo = "8001", up_error = "卡不存在" } }, "异常数据"));
+            var read = Read(list, new List<ExcelColumnMapping> { new ExcelColumnMapping { Caption = "会员卡号", ColumnName = "cardNo" }, new ExcelColumnMapping { Caption = "导入结果", ColumnName = "up_error" } }, new List<string>());
+            Assert.Equal(new object[] { "8001", "卡不存在" }, read.Rows[0].ItemArray);
+        }
+
+        [Fact]
+        public void TableNamesMapBothWaysAndToTempTables()
+        {
+            Assert.Equal("商品数据", Gfunc2.GetTableNameTrun("T_BD_ITEM_INFO"));
+            Assert.Equal("t_rm_vip_plusinfo", Gfunc2.GetTableNameTrun("PLUS会员"));
+            Assert.Equal("no", Gfunc2.GetTableNameTrun("t_unknown"));
+            Assert.Equal("temp_customer", Gfunc2.GetTempTableName(" 客户数据 "));
+            Assert.Throws<ArgumentException>(() => Gfunc2.GetTempTableName("未知"));
         }
     }
 }
