@@ -305,9 +305,9 @@ namespace EVMETOR.DataImportSevice
                         dicCmds.Add("UPDATE t_bd_item_info SET item_stock = '0',stock_type='B' WHERE  combine_sta = 'A'", null);
                     }
                 }
-                else if (tableNameCn == "商品数据" || tableNameCn == "供应商")
+                else if (tableNameCn == "商品数据" || tableNameCn == "供应商数据")
                 {
-                    // In this chain, reached for 供应商 imports, and for 商品数据 only when
+                    // In this chain, reached for 供应商数据 imports, and for 商品数据 only when
                     // notRepairDateItem is true. item_sup_flag is taken from the main supplier's
                     // sale_way, with 'D', 'E', empty and NULL mapped to 'A', e.g. sale_way 'B'
                     // gives 'B'.
@@ -322,7 +322,7 @@ namespace EVMETOR.DataImportSevice
                     _dbHelper.ExecuteNonQuery(dicCmds, _dbHelper.CommandTimeout);
                     dicCmds = new Dictionary<string, DbParameter[]>();
                 }
-                if (tableNameCn == "商品数据" || tableNameCn == "机构仓库")
+                if (tableNameCn == "商品数据" || tableNameCn == "机构仓库数据")
                 {
                     if (notRepairDateItem == false)
                     {

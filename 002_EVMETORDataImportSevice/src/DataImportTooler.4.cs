@@ -220,7 +220,7 @@ namespace EVMETOR.DataImportSevice
                         new SqlParameter("@msg", string.Empty) { SqlDbType= SqlDbType.NVarChar, Size= MAX_TEXT_LENGTH, Direction= ParameterDirection.InputOutput },
                     };
                     _dbHelper.ExecuteQueryAsSingle("pr_import_transferdata", CommandType.StoredProcedure, @params);
-                    var ds = this.ExecuteQueryAsDataTable(
+                    var ds = _dbHelper.ExecuteQueryAsDataTable(
                         string.Format("SELECT ISNULL(COUNT(0), 0) FROM dbo.{0} WHERE REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}' UNION ALL SELECT ISNULL(COUNT(0),0) FROM dbo.{0} WHERE ISNULL({2}, '') = '' AND REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}'",
                         tempTableName, batchTime.ToString("yyyy-MM-dd HH:mm:ss"), "ErrorMsg"), CommandType.Text);
 

@@ -359,7 +359,7 @@ namespace EVMETOR.DataImportTool.Utils
                     this._dbHelper.ExecuteNonQuery(queryDict, this._dbHelper.CommandTimeout);
                     queryDict = new Dictionary<string, DbParameter[]>();
                 }
-                else if (tableNameCn == "商品数据" || tableNameCn == "供应商")
+                else if (tableNameCn == "商品数据" || tableNameCn == "供应商数据")
                 {
                     queryDict.Add("UPDATE t_bd_item_info SET item_sup_flag  = case ISNULL(sup.sale_way,'') when 'D' then 'A' when 'E' then 'A' WHEN '' THEN 'A' ELSE sup.sale_way END FROM t_bd_supcust_info sup WHERE main_supcust = sup.supcust_no AND sup.supcust_flag = 'S' AND ( item_sup_flag IS NULL OR item_sup_flag <> sup.sale_way )", null);
                     queryDict.Add("UPDATE t_bd_item_info SET item_stock = 1 FROM t_bd_supcust_info sup WHERE main_supcust = sup.supcust_no AND sup.supcust_flag = 'S' AND sup.sale_way = 'c' AND item_stock <> 1", null);
@@ -369,7 +369,7 @@ namespace EVMETOR.DataImportTool.Utils
                     this._dbHelper.ExecuteNonQuery(queryDict, this._dbHelper.CommandTimeout);
                     queryDict = new Dictionary<string, DbParameter[]>();
                 }
-                if ((tableNameCn == "商品数据" || tableNameCn == "机构仓库") && !notRepairDateItem)
+                if ((tableNameCn == "商品数据" || tableNameCn == "机构仓库数据") && !notRepairDateItem)
                 {
                     DataTable dtbranchprice = new DataTable();
                     dtbranchprice = this._dbHelper.ExecuteQueryAsDataTable(" select count(1),branch_no from t_pc_branch_price with(nolock) group by  branch_no");

@@ -498,7 +498,7 @@ end", i.ToString()),
 
                     _dbHelper.ExecuteQueryAsSingle("pr_import_transferdata", CommandType.StoredProcedure, pars);
 
-                    var dt = ExecuteQueryAsDataTable(string.Format("SELECT ISNULL(COUNT(0), 0) FROM dbo.{0} WHERE REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}' UNION ALL SELECT ISNULL(COUNT(0),0) FROM dbo.{0} WHERE ISNULL({2}, '') = '' AND REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}'",
+                    var dt = _dbHelper.ExecuteQueryAsDataTable(string.Format("SELECT ISNULL(COUNT(0), 0) FROM dbo.{0} WHERE REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}' UNION ALL SELECT ISNULL(COUNT(0),0) FROM dbo.{0} WHERE ISNULL({2}, '') = '' AND REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}'",
                     tableNameTemp, row.ToString("yyyy-MM-dd HH:mm:ss"), "ErrorMsg"), CommandType.Text);
 
                     AfterImport(row, data);//导入后处理

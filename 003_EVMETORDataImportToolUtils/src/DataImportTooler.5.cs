@@ -406,7 +406,7 @@ end";
                 // The caller passes the highest flow_id it has already shown, so each call returns
                 // only the messages added since then. Because index is an int, only a number is
                 // formatted into the SQL.
-                return ExecuteQueryAsDataTable(string.Format("select * from t_toolimport_message with(nolock) where flow_id > {0}", index), CommandType.Text);
+                return _dbHelper.ExecuteQueryAsDataTable(string.Format("select * from t_toolimport_message with(nolock) where flow_id > {0}", index), CommandType.Text);
             }
             catch (Exception ex)
             {
