@@ -94,7 +94,7 @@ namespace EVMETOR.DataImportSevice
                 var tableNameCnIn = Gfunc2.GetTableNameTrun(key);
                 if (string.IsNullOrEmpty(tableNameCnIn) || tableNameCnIn == "no")
                 {
-                    WriteUIMessage(string.Format("{0}不存在对应的中英文名称", tableNameCnIn));
+                    WriteUIMessage(string.Format("{0}不存在对应的中英文名称", key));
                     continue;
                 }
 
