@@ -63,10 +63,10 @@ namespace DataConverter.Core.Common
             columnKey = "";
             SqlLiteTransBLL bll = new SqlLiteTransBLL();
             string columns = string.Empty;
-            DataTable targetDt = TargetDBHelper.ExecuteQueryAsDataTable(bll.ColumnSQL(t.TargetName));
-            DataTable sourceDt = SourceDBHelper.ExecuteQueryAsDataTable(bll.ColumnSQL(t.SourceName));
+            DataTable targetDt = TargetDBHelper.ExecuteQueryAsDataTable(bll.ColumnSQL(t.TargetName), CommandType.Text, null);
+            DataTable sourceDt = SourceDBHelper.ExecuteQueryAsDataTable(bll.ColumnSQL(t.SourceName), CommandType.Text, null);
 
-            DataTable defaultValue = TargetDBHelper.ExecuteQueryAsDataTable(bll.ColumnDefaultValueSQL(t.TargetName));//目的数据库 的字段默认值
+            DataTable defaultValue = TargetDBHelper.ExecuteQueryAsDataTable(bll.ColumnDefaultValueSQL(t.TargetName), CommandType.Text, null);//目的数据库 的字段默认值
 
             string sameColumns = "";
 
@@ -189,7 +189,7 @@ namespace DataConverter.Core.Common
             DataTable sourceData = null;
             try
             {
-                sourceData = SourceDBHelper.ExecuteQueryAsDataTable(sourceSQL);
+                sourceData = SourceDBHelper.ExecuteQueryAsDataTable(sourceSQL, CommandType.Text, null);
             }
             catch (Exception ex)
             {
@@ -210,7 +210,7 @@ namespace DataConverter.Core.Common
             DataTable fullPlusInfoData = null;
             DateTime now = DateTime.Now;
             if (sourceData.Rows.Count > 0)
-                fullPlusInfoData = SourceDBHelper.ExecuteQueryAsDataTable("select * from t_rm_vip_plus with(nolock)");
+                fullPlusInfoData = SourceDBHelper.ExecuteQueryAsDataTable("select * from t_rm_vip_plus with(nolock)", CommandType.Text, null);
             using (DbConnection conn = this.TargetDBHelper.CreateConnection())
             {
                 DbTransaction transaction = null;
@@ -231,7 +231,7 @@ namespace DataConverter.Core.Common
 
                             endSetDate = Convert.ToDateTime(endDate.ToString("yyyy-MM-dd") + " 23:59:59.997");
                             sql = "SELECT end_date FROM t_rm_vip_plusinfo WITH(NOLOCK) WHERE card_id = '" + EscapeSql(dr["card_id"].ToString()) + "'";
-                            object strEndDate = TargetDBHelper.ExecuteQueryAsSingle(sql);
+                            object strEndDate = TargetDBHelper.ExecuteQueryAsSingle(sql, CommandType.Text, null);
                             if (strEndDate == null)
                             {
                                 sql = string.Format(@"INSERT INTO t_rm_vip_plusinfo (plus_no, card_id, [start_date], end_date, tip_flag, limit_consume) 

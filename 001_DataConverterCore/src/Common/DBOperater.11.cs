@@ -29,7 +29,7 @@ namespace DataConverter.Core.Common
 
             DataTable data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format("SELECT {0} FROM {1} WHERE [oper_date] >= @oper_date or ({2})", strColumns, srcTableName, config.IsTransferMemberHistoryFlowAll ? "isnull(card_id,'')<>''" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
             data.TableName = string.Format("{0}_his", srcTableName);
-            TargetDBHelper.ExecuteNonQuery(string.Format("ALTER TABLE {0} ALTER COLUMN {1} VARCHAR(150)", data.TableName, "memo"), CommandType.Text);
+            TargetDBHelper.ExecuteNonQuery(string.Format("ALTER TABLE {0} ALTER COLUMN {1} VARCHAR(150)", data.TableName, "memo"), CommandType.Text, null);
             FillMissingColumns(data);
             ModifySymbolColumns(data, transHelper);
             TargetDBHelper.BulkWriteData(data, data.Rows.Count, 60000, SqlBulkCopyOptions.TableLock | SqlBulkCopyOptions.KeepIdentity | SqlBulkCopyOptions.KeepNulls);
@@ -53,7 +53,7 @@ namespace DataConverter.Core.Common
         private void TransferHistoryBranch(ITransHelper transHelper)
         {
             transHelper.ReportMessage(string.Format("开始导入门店历史数据。"));
-            var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT RTRIM(branch_no) AS branch_no, RTRIM(branch_name) AS branch_name FROM dbo.t_bd_branch_info", CommandType.Text);
+            var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT RTRIM(branch_no) AS branch_no, RTRIM(branch_name) AS branch_name FROM dbo.t_bd_branch_info", CommandType.Text, null);
             data.TableName = "t_bd_branch_info_his";
             TargetDBHelper.BulkWriteData(data, data.Rows.Count, 300, SqlBulkCopyOptions.TableLock);
         }
@@ -61,14 +61,14 @@ namespace DataConverter.Core.Common
         private void FillMissingColumns(DataTable data)
         {
             MsSqlHelper targetMsSqlHelper = new MsSqlHelper(TargetDBHelper.ConnectionString);
-            Table newTbl = targetMsSqlHelper.Tables.Where(h => h.TableName.EndsWith("_his") && (h.TableName.Split('_').Length >= 4 && string.Join("_", h.TableName.Split('_').Take(h.TableName.Split('_').Length - 2)).Equals(data.TableName, StringComparison.CurrentCultureIgnoreCase))).SingleOrDefault();
+            Table newTbl = targetMsSqlHelper.Tables.Where(h => h.TableName.EndsWith("_his") && h.TableName.Equals(data.TableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             if (newTbl == null)
             {
                 PrepareTransfer();
                 targetMsSqlHelper.LoadSchema();
-                newTbl = targetMsSqlHelper.Tables.Where(h => h.TableName.EndsWith("_his")).SingleOrDefault();
+                newTbl = targetMsSqlHelper.Tables.Where(h => h.TableName.Equals(data.TableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             }
-            var columns = newTbl.Columns.Where(c => !c.IsIdentity && !c.IsPrimaryKey).ToList();
+            var columns = newTbl.Columns.Where(c => !c.IsIdentity && !c.IsPrimaryKey && !data.Columns.Contains(c.ColumnName)).ToList();
             foreach (var column in columns)
             {
                 data.Columns.Add(new DataColumn(column.ColumnName));

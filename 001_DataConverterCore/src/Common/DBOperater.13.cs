@@ -55,7 +55,7 @@ namespace DataConverter.Core.Common
                 // 25000.
                 string theSql = string.Format(@"
 								with w1 as ( 
-									SELECT row_key = (item_no), {0} FROM {1} where branch_no = @branch_no   
+									SELECT row_key = (item_no), {0} FROM {1} {2} {3} branch_no = @branch_no   
 								), 
 								w2 as (SELECT top (@pageIndex*@pageSize) row_number() OVER (ORDER BY row_key ASC) row_num,row_key FROM w1),
 								w3 as ( 
@@ -66,7 +66,7 @@ namespace DataConverter.Core.Common
 								w4 as (select max(row_num) as max_num from w3),
 								w5 as (select count(1) as row_cnt,@pageIndex as page_index from w1)
 								select w5.row_cnt,w4.max_num,w3.* from w5,w4,w3 ORDER BY row_num ASC ;"
-                    , lolumnNames.ToString().Trim(','), tableInfo.SourceName, wheres.ToString());
+                    , lolumnNames.ToString().Trim(','), tableInfo.SourceName, wheres.ToString(), wheres.Length > 0 ? "AND" : "WHERE");
                 transHelper.ReportLog(theSql);
 
                 // At first this counts the whole source table, for the starting message only. It
@@ -87,7 +87,7 @@ namespace DataConverter.Core.Common
 		                                    sumcnt=(SELECT   COUNT(1)  FROM  t_pc_branch_price)
                                     FROM     t_pc_branch_price
                                     GROUP BY branch_no";
-                    theSql = string.Format(@"SELECT row_key = (item_no), {0} FROM {1} where branch_no = @branch_no ", lolumnNames.ToString().Trim(','), tableInfo.SourceName, wheres.ToString());
+                    theSql = string.Format(@"SELECT row_key = (item_no), {0} FROM {1} {2} {3} branch_no = @branch_no ", lolumnNames.ToString().Trim(','), tableInfo.SourceName, wheres.ToString(), wheres.Length > 0 ? "AND" : "WHERE");
                 }
                 // Both grouping queries run on the source connection. Each returned row is one
                 // store, with its own count (cnt) and the table total (sumcnt).
@@ -170,7 +170,7 @@ namespace DataConverter.Core.Common
 						    }.ToArray());
                             if (dataTable == null || dataTable.Rows.Count < 1)
                             {
-                                return;
+                                continue;
                             }
                             int allrows = dataTable.Rows.Count;
                             // The number of pages comes from the rows actually read for this

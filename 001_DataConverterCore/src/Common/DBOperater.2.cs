@@ -766,7 +766,7 @@ namespace DataConverter.Core.Common
                     using (DbConnection targetConnection = TargetDBHelper.CreateConnection())
                     {
                         string sqlCommand = "select COUNT(1) FROM t_bd_branch_info where branch_no = '0000' or branch_no ='000001'";
-                        recordCount = Convert.ToInt32(TargetDBHelper.ExecuteQueryAsSingle(targetConnection, sqlCommand, CommandType.Text));
+                        recordCount = Convert.ToInt32(TargetDBHelper.ExecuteQueryAsSingle(targetConnection, sqlCommand, CommandType.Text, null));
                     }
                     if (recordCount > 0)
                     {

@@ -71,7 +71,7 @@ namespace DataConverter.Core.Common
             Dictionary<string, string> dic_supcustNo_oldclsno = new Dictionary<string, string>();
             int i_sRange = 1;
             string key = string.Empty;
-            DataTable dt_S = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_sysRange, CommandType.Text);
+            DataTable dt_S = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_sysRange, CommandType.Text, null);
             DataTable dt_S_DIC = null;
             if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("专卖8") ||
                transHelper.UserSettingInfo.SourceDB.VersionName.Contains("isszmv8") ||
@@ -86,7 +86,7 @@ namespace DataConverter.Core.Common
                transHelper.UserSettingInfo.SourceDB.VersionName.Contains("称心3") ||
                transHelper.UserSettingInfo.SourceDB.VersionName.Contains("isszmbalv3"))
             {
-                dt_S_DIC = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_area, CommandType.Text);
+                dt_S_DIC = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_area, CommandType.Text, null);
             }
             DataTable dt_TargetV21 = null;
             var sql_CheckTableExit = "SELECT [name] from [sysobjects] where [TYPE] = 'U' AND [NAME] = @TableName";
@@ -100,12 +100,12 @@ namespace DataConverter.Core.Common
 
             if (tableCountV21 != null)
             {
-                dt_TargetV21 = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_cls, CommandType.Text);
+                dt_TargetV21 = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_cls, CommandType.Text, null);
                 dt_TargetV21.TableName = "t_bd_supcust_cls";
 
                 DataRow[] dr_topcls = dt_TargetV21.Select("supcust_clsno='00'");
                 if (dr_topcls.Length > 0) dt_TargetV21.Rows.Remove(dr_topcls[0]);
-                TargetDBHelper.BulkWriteData(dt_TargetV21, dt_TargetV21.Rows.Count);
+                TargetDBHelper.BulkWriteData(dt_TargetV21, dt_TargetV21.Rows.Count, 300);
             }
 
             Dictionary<string, DataRow> dicType2Price = new Dictionary<string, DataRow>();
@@ -122,7 +122,7 @@ namespace DataConverter.Core.Common
 
             if (tableCount != null)
             {
-                DataTable dt_sys = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_sys, CommandType.Text);
+                DataTable dt_sys = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_sys, CommandType.Text, null);
                 foreach (DataRow dr_sys in dt_sys.Rows)
                 {
                     if (!dicType2Price.ContainsKey(dr_sys["supcust_no"].ToString()))
@@ -240,7 +240,7 @@ namespace DataConverter.Core.Common
                !transHelper.UserSettingInfo.SourceDB.VersionName.Contains("称心8")) return;
             string sql_select_supcust_item = "select distinct upper(supcust_no) as supcust_no,CASE [sale_way] WHEN 'A' THEN 'A' WHEN 'C' THEN 'C' WHEN 'F' THEN 'F' ELSE 'A' END as [sale_way] from t_bd_supcust_info";
             Dictionary<string, string> dic_supcustno_saleway = new Dictionary<string, string>();
-            DataTable dt_supcust_item = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_supcust_item, CommandType.Text);
+            DataTable dt_supcust_item = SourceDBHelper.ExecuteQueryAsDataTable(sql_select_supcust_item, CommandType.Text, null);
             foreach (DataRow dr in dt_supcust_item.Rows)
             {
                 if (dr["supcust_no"] != DBNull.Value && !dic_supcustno_saleway.ContainsKey(dr["supcust_no"].ToString().Trim()))
@@ -284,7 +284,7 @@ namespace DataConverter.Core.Common
             {
                 if (transHelper.TrasDataTypeList["会员零钱包"].IsTrans)
                 {
-                    cardTypes = this.SourceDBHelper.ExecuteQueryAsDataTable("select type_id=ltrim(rtrim(type_id)) from t_rm_vip_type where saving_flag='0'", System.Data.CommandType.Text).Rows.Cast<System.Data.DataRow>().Select<System.Data.DataRow, string>(p => p["type_id"].ToString()).ToList<string>();
+                    cardTypes = this.SourceDBHelper.ExecuteQueryAsDataTable("select type_id=ltrim(rtrim(type_id)) from t_rm_vip_type where saving_flag='0'", System.Data.CommandType.Text, null).Rows.Cast<System.Data.DataRow>().Select<System.Data.DataRow, string>(p => p["type_id"].ToString()).ToList<string>();
                 }
             }
             if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("商云8") ||
@@ -292,7 +292,7 @@ namespace DataConverter.Core.Common
                transHelper.UserSettingInfo.SourceDB.VersionName.Contains("商云X") ||
                 transHelper.UserSettingInfo.SourceDB.VersionName.Contains("hbposv10"))
             {
-                DataTable dt_Source = SourceDBHelper.ExecuteQueryAsDataTable("select oper_id from t_sys_operator", CommandType.Text);
+                DataTable dt_Source = SourceDBHelper.ExecuteQueryAsDataTable("select oper_id from t_sys_operator", CommandType.Text, null);
                 modifyOpers = dt_Source.Rows.Cast<DataRow>().Select<DataRow, string>(p => p["oper_id"].ToString()).ToList<string>();
             }
             //1.设置标志，那边还原

@@ -33,7 +33,7 @@ namespace DataConverter.Core.Common
             try
             {
                 sql = "select top 1 sheet_no from t_im_sheet_master where memo='初始库存导入'";
-                if (TargetDBHelper.ExecuteQueryAsSingle(sql, CommandType.Text) != null) //已经生产过库存调整单，生成库存调整单跳过
+                if (TargetDBHelper.ExecuteQueryAsSingle(sql, CommandType.Text, null) != null) //已经生产过库存调整单，生成库存调整单跳过
                 {
                     transHelper.ReportMessage(string.Format("已成功生成过库存调整单，跳过库存导入。"));
                     return;
@@ -114,7 +114,7 @@ namespace DataConverter.Core.Common
                 {
                     sql = "select convert(varchar(10),sn#) as branch_no,convert(varchar(30),ks#) as item_no,ukc as stock_qty,kcjj as avg_cost,ukc * kcjj as cost_amt,0 as min_qty,0 as max_qty from jkcxtab";
                 }
-                dt = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text);
+                dt = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, null);
                 if (dt.Rows.Count == 0) //不存在大于0的库存
                 {
                     transHelper.ReportMessage(string.Format("不存在库存大于0的商品，跳过导入库存信息。"));
@@ -132,7 +132,7 @@ namespace DataConverter.Core.Common
             if (!transHelper.UserSettingInfo.SourceDB.VersionName.Contains("佳为"))
             {
                 sql = @"select purchase_spec,rtrim(ltrim([item_no])) as item_no from t_bd_item_info where purchase_spec is not null";
-                dtPurchaseSpec = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text);
+                dtPurchaseSpec = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, null);
                 foreach (DataRow dr in dtPurchaseSpec.Rows)
                 {
                     if (!dicPuchageSpec.ContainsKey(dr["item_no"].ToString().Trim()))

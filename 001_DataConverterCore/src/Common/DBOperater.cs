@@ -264,8 +264,14 @@ namespace DataConverter.Core.Common
         {
             //判断对照表是否已经存在
             var datatable = TargetDBHelper.ExecuteQueryAsDataTable("select Source_branchno,Now_branchno,trade_type from t_sys_branchconversion_record with(nolock)", CommandType.Text, null);
+            //源门店 -> 目标门店dmc经营类型
+            XNVersionConfig.DicBranOri2BranTo = new Dictionary<string, string>();
             if (datatable.Rows.Count > 0)
             {
+                foreach (DataRow row in datatable.Rows)
+                {
+                    XNVersionConfig.DicBranOri2BranTo[row["Source_branchno"].ToString().Trim()] = row["Now_branchno"].ToString().Trim() + "dmc" + row["trade_type"].ToString().Trim();
+                }
                 return;
             }
 
@@ -514,6 +520,7 @@ namespace DataConverter.Core.Common
 
                 index++;
                 branchnocontian.Add(sourcebranchno, tobebranchno);
+                XNVersionConfig.DicBranOri2BranTo[sourcebranchno] = tobebranchno + "dmc" + tradetype.Trim();
             }
 
             var messagebox = string.Empty;

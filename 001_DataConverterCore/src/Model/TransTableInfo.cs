@@ -241,7 +241,7 @@ namespace DataConverter.Core.Model
                 });
                 dictionary.Add("t_rm_vip_specsav", new TransTableInfo
                 {
-                    Name = "t_rm_tend_luggage_info",
+                    Name = "t_rm_vip_specsav",
                     ZWName = "专项储值",
                     Type = "专项储值"
                 });
