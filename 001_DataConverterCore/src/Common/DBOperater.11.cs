@@ -8,8 +8,6 @@ using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Schema;
 using System.Data.Common;
 using DataConverter.Core.Model;
-using NPOI.XSSF.UserModel;
-using NPOI.SS.UserModel;
 using DataConverter.Core.Utils;
 using DataConverter.Core.DBHelper;
 

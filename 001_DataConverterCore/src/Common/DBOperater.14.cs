@@ -7,6 +7,9 @@ using System.Linq;
 using System.Text;
 using DataConverter.Core.Model;
 using JalviNo.eShop.CloudVIpService;
+using JalviNo.eShop.CloudVIpService.models;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 
 namespace DataConverter.Core.Common
 {
@@ -230,6 +233,41 @@ namespace DataConverter.Core.Common
                 transHelper.ReportMessage(string.Format("导入“{0}－{1}”表数据失败，{2}原因：{3}", tableInfo.Name, tableInfo.ZWName, string.IsNullOrEmpty(stepInfo) ? "" : stepInfo + "异常。", ex.Message));
                 transHelper.ReportErr(ex);
             }
+        }
+
+        /// <summary>
+        /// 每个云会员导入文件最多的会员数
+        /// </summary>
+        private const int CloudMemberFileMaxRows = 50000;
+
+        /// <summary>
+        /// 将会员写入云会员导入文件（模板第二行为字段名），返回下一个写入的行号
+        /// </summary>
+        /// <param name="startIndex">开始写入的行号</param>
+        /// <param name="file">模板的副本</param>
+        /// <param name="members">会员</param>
+        /// <param name="full">文件是否已写满</param>
+        private int SaveIntoExcelFile(int startIndex, string file, List<UploadFileMemberDto> members, out bool full)
+        {
+            IWorkbook workbook = new XSSFWorkbook(new MemoryStream(File.ReadAllBytes(file)));
+            ISheet sheet = workbook.GetSheetAt(0);
+            IRow fieldRow = sheet.GetRow(1);
+            foreach (var member in members)
+            {
+                IRow row = sheet.CreateRow(startIndex);
+                for (int i = fieldRow.FirstCellNum; i < fieldRow.LastCellNum; i++)
+                {
+                    object value = typeof(UploadFileMemberDto).GetProperty(fieldRow.GetCell(i).StringCellValue).GetValue(member);
+                    row.CreateCell(i, CellType.String).SetCellValue(value == null ? string.Empty : value.ToString());
+                }
+                startIndex++;
+            }
+            using (var fs = File.Create(file))
+            {
+                workbook.Write(fs);
+            }
+            full = startIndex - 2 >= CloudMemberFileMaxRows;
+            return startIndex;
         }
     }
 }
