@@ -1,5 +1,5 @@
 // Replaces the cloud member client: this local store stands in for the cloud. Each kind (members,
-// branches, member levels) is one XML file in the folder named by the appSettings key
+// branches, member levels, uploaded members waiting for confirmation) is one XML file in the folder named by the appSettings key
 // "CloudVipStoreFolder" (default: the folder CloudVipStore beside this assembly).
 using System.Collections.Generic;
 using System.Configuration;
@@ -13,6 +13,7 @@ namespace JalviNo.eShop.CloudVIpService
         internal const string Members = "members";
         internal const string Branches = "branches";
         internal const string Levels = "levels";
+        internal const string Uploads = "uploads";
         internal static readonly object Locker = new object();
         private static string _folder;
 
@@ -64,7 +65,7 @@ namespace JalviNo.eShop.CloudVIpService
             {
                 return;
             }
-            foreach (string kind in new[] { Members, Branches, Levels })
+            foreach (string kind in new[] { Members, Branches, Levels, Uploads })
             {
                 File.Delete(Path.Combine(Folder, kind + ".xml"));
             }

@@ -1,11 +1,15 @@
-// Replaces the cloud member client: members, branches and member levels that would be sent to the
-// cloud are kept in the LocalStore instead, and read back from it.
+// Replaces the cloud member client: members (also those of uploaded member files), branches and
+// member levels that would be sent to the cloud are kept in the LocalStore instead, and read back from it.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using JalviNo.eShop.CloudVIpService.models;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 
 namespace JalviNo.eShop.CloudVIpService
 {
@@ -15,6 +19,8 @@ namespace JalviNo.eShop.CloudVIpService
     public class Main
     {
         private string _connectionString;
+        private int _importCount;
+        private string _importMessage;
 
         public Main(Dictionary<string, object> apiSettings = null)
         {
@@ -161,6 +167,127 @@ namespace JalviNo.eShop.CloudVIpService
             {
                 return LocalStore.Load<MemberDetailedInfoDTO>(LocalStore.Members);
             }
+        }
+
+        /// <summary>
+        /// 上传会员导入文件（第二行为字段名，第三行起每行一个会员），确认后导入
+        /// </summary>
+        public bool UploadMemberFile(string file, ref string errmsg)
+        {
+            try
+            {
+                ISheet sheet;
+                using (FileStream fs = File.OpenRead(file))
+                {
+                    sheet = new XSSFWorkbook(fs).GetSheetAt(0);
+                }
+                IRow fieldRow = sheet.GetRow(1);
+                List<UploadFileMemberDto> rows = new List<UploadFileMemberDto>();
+                for (int i = 2; i <= sheet.LastRowNum; i++)
+                {
+                    IRow row = sheet.GetRow(i);
+                    if (row == null)
+                    {
+                        continue;
+                    }
+                    UploadFileMemberDto dto = new UploadFileMemberDto();
+                    foreach (ICell field in fieldRow.Cells)
+                    {
+                        PropertyInfo property = typeof(UploadFileMemberDto).GetProperty(field.StringCellValue);
+                        string value = SIString.TryStr(row.GetCell(field.ColumnIndex));
+                        property.SetValue(dto, property.PropertyType == typeof(string) ? value
+                            : property.PropertyType == typeof(int) ? SIString.TryInt(value)
+                            : string.IsNullOrEmpty(value) ? null : (object)SIString.TryDec(value));
+                    }
+                    rows.Add(dto);
+                }
+                lock (LocalStore.Locker)
+                {
+                    List<UploadFileMemberDto> uploads = LocalStore.Load<UploadFileMemberDto>(LocalStore.Uploads);
+                    uploads.AddRange(rows);
+                    LocalStore.Save(LocalStore.Uploads, uploads);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errmsg = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 确认已上传的会员资料，导入为会员（卡号已存在的会员导入失败）
+        /// </summary>
+        public bool EffectMemberData(ref string errmsg)
+        {
+            List<UploadFileMemberDto> uploads;
+            lock (LocalStore.Locker)
+            {
+                uploads = LocalStore.Load<UploadFileMemberDto>(LocalStore.Uploads);
+            }
+            if (uploads.Count == 0)
+            {
+                errmsg = "没有待确认的会员资料";
+                return false;
+            }
+            List<MemberDetailedInfoDTO> vipInfos = uploads.Select(u => new MemberDetailedInfoDTO
+            {
+                cardNo = u.cardNo,
+                cardFaceNo = u.cardFaceNo,
+                levelNo = u.levelNo,
+                branchNo = u.branchNo,
+                status = u.status,
+                memberName = u.memberName,
+                memberMobile = u.memberMobile,
+                telephone = u.telephone,
+                certNo = u.certNo,
+                memberSex = u.memberSex,
+                memberBirthday = ToTimeStamp(u.memberBirthday),
+                birthFlag = u.birthFlag,
+                accountScore = u.accountScore ?? 0,
+                accountBalance = (long)Math.Round((u.accountBalance ?? 0) * 100),
+                limitQuantity = u.limitQuantity,
+                startDate = ToTimeStamp(u.startDate),
+                endDate = ToTimeStamp(u.endDate),
+                issuedDate = ToTimeStamp(u.issuedDate),
+            }).ToList();
+            string message = string.Empty;
+            Dictionary<string, string> failed = new Dictionary<string, string>();
+            BatchCreateVipInfo(vipInfos, ref message, ref failed);
+            lock (LocalStore.Locker)
+            {
+                LocalStore.Save(LocalStore.Uploads, new List<UploadFileMemberDto>());
+            }
+            _importCount = vipInfos.Count;
+            _importMessage = message + string.Concat(failed.Select(f => string.Format(";会员[{0}]导入失败[{1}]", f.Key, f.Value)));
+            return true;
+        }
+
+        /// <summary>
+        /// 查询会员导入进度（百分比），message为导入结果
+        /// </summary>
+        public bool QueryProcessStatus(ref int percent, ref string message)
+        {
+            int waiting;
+            lock (LocalStore.Locker)
+            {
+                waiting = LocalStore.Load<UploadFileMemberDto>(LocalStore.Uploads).Count;
+            }
+            if (_importCount == 0 && waiting == 0)
+            {
+                message = "没有会员导入任务";
+                return false;
+            }
+            percent = _importCount * 100 / (_importCount + waiting);
+            message = _importMessage;
+            return true;
+        }
+
+        private static long ToTimeStamp(string date)
+        {
+            DateTime time;
+            return DateTime.TryParse(date, out time) ? long.Parse(Tools.GetTimeStamp(time)) : 0;
         }
     }
 }

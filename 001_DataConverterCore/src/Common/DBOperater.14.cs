@@ -269,5 +269,64 @@ namespace DataConverter.Core.Common
             full = startIndex - 2 >= CloudMemberFileMaxRows;
             return startIndex;
         }
+
+        /// <summary>
+        /// 上传云会员导入文件（文件，会员数）
+        /// </summary>
+        private bool UploadCloudMemberFiles(ITransHelper transHelper, Dictionary<string, int> files)
+        {
+            int index = 0;
+            foreach (var file in files)
+            {
+                index++;
+                string errmsg = string.Empty;
+                transHelper.ReportMessage(string.Format("正在上传第 {0} 个数据文件，会员数量 {1}...", index, file.Value));
+                if (!CloudMemberManager.Instance.CloudMain.UploadMemberFile(file.Key, ref errmsg))
+                {
+                    transHelper.ReportMessage(string.Format("上传第 {0} 个数据文件失败，原因：{1}", index, errmsg));
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 确认所上传的云会员资料
+        /// </summary>
+        private bool EffectMemberData(ITransHelper transHelper)
+        {
+            string errmsg = string.Empty;
+            if (!CloudMemberManager.Instance.CloudMain.EffectMemberData(ref errmsg))
+            {
+                transHelper.ReportMessage(string.Format("确认云会员资料失败，原因：{0}", errmsg));
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 查询云会员导入进度，直到导入完成
+        /// </summary>
+        private bool QueryProcessStatus(ITransHelper transHelper)
+        {
+            int percent = 0;
+            string message = string.Empty;
+            while (true)
+            {
+                if (!CloudMemberManager.Instance.CloudMain.QueryProcessStatus(ref percent, ref message))
+                {
+                    transHelper.ReportMessage(string.Format("查询云会员导入进度失败，原因：{0}", message));
+                    return false;
+                }
+                transHelper.ReportMessage(string.Format("云会员导入进度 {0}%", percent));
+                if (percent >= 100)
+                {
+                    break;
+                }
+                System.Threading.Thread.Sleep(2000);
+            }
+            transHelper.ReportMessage(string.Format("云会员导入完成：{0}", message));
+            return true;
+        }
     }
 }
