@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using DataConverter.Core;
 using DataConverter.Core.Common;
+using DataConverter.Core.Model;
 using DataConverter.Core.Model.CloudVip;
 using DataConverter.Core.Utils;
 using NPOI.HSSF.UserModel;
@@ -115,6 +116,67 @@ namespace DataConverter.Tests
             Assert.Equal("no", Gfunc2.GetTableNameTrun("t_unknown"));
             Assert.Equal("temp_customer", Gfunc2.GetTempTableName(" 客户数据 "));
             Assert.Throws<ArgumentException>(() => Gfunc2.GetTempTableName("未知"));
+        }
+
+        // The setting file lies in TransSetting under the current folder (the test host's bin folder).
+        [Fact]
+        public void UserSettingIsSavedEncryptedLoadedBackAndChecked()
+        {
+            var setting = new UserSetting
+            {
+                IsCreateHQStock = false,
+                SourceDB = new DBSetting { VersionName = "专卖9", DBIP = "shop-old", DBPort = "1500", DBName = "isszmv9", DBAccount = "sa", DBPassWord = "pw1" },
+                TargetDB = new DBSetting { VersionName = "eShop商业5", DBIP = "shop-new", DBName = "eShop5", DBAccount = "sa", DBPassWord = "pw2" }
+            };
+            Assert.True(setting.SaveUserSetting().Success);
+            Assert.DoesNotContain("shop-old", File.ReadAllText(Path.Combine("TransSetting", "UserSetting.bat")));
+            var loaded = (UserSetting)UserSetting.LoadUserSetting().Data;
+            Assert.False(loaded.IsCreateHQStock);
+            Assert.Equal("Data Source=shop-old,1500;Initial Catalog=isszmv9;User ID=sa;Password=pw1;", loaded.SourceDB.GetDBConnectString());
+            Assert.Equal("Data Source=shop-new,1433;Initial Catalog=master;User ID=sa;Password=pw2;", loaded.TargetDB.GetMasterConnectString());
+            Assert.True(loaded.CheckUserSetting().Success);
+            loaded.TargetDB.DBPort = "70000";
+            Assert.Equal("“目标源数据库端口”需在1~65535之间。", loaded.CheckUserSetting().Message);
+        }
+
+        // tests/App.config switches on 专卖9 (IsTrans_isszmv9) and the eShop5 targets (IsSupportEShop5).
+        [Fact]
+        public void VersionListsFollowTheAppSettingSwitches()
+        {
+            var setting = new UserSetting();
+            setting.Init();
+            Assert.Equal(new[] { "--请选择--", "专卖9" }, setting.SourceVersionList.Select(v => v.VersionName));
+            Assert.Equal(new[] { "", "eShop5", "ESXN6" }, setting.TargetVersionList.Select(v => v.DBName));
+        }
+
+        [Fact]
+        public void TransferListsOfASourceVersionGiveItsKindsAndTables()
+        {
+            var setting = new UserSetting
+            {
+                SourceDB = new DBSetting { VersionName = "爱贝", DBName = "issabmyv7" },
+                TargetDB = new DBSetting { VersionName = "考拉母婴6", DBName = "EYBaby6" }
+            };
+            var kinds = DataType.GetTrasList(setting);
+            Assert.Contains(DataType.PLUS_VIP, kinds.Keys);
+            Assert.Contains(DataType.VIP_INFO_NAME, kinds.Keys);
+            Assert.Contains(DataType.FRONT_MONEY, kinds.Keys);
+            Assert.False(kinds[DataType.HISTORY_SALEDATA].IsTrans);
+            var tables = TransTableInfo.GetTrasTableList(kinds, setting);
+            Assert.True(tables["t_rm_vip_plusinfo"].IsTrans);
+            Assert.Equal("t_rm_vip_stored_flow", tables["t_rm_vip_storedinfo"].SourceName);
+            Assert.False(tables["t_pc_branch_price"].IsTrans);
+        }
+
+        [Fact]
+        public void PriceCodeRoundTripsAndPriceLevelsMap()
+        {
+            string code = Utils.Encrypt("12.5");
+            Assert.NotEqual("125000.0", code);
+            Assert.Equal(12.5m, Utils.Decrypt(code));
+            Assert.Equal(code, Utils.KLEncrypt("12.5"));
+            Assert.Equal("2", Utils.GetAccLevel("5"));
+            Assert.Equal("I", Utils.GetAccLevelForCust("B"));
         }
     }
 }
