@@ -64,11 +64,10 @@ namespace DataConverter.Tests
         }
 
         [Fact]
-        public void EncryptAmountReversesAndShiftsTheScaledAmountAndRejectsText()
+        public void EncryptAmountIsUndoneByUtilsDecryptAndRejectsText()
         {
             var tool = new Tool(NoServer);
-            // 12 -> 120000 -> "000021" -> shifted by 6,4,2,0,-2,-4 (001's Utils.Decrypt is not in the build yet)
-            Assert.Equal("64200-", tool.EncryptAmount(" 12 "));
+            Assert.Equal(12.5m, DataConverter.Core.Utils.Utils.Decrypt(tool.EncryptAmount(" 12.5 ")));
             Assert.Equal("", tool.EncryptAmount("abc"));
         }
 
