@@ -93,6 +93,20 @@ namespace DataConverter.Tests
         }
 
         [Fact]
+        public void CustomFilterIsFoundOnlyForItsOwnVersionPair()
+        {
+            var table = new TransTableInfo { Name = "t_bd_base_code" };
+            var matched = new System.Text.StringBuilder();
+            DataSourceFilter.AppendWhereClause(table, new Helper { UserSettingInfo = Setting("服装9", "eShop服装5") }, matched);
+            Assert.Contains("WHERE type_no!='PP'", matched.ToString());
+            Assert.Contains("AND type_no NOT IN('CO','CZ','ME','SE','SI')", matched.ToString());
+
+            var other = new System.Text.StringBuilder();
+            DataSourceFilter.AppendWhereClause(table, new Helper { UserSettingInfo = Setting("服装9", "考拉母婴6") }, other);
+            Assert.DoesNotContain("NOT IN", other.ToString());
+        }
+
+        [Fact]
         public void ColumnListIsBuiltFromTheTargetAndSourceStructure()
         {
             var structure = new Func<DataTable>(() =>
