@@ -1,6 +1,7 @@
 // Replaces the cloud member client: this local store stands in for the cloud. Each kind (members,
 // branches, member levels, uploaded members waiting for confirmation) is one XML file in the folder named by the appSettings key
 // "CloudVipStoreFolder" (default: the folder CloudVipStore beside this assembly).
+using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
@@ -56,6 +57,23 @@ namespace JalviNo.eShop.CloudVIpService
             using (FileStream fs = File.Create(Path.Combine(Folder, kind + ".xml")))
             {
                 new XmlSerializer(typeof(List<T>)).Serialize(fs, items);
+            }
+        }
+
+        /// <summary>
+        /// 按编码覆盖保存：已有相同编码的项被替换
+        /// </summary>
+        internal static void Replace<T>(string kind, List<T> items, Func<T, string> key)
+        {
+            lock (Locker)
+            {
+                List<T> stored = Load<T>(kind);
+                foreach (T item in items)
+                {
+                    stored.RemoveAll(s => key(s) == key(item));
+                    stored.Add(item);
+                }
+                Save(kind, stored);
             }
         }
 

@@ -127,16 +127,7 @@ namespace JalviNo.eShop.CloudVIpService
         /// </summary>
         public bool BranchCreate(List<BranchVODTO> branchs, ref string errmsg)
         {
-            lock (LocalStore.Locker)
-            {
-                List<BranchVODTO> stored = LocalStore.Load<BranchVODTO>(LocalStore.Branches);
-                foreach (BranchVODTO branch in branchs)
-                {
-                    stored.RemoveAll(b => b.branchNo == branch.branchNo);
-                    stored.Add(branch);
-                }
-                LocalStore.Save(LocalStore.Branches, stored);
-            }
+            LocalStore.Replace(LocalStore.Branches, branchs, b => b.branchNo);
             return true;
         }
 
@@ -145,16 +136,7 @@ namespace JalviNo.eShop.CloudVIpService
         /// </summary>
         public bool CreateMemberLevel(List<VipMemberLevel> levels, ref string errmsg)
         {
-            lock (LocalStore.Locker)
-            {
-                List<VipMemberLevel> stored = LocalStore.Load<VipMemberLevel>(LocalStore.Levels);
-                foreach (VipMemberLevel level in levels)
-                {
-                    stored.RemoveAll(l => l.levelNo == level.levelNo);
-                    stored.Add(level);
-                }
-                LocalStore.Save(LocalStore.Levels, stored);
-            }
+            LocalStore.Replace(LocalStore.Levels, levels, l => l.levelNo);
             return true;
         }
 
