@@ -155,7 +155,7 @@ namespace DataConverter.Tests
             var args = new object[] { 2, file, members, null };
             try
             {
-                var next = Call(new DBOperater(Setting("商云8", "思迅eShop小牛6")), "SaveIntoExcelFile", args);
+                var next = Call(new DBOperater(Setting("商云8", "eShop小牛6")), "SaveIntoExcelFile", args);
                 Assert.Equal(4, next);
                 Assert.False((bool)args[3]);
                 var sheet = new XSSFWorkbook(file).GetSheetAt(0);

@@ -50,7 +50,7 @@ namespace DataConverter.Tests
             gen.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
             AsymmetricCipherKeyPair pair = gen.GenerateKeyPair();
             string publicKey = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(pair.Public).GetEncoded());
-            string content = "[SIXUN]\n" + new string('码', 100) + "\n";
+            string content = "[TAG]\n" + new string('码', 100) + "\n";
 
             byte[] cipher = Convert.FromBase64String(SignatureTool.RSAEncrypt(content, publicKey, "GB2312", false));
             var rsa = new Pkcs1Encoding(new RsaEngine());

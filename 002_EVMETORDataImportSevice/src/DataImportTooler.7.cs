@@ -221,6 +221,13 @@ namespace EVMETOR.DataImportSevice
             int total = 0, success = 0;
             foreach (var batch in data.Rows.Cast<DataRow>().GroupBy(r => r["oper_date"].ToString()))
             {
+                // oper_date 不是日期的行（校验已标出）不写入，计为失败
+                DateTime operDate;
+                if (!DateTime.TryParse(batch.Key, out operDate))
+                {
+                    total += batch.Count();
+                    continue;
+                }
                 var piece = data.Clone();
                 foreach (var row in batch)
                 {

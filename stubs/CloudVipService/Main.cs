@@ -1,5 +1,6 @@
 // Replaces the cloud member client: members (also those of uploaded member files), branches and
-// member levels that would be sent to the cloud are kept in the LocalStore instead, and read back from it.
+// member levels that would be sent to the cloud are kept in the LocalStore instead, and read back from it;
+// the download writes the stored members into the store database given to Init.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -141,14 +142,38 @@ namespace JalviNo.eShop.CloudVIpService
         }
 
         /// <summary>
-        /// 下载云会员
+        /// 下载云会员：门店数据库t_rm_vip_info中没有的会员（按card_id）写入该表
         /// </summary>
         public List<MemberDetailedInfoDTO> DownloadVipInfo()
         {
+            List<MemberDetailedInfoDTO> members;
             lock (LocalStore.Locker)
             {
-                return LocalStore.Load<MemberDetailedInfoDTO>(LocalStore.Members);
+                members = LocalStore.Load<MemberDetailedInfoDTO>(LocalStore.Members);
             }
+            if (string.IsNullOrEmpty(_connectionString))
+            {
+                return members;
+            }
+            using (SqlConnection conn = new SqlConnection(_connectionString))
+            {
+                conn.Open();
+                foreach (MemberDetailedInfoDTO vip in members)
+                {
+                    using (SqlCommand cmd = new SqlCommand("if not exists(select 1 from t_rm_vip_info where card_id=@card_id) insert into t_rm_vip_info(card_id, card_no, card_type, branch_no, vip_name, mobile, social_id) values(@card_id, @card_no, @card_type, @branch_no, @vip_name, @mobile, @social_id)", conn))
+                    {
+                        cmd.Parameters.AddWithValue("@card_id", vip.cardNo ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@card_no", vip.cardFaceNo ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@card_type", vip.levelNo ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@branch_no", vip.branchNo ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@vip_name", vip.memberName ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@mobile", vip.memberMobile ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@social_id", vip.certNo ?? string.Empty);
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+            }
+            return members;
         }
 
         /// <summary>

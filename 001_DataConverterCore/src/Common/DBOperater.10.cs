@@ -476,7 +476,7 @@ namespace DataConverter.Core.Common
             transHelper.ReportMessage(string.Format("开始导入历史会员储值流水数据。"));
             var config = Singleton<Config>.Instance;
             var srcTableName = "t_rm_vip_savelist";
-            DateTime limitDay = DateTime.Now.AddDays(-config.TransferMemberScoreHistoryDays);
+            DateTime limitDay = DateTime.Now.AddDays(-config.TransferMemberAmountHistoryDays);
             if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("商云8") ||
                 transHelper.UserSettingInfo.SourceDB.VersionName.Contains("hbposv8") ||
                 transHelper.UserSettingInfo.SourceDB.VersionName.Contains("商云X") ||

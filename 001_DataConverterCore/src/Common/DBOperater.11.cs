@@ -225,7 +225,7 @@ namespace DataConverter.Core.Common
         private void TransferHistoryVipAmountSY(ITransHelper transHelper)
         {
             Config config = Singleton<Config>.Instance;
-            var date = DateTime.Now.AddDays(-config.TransferMemberScoreHistoryDays);
+            var date = DateTime.Now.AddDays(-config.TransferMemberAmountHistoryDays);
             var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id ,branch_no ,flow_no ,1 AS db_flag ,amount AS consum_amt ,'储值卡消费' AS oper_des ,'5' AS oper_type ,'1001' AS oper_id ,pay_time AS ope_date ,0.00 AS real_amt FROM    t_rm_card_paylist WHERE card_type='2' AND pay_time>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
 
             var tempData2 = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id , branch_no , '' AS flow_no , 1 AS db_flag , plus_count AS consum_amt , '储值卡充值' AS oper_des ,  '4' AS oper_type , oper_id , oper_date AS ope_date ,  plus_real_count AS real_amt , other1 AS memo FROM    t_rm_saving_plus_record WHERE (ISNULL(other1,'')='' OR other1 like  '%积分转储值%') AND oper_date>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
@@ -238,7 +238,7 @@ namespace DataConverter.Core.Common
         private void TransferHistoryVipAmountBLD8(ITransHelper transHelper)
         {
             Config config = Singleton<Config>.Instance;
-            var date = DateTime.Now.AddDays(-config.TransferMemberScoreHistoryDays);
+            var date = DateTime.Now.AddDays(-config.TransferMemberAmountHistoryDays);
             var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id ,branch_no ,flow_no ,1 AS db_flag ,amount AS consum_amt ,'储值卡消费' AS oper_des ,'5' AS oper_type ,'1001' AS oper_id ,pay_time AS ope_date ,0.00 AS real_amt FROM    t_rm_card_paylist WHERE card_type='2' AND pay_time>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
 
             var tempData2 = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id , branch_no , '' AS flow_no , 1 AS db_flag , plus_count AS consum_amt , '储值卡充值' AS oper_des ,  '4' AS oper_type , oper_id , oper_date AS ope_date ,  plus_real_count AS real_amt , other1 AS memo FROM    t_rm_saving_plus_record WHERE (ISNULL(other1,'')='' OR other1 like  '%积分转储值%') AND oper_date>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });

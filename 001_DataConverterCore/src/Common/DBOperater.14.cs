@@ -53,6 +53,10 @@ namespace DataConverter.Core.Common
                         continue;
                     }
                     tableInfo = table;
+                    if (string.IsNullOrEmpty(tableInfo.SourceName))
+                    {
+                        tableInfo.SetSourceName(transHelper.UserSettingInfo);
+                    }
                     stepInfo = "读取表结构";
                     if (tableInfo.ColumnList.Count == 0)
                     {
@@ -172,6 +176,7 @@ namespace DataConverter.Core.Common
         {
             StringBuilder selectColumns, keyColumn, whereInfo;
             GetSelectSQLString(out selectColumns, out keyColumn, out whereInfo, tableInfo, transHelper);
+            DataSourceFilter.AppendWhereClause(tableInfo, transHelper, whereInfo);
             stepInfo = "查询原数据";
             string sql = string.Format("SELECT {0} FROM {1} {2} ", selectColumns.ToString().Trim(','), tableInfo.SourceName, whereInfo.ToString());
             transHelper.ReportLog(sql);

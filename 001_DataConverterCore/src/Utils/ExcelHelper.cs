@@ -327,7 +327,7 @@ namespace DataConverter.Core.Utils
             }
 
             // The extension matters only when neither header is recognized, and then a .xlsx path
-            // gets one more XSSF attempt.
+            // gets one more XSSF attempt and a .xls path one more HSSF attempt.
             if (filePath.EndsWith(".xlsx"))
             {
                 return new XSSFWorkbook(inputStream);
