@@ -86,6 +86,13 @@ namespace DataConverter.Tests
             var errors = new List<string>();
             Assert.Null(Read(WriteSheet(new XSSFWorkbook(), "cls.xlsx", new[] { "类别编号" }, new[] { "01" }), mapping, errors));
             Assert.Contains("类别名称", errors.Single());
+
+            // PLUS购买记录 without its optional first caption flow_no and without the required 会员ID
+            var plus = Gfunc2.GetColumnMapping("PLUS购买记录", "ESXN6").Value;
+            var captions = plus.Select(m => m.Caption).Where(c => c != "flow_no" && c != "会员ID").ToArray();
+            errors = new List<string>();
+            Assert.Null(Read(WriteSheet(new XSSFWorkbook(), "plus-noid.xlsx", captions, captions), plus, errors));
+            Assert.Contains("会员ID", errors.Single());
         }
 
         [Fact]

@@ -126,11 +126,10 @@ namespace DataConverter.Core.Utils
             checkColumnCaption.Add("card_no");//水卡卡号 (专卖会员充值)  
             checkColumnCaption.Add("oper_date");//水卡交易时间 (专卖会员充值)  
 
-            // Only the first mapping still at Index -1 is examined. When its caption is one of the
-            // optional captions listed above, reading goes on, and any later unmatched mappings
-            // are not checked here.
-            var excelcolumn = excelColumns.Where(x => x.Index < 0).FirstOrDefault();
-            if (excelcolumn != null && !checkColumnCaption.Contains(excelcolumn.Caption))
+            // The first mapping still at Index -1 whose caption is not one of the optional captions
+            // listed above is reported; missing optional captions alone let reading go on.
+            var excelcolumn = excelColumns.Where(x => x.Index < 0 && !checkColumnCaption.Contains(x.Caption)).FirstOrDefault();
+            if (excelcolumn != null)
             {
                 errMsgList.Add(string.Format("请更换最新的 导入模板-ALL(模板在本工具目录下)导入的文件缺少: \"{0}\"", excelcolumn.Caption));
                 return null;
@@ -315,28 +314,29 @@ namespace DataConverter.Core.Utils
         /// </summary>
         public static IWorkbook OpenExcel(string filePath)
         {
-            var inputStream = OpenResource(filePath);
+            using (var inputStream = OpenResource(filePath))
+            {
+                if (POIFSFileSystem.HasPOIFSHeader(inputStream))
+                {
+                    return new HSSFWorkbook(inputStream);
+                }
+                if (POIXMLDocument.HasOOXMLHeader(inputStream))
+                {
+                    return new XSSFWorkbook(OPCPackage.Open(inputStream));
+                }
 
-            if (POIFSFileSystem.HasPOIFSHeader(inputStream))
-            {
-                return new HSSFWorkbook(inputStream);
+                // The extension matters only when neither header is recognized, and then a .xlsx path
+                // gets one more XSSF attempt and a .xls path one more HSSF attempt.
+                if (filePath.EndsWith(".xlsx"))
+                {
+                    return new XSSFWorkbook(inputStream);
+                }
+                else if (filePath.EndsWith(".xls"))
+                {
+                    return new HSSFWorkbook(inputStream);
+                }
+                throw new Exception("Your InputStream was neither an OLE2 stream, nor an OOXML stream");
             }
-            if (POIXMLDocument.HasOOXMLHeader(inputStream))
-            {
-                return new XSSFWorkbook(OPCPackage.Open(inputStream));
-            }
-
-            // The extension matters only when neither header is recognized, and then a .xlsx path
-            // gets one more XSSF attempt and a .xls path one more HSSF attempt.
-            if (filePath.EndsWith(".xlsx"))
-            {
-                return new XSSFWorkbook(inputStream);
-            }
-            else if (filePath.EndsWith(".xls"))
-            {
-                return new HSSFWorkbook(inputStream);
-            }
-            throw new Exception("Your InputStream was neither an OLE2 stream, nor an OOXML stream");
         }
 
         private static Stream OpenResource(string filePath)
