@@ -14,9 +14,9 @@ namespace DataConverter.Core.BLL
         public List<eShop5TransKLTable> GetTables()
         {
             List<eShop5TransKLTable> list = new List<eShop5TransKLTable>();
+            SqlLiteDalBase dal = new SqlLiteDalBase();
             try
             {
-                SqlLiteDalBase dal = new SqlLiteDalBase();
                 dal.dbOpen();
                 System.Data.DataTable dt = dal.DB.Query("select * from t_bd_table where tranform_type!='truncate'");
                 dal.dbClose();
@@ -34,7 +34,8 @@ namespace DataConverter.Core.BLL
             }
             catch (Exception) 
             { 
-            
+                dal.dbClose();
+                throw;
             }
             return list;
         }
@@ -52,6 +53,7 @@ namespace DataConverter.Core.BLL
             try
             {
                 p.Start();
+                p.BeginErrorReadLine();
                 p.StandardInput.WriteLine("C:");
                 p.StandardInput.WriteLine(commandText);
                 p.StandardInput.WriteLine("exit");

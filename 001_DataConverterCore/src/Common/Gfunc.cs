@@ -137,9 +137,9 @@ namespace DataConverter.Core.Common
             if (truns_no.Trim().Length > 25) truns_no = truns_no.Trim().Substring(0, 25);
 
             string query = "{\"c\":\"trunstool\",";
-            query += "\"dat\":{\"dog_no\":\"" + dog_no + "\",";
-            query += "\"version_t\":\"" + version_t + "\",\"s_product\":\"" + s_product + "\",\"d_product\":\"" + d_product + "\",\"sd_db\":\"" + sd_db + "\",";
-            query += "\"truns_no\":\"" + truns_no + "\",\"memo\":\"" + memo + "\"}}";
+            query += "\"dat\":{\"dog_no\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(dog_no) + "\",";
+            query += "\"version_t\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(version_t) + "\",\"s_product\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(s_product) + "\",\"d_product\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(d_product) + "\",\"sd_db\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(sd_db) + "\",";
+            query += "\"truns_no\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(truns_no) + "\",\"memo\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(memo) + "\"}}";
             string url = "http://monitor.example/traceplatform/api/app/reportc";
             try
             {
@@ -154,8 +154,8 @@ namespace DataConverter.Core.Common
                 requestStream.Write(buffer, 0, buffer.Length);
                 requestStream.Close();
 
-                var webResponse = (HttpWebResponse)webRequest.GetResponse();
-                var responseStream = webResponse.GetResponseStream();
+                using (var webResponse = (HttpWebResponse)webRequest.GetResponse())
+                using (var responseStream = webResponse.GetResponseStream())
                 using (var ms = new MemoryStream())
                 {
                     var data = new byte[512];

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Net;
+using System.Web;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.UserModel;
@@ -691,9 +692,9 @@ namespace DataConverter.Core.Common
 
 
             string par = "{\"c\":\"trunstool\",";
-            par += "\"dat\":{\"dog_no\":\"" + dog_no + "\",";
-            par += "\"version_t\":\"" + version_t + "\",\"s_product\":\"" + s_product + "\",\"d_product\":\"" + d_product + "\",\"sd_db\":\"" + sd_db + "\",";
-            par += "\"truns_no\":\"" + truns_no + "\",\"memo\":\"" + memo + "\"}}";
+            par += "\"dat\":{\"dog_no\":\"" + HttpUtility.JavaScriptStringEncode(dog_no) + "\",";
+            par += "\"version_t\":\"" + HttpUtility.JavaScriptStringEncode(version_t) + "\",\"s_product\":\"" + HttpUtility.JavaScriptStringEncode(s_product) + "\",\"d_product\":\"" + HttpUtility.JavaScriptStringEncode(d_product) + "\",\"sd_db\":\"" + HttpUtility.JavaScriptStringEncode(sd_db) + "\",";
+            par += "\"truns_no\":\"" + HttpUtility.JavaScriptStringEncode(truns_no) + "\",\"memo\":\"" + HttpUtility.JavaScriptStringEncode(memo) + "\"}}";
             string url = "http://monitor.example/traceplatform/api/app/reportc";
             string strPost = "";
             try
@@ -708,8 +709,8 @@ namespace DataConverter.Core.Common
                 requestStream.Write(postBytes, 0, postBytes.Length);
                 requestStream.Close();
 
-                HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse();
-                Stream myResponseStream = response.GetResponseStream();
+                using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (Stream myResponseStream = response.GetResponseStream())
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
                     byte[] buffer = new byte[512];

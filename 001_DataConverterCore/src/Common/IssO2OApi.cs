@@ -490,7 +490,7 @@ namespace DataConverter.Core.Common
                 WriteLog(string.Format("金额加密前字符串.{0},#2", str));
                 return "";
             }
-            string md5Str = of_2021encrypt(m_server, m_dbName, amt.ToString());
+            string md5Str = of_2021encrypt(server, dbName, amt.ToString());
 
             if (writeLog)
             {
@@ -522,7 +522,7 @@ namespace DataConverter.Core.Common
                 return "";
             }
 
-            string md5Str = of_2021decrypt(m_server, m_dbName, str);
+            string md5Str = of_2021decrypt(server, dbName, str);
             if (writeLog)
             {
                 WriteLog(string.Format("金额解密前.{0},解密后：{1}", str, md5Str));
@@ -558,7 +558,7 @@ namespace DataConverter.Core.Common
             {
                 return "";
             }
-            string md5Str = of_decryptphoneno(m_server, m_dbName, str);
+            string md5Str = of_decryptphoneno(server, dbName, str);
             if (writeLog)
             {
                 WriteLog(string.Format("手机号解密前.{0}解密后：{1}", str, md5Str));

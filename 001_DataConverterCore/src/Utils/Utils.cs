@@ -285,8 +285,8 @@ namespace DataConverter.Core.Utils
 
         /// <summary>
         /// Returns defInt for null, DBNull and the empty string. Currency signs are stripped first.
-        /// A value with a dot goes through float and back to text, so "￥12.0" becomes 12f, then
-        /// "12", then 12. "3.7" stays "3.7", fails int parsing and returns defInt. float.Parse uses
+        /// A value with a dot goes through double and back to text, so "￥12.0" becomes 12d, then
+        /// "12", then 12. "3.7" stays "3.7", fails int parsing and returns defInt. double.Parse uses
         /// the current culture and throws on text it cannot read.
         /// </summary>
         public static int TryInt(object obj, int defInt)
@@ -300,7 +300,7 @@ namespace DataConverter.Core.Utils
             obj = obj.ToString().Replace("￥", "").Replace("$", "");
             if (obj.ToString().Contains("."))
             {
-                obj = float.Parse(obj.ToString());
+                obj = double.Parse(obj.ToString());
             }
 
             if (int.TryParse(obj.ToString(), out val))
