@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using DataConverter.Core.Common;
+using DataConverter.Core.Common.CustomFilter;
+using DataConverter.Core.DBHelper;
 using DataConverter.Core.Model;
 using JalviNo.eShop.CloudVIpService.models;
 using NPOI.XSSF.UserModel;
@@ -104,6 +106,35 @@ namespace DataConverter.Tests
             var other = new System.Text.StringBuilder();
             DataSourceFilter.AppendWhereClause(table, new Helper { UserSettingInfo = Setting("服装9", "考拉母婴6") }, other);
             Assert.DoesNotContain("NOT IN", other.ToString());
+
+            // a clause that has no WHERE yet gets one that the filter's AND can follow
+            foreach (var filter in new ICustomSqlFilter[] { new eShop_FS4_FS5_Filter(), new hb_FS8_FS5_Filter(), new hb_FS9_FS5_Filter() })
+            {
+                var empty = new System.Text.StringBuilder();
+                filter.AppendCustomSqlWhere(table, empty);
+                Assert.Contains("AND type_no NOT IN('CO','CZ','ME','SE','SI')", empty.ToString());
+                Assert.DoesNotMatch(@"WHERE\s+AND", empty.ToString());
+            }
+        }
+
+        [Fact]
+        public void SharedHelperForAnotherConnectionLeavesTheFirstCallersHelperAlone()
+        {
+            const string first = "Data Source=127.0.0.1,1;Initial Catalog=src;Connect Timeout=1";
+            const string second = "Data Source=127.0.0.1,1;Initial Catalog=dst;Connect Timeout=1";
+            IHelper source = DBFactory.GetDataBaseHelper(first);
+            IHelper target = DBFactory.GetDataBaseHelper(second);
+            Assert.Equal(first, source.ConnectionString);
+            Assert.Equal(second, target.ConnectionString);
+            Assert.Same(target, DBFactory.GetDataBaseHelper(second));
+        }
+
+        [Fact]
+        public void ParameterWithoutValueIsSentAsDbNull()
+        {
+            var helper = DBFactory.GetNewDataBaseHelper("Data Source=127.0.0.1,1;Connect Timeout=1");
+            Assert.Equal(DBNull.Value, helper.CreateParameter("@valid_date", null).Value);
+            Assert.Equal("0001", helper.CreateParameter("@branch_no", "0001").Value);
         }
 
         [Fact]

@@ -166,6 +166,9 @@ namespace DataConverter.Tests
             Assert.True(tables["t_rm_vip_plusinfo"].IsTrans);
             Assert.Equal("t_rm_vip_stored_flow", tables["t_rm_vip_storedinfo"].SourceName);
             Assert.False(tables["t_pc_branch_price"].IsTrans);
+
+            // a setting without a source database still gets the kinds that need no version
+            Assert.Contains(DataType.BRANCH_NAME, DataType.GetTrasList(new UserSetting()).Keys);
         }
 
         [Fact]

@@ -10,11 +10,10 @@ namespace DataConverter.Core.DBHelper
         /// <returns></returns>
         public static IHelper GetDataBaseHelper(string connectionString)
         {
-            if (_DBHelper == null)
+            if (_DBHelper == null || _DBHelper.ConnectionString != connectionString)
             {
                 _DBHelper = new MsSqlHelper(connectionString);
             }
-            _DBHelper.ConnectionString = connectionString;
             return _DBHelper;
         }
 

@@ -76,7 +76,7 @@ namespace DataConverter.Core.DBHelper
         {
             if (paraValue == null)
             {
-                paraValue = string.Empty;
+                paraValue = DBNull.Value;
             }
             return new SqlParameter(paraName, paraValue)
             {
@@ -586,10 +586,10 @@ namespace DataConverter.Core.DBHelper
                     conn.Open();
                     trans = conn.BeginTransaction();
 
-                    SqlBulkCopy bulkCopy = new SqlBulkCopy(conn, SqlBulkCopyOptions.FireTriggers, trans);
+                    SqlBulkCopy bulkCopy = new SqlBulkCopy(conn, options | SqlBulkCopyOptions.FireTriggers, trans);
                     if (dt.TableName.ToLower() == "t_rm_vip_acclist" || dt.TableName.ToLower() == "t_rm_vip_savelist")
                     {
-                        bulkCopy = new SqlBulkCopy(conn, SqlBulkCopyOptions.KeepIdentity, trans);
+                        bulkCopy = new SqlBulkCopy(conn, options | SqlBulkCopyOptions.KeepIdentity, trans);
                     }
                     bulkCopy.BatchSize = batchSize;
                     bulkCopy.BulkCopyTimeout = timeout;
@@ -645,6 +645,33 @@ namespace DataConverter.Core.DBHelper
                     throw ex;
                 }
             }
+        }
+
+        /// <summary>
+        /// 在调用方的连接和事务中大批量写入数据，由调用方提交或回滚
+        /// </summary>
+        /// <param name="conn">已打开的数据库连接</param>
+        /// <param name="trans">连接上的事务</param>
+        /// <param name="dt">数据列表</param>
+        /// <param name="batchSize">这次操作写入的行数</param>
+        /// <param name="timeout">超时时间</param>
+        /// <param name="options">批量插入选项参数</param>
+        /// <returns>写入成功返回true</returns>
+        public Boolean BulkWriteData(DbConnection conn, DbTransaction trans, DataTable dt, Int32 batchSize, Int32 timeout,
+            SqlBulkCopyOptions options = SqlBulkCopyOptions.Default)
+        {
+            using (SqlBulkCopy bulkCopy = new SqlBulkCopy((SqlConnection)conn, options | SqlBulkCopyOptions.FireTriggers, (SqlTransaction)trans))
+            {
+                bulkCopy.BatchSize = batchSize;
+                bulkCopy.BulkCopyTimeout = timeout;
+                bulkCopy.DestinationTableName = dt.TableName;
+                foreach (DataColumn column in dt.Columns)
+                {
+                    bulkCopy.ColumnMappings.Add(column.ColumnName, column.ColumnName);
+                }
+                bulkCopy.WriteToServer(dt);
+            }
+            return true;
         }
 
         #region 拷贝事件触发

@@ -209,7 +209,7 @@ namespace DataConverter.Core.Model
                 list.Add(BRANCH_NAME, new DataType() { Name = BRANCH_NAME });
             }
 
-            if (setting != null)
+            if (setting != null && setting.SourceDB != null)
             {
                 // String.Contains compares ordinally and is case-sensitive, so each fragment must
                 // match the exact casing of the stored version name. Matching sources get
@@ -230,7 +230,7 @@ namespace DataConverter.Core.Model
 
             // Adds SALEFLOW_JC for this source and target pair. A name that also matched the block
             // above would throw on the repeated key.
-            if (setting != null && setting.SourceDB.VersionName.Contains("eshop5") && setting.TargetDB.VersionName.Contains("考拉"))
+            if (setting != null && setting.SourceDB != null && setting.SourceDB.VersionName.Contains("eshop5") && setting.TargetDB.VersionName.Contains("考拉"))
             {
                 list.Add(SALEFLOW_JC, new DataType() { Name = SALEFLOW_JC });
             }

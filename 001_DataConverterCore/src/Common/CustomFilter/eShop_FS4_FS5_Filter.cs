@@ -27,10 +27,10 @@ namespace DataConverter.Core.Common.CustomFilter
             }
 
             // Adds WHERE only when the clause does not already start with one. Every filter begins
-            // with " AND ", so when WHERE is added it is immediately followed by AND.
+            // with " AND ", so an added WHERE carries "1=1" for that AND to follow.
             if (!whereClause.ToString().TrimStart().StartsWith("where", StringComparison.CurrentCultureIgnoreCase))
             {
-                whereClause.Append(" WHERE ");
+                whereClause.Append(" WHERE 1=1 ");
             }
 
             Action<StringBuilder> action = _customFilters[tableName];

@@ -19,11 +19,11 @@ namespace DataConverter.Core.Common.CustomFilter
                 return;
             }
 
-            // Filters start with " AND ", so a clause that gains WHERE here reads "WHERE AND"
-            // next.
+            // Filters start with " AND ", so a clause that gains WHERE here gets "1=1" for that
+            // AND to follow.
             if (!whereClause.ToString().TrimStart().StartsWith("where", StringComparison.CurrentCultureIgnoreCase))
             {
-                whereClause.Append(" WHERE ");
+                whereClause.Append(" WHERE 1=1 ");
             }
 
             Action<StringBuilder> action = _customFilters[tableName];
