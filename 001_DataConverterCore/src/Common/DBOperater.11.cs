@@ -175,8 +175,11 @@ namespace DataConverter.Core.Common
                 sql = string.Format(sql, config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0");
             }
 
-            DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
-            data.Merge(tempData2);
+            if (sql.Length > 0)
+            {
+                DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+                data.Merge(tempData2);
+            }
             data.TableName = "t_rm_vip_acclist_his";
             FillMissingColumns(data);
             TargetDBHelper.BulkWriteData(data, data.Rows.Count, 600, SqlBulkCopyOptions.TableLock | SqlBulkCopyOptions.KeepIdentity | SqlBulkCopyOptions.KeepNulls);
@@ -215,8 +218,11 @@ namespace DataConverter.Core.Common
                 }
             }
 
-            DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
-            data.Merge(tempData2);
+            if (sql.Length > 0)
+            {
+                DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+                data.Merge(tempData2);
+            }
             data.TableName = "t_rm_vip_acclist_his";
             FillMissingColumns(data);
             TargetDBHelper.BulkWriteData(data, data.Rows.Count, 600, SqlBulkCopyOptions.TableLock | SqlBulkCopyOptions.KeepIdentity | SqlBulkCopyOptions.KeepNulls);

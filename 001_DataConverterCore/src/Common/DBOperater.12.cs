@@ -41,7 +41,7 @@ namespace DataConverter.Core.Common
                 "select  card_id,card_no, card_type,oper_id, new_cardno, CONVERT(VARCHAR(8),branch_no) AS branch_no,flow_no,consum_amt,real_amt,(case when oper_type='5' and oper_des='充值卡退款' then '4' when oper_type='5' then '5' when oper_type='2' then '2' when oper_type='4' and (oper_des='充值卡退卡' or oper_des='会员换卡退原卡余额') then '7' else oper_type end)oper_type,  ope_date,   (case when oper_type = '4' and oper_des='充值卡充值(批量)' then '批量制卡(预存金额)' when oper_type = '4' and oper_des='会员换卡新卡充值' then '换卡转入余额' when oper_type = '4' and oper_des='会员换卡退原卡余额' then '换卡余额清零' when oper_type = '4' and oper_des='充值卡退卡' then '充值卡退卡' when oper_type = '4' then '储值卡充值' when oper_type = '5' and oper_des='充值卡退款' then '储值卡金额返还' when oper_type = '5' then '储值卡消费' when oper_type = '6' then '积分转储值' else oper_des end) AS oper_des, CONVERT( VARCHAR(40),(case when len(isnull(memo,''))=0 then oper_des else memo end)) as memo, (case when oper_type = '4' and (oper_des='充值卡充值(批量)' or oper_des='会员换卡新卡充值') then 1 when oper_type = '4' and oper_des='会员换卡退原卡余额' then -1 when oper_type = '4' and oper_des='充值卡退卡' then -1 when oper_type = '4' then 1 when oper_type = '5' and oper_des='充值卡退款' then -1 when oper_type = '5' then 1 when oper_type = '6' then 1 else 1 end ) as db_flag from t_rm_vip_savelist  WHERE ope_date>= @oper_date",
                 CommandType.Text, new List<DbParameter>()
                 {
-                    new SqlParameter("@oper_date", (DateTime) oper_date){SqlDbType = SqlDbType.VarChar},
+                    new SqlParameter("@oper_date", (DateTime) oper_date){SqlDbType = SqlDbType.DateTime},
                 });
 
             sourceDt.TableName = "t_rm_vip_savelist_his";
@@ -97,7 +97,7 @@ namespace DataConverter.Core.Common
             stepInfo = "导入云会员门店完成";
             if (!string.IsNullOrEmpty(errmsg))
             {
-                transHelper.ReportMessage(string.Format(errmsg));
+                transHelper.ReportMessage(errmsg);
             }
             else
             {
@@ -157,7 +157,7 @@ namespace DataConverter.Core.Common
             stepInfo = "导入云会员类别完成";
             if (!string.IsNullOrEmpty(errmsg))
             {
-                transHelper.ReportMessage(string.Format(errmsg));
+                transHelper.ReportMessage(errmsg);
             }
             else
             {

@@ -106,6 +106,7 @@ namespace DataConverter.Core.Common
             using (DbConnection conn = TargetDBHelper.CreateConnection())
             {
                 DbTransaction trans = null;
+                bool triggersOff = false;
                 try
                 {
                     decimal goint = 0;
@@ -229,6 +230,7 @@ namespace DataConverter.Core.Common
                         conn.Open();
                     }
                     TargetDBHelper.ExecuteNonQuery(conn, "alter table t_rm_vip_info disable trigger all", CommandType.Text, null, trans);
+                    triggersOff = true;
                     trans = conn.BeginTransaction();
 
                     transHelper.ReportMessage($"处理会员表积分.....");
@@ -240,8 +242,7 @@ namespace DataConverter.Core.Common
                         + " t_rm_vip_acclist with(nolock) GROUP BY card_id) ACC WHERE VIP.card_id = ACC.card_id",
                         CommandType.Text, null, trans);
                     trans.Commit();
-                    TargetDBHelper.ExecuteNonQuery(conn, "alter table t_rm_vip_info enable trigger all",
-                        CommandType.Text, null, trans);
+                    trans = null;
                     transHelper.ReportMessage($"处理会员表积分完成。");
                 }
                 catch (Exception ex)
@@ -249,6 +250,12 @@ namespace DataConverter.Core.Common
                     if (trans != null)
                         trans.Rollback();
                     transHelper.ReportMessage($"转换会员余额与积分失败。原因：生成会员余额与积分流水失败，详细：{ex.Message}");
+                }
+                finally
+                {
+                    if (triggersOff)
+                        TargetDBHelper.ExecuteNonQuery(conn, "alter table t_rm_vip_info enable trigger all",
+                            CommandType.Text, null);
                 }
             }
 

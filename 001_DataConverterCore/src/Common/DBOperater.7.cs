@@ -147,7 +147,7 @@ namespace DataConverter.Core.Common
 
             int branchnoLenth = 4;
             object objbranchnoLenth = SourceDBHelper.ExecuteQueryAsSingle("SELECT min(LEN(branch_no)) from t_bd_branch_info where LEN(branch_no)>=2", CommandType.Text, null);
-            if (objbranchnoLenth != null)
+            if (objbranchnoLenth != null && objbranchnoLenth != DBNull.Value)
             {
                 branchnoLenth = (int)objbranchnoLenth;
             }
@@ -207,7 +207,7 @@ namespace DataConverter.Core.Common
                     if (source_branchno == null)
                     {
                         source_branchno = TargetDBHelper.ExecuteQueryAsSingle("select Now_branchno from  t_sys_branchconversion_record where Source_branchno = @source_branchno and len(rtrim(Now_branchno))=4"
-                        , CommandType.Text, new List<DbParameter>() { TargetDBHelper.CreateParameter("@source_branchno", branchno_source_bak.Substring(0, branchnoLenth), ParameterDirection.Input) });
+                        , CommandType.Text, new List<DbParameter>() { TargetDBHelper.CreateParameter("@source_branchno", branchno_source_bak.Substring(0, Math.Min(branchnoLenth, branchno_source_bak.Length)), ParameterDirection.Input) });
                         if (source_branchno == null)
                         {
                             transHelper.ReportMessage(string.Format("成本调价单--机构对照表中不存在源机构{0}工具将忽略!", branchno_source_bak));

@@ -385,7 +385,7 @@ namespace DataConverter.Core.Common
                     {
                         tradetype = "1";
                     }
-                    else if (!"0,1,2,3,8".Contains(((DataRow)row)["trade_type"].ToString().Trim()))
+                    else if (Array.IndexOf("0,1,2,3,8".Split(','), ((DataRow)row)["trade_type"].ToString().Trim()) < 0)
                     {
                         tradetype = "3";
                     }
@@ -502,7 +502,7 @@ namespace DataConverter.Core.Common
                     {
                         tradetype = "0";
                     }
-                    else if (!"1,4,5,6,7".Contains(((DataRow)row)["trade_type"].ToString().Trim()))
+                    else if (Array.IndexOf("1,4,5,6,7".Split(','), ((DataRow)row)["trade_type"].ToString().Trim()) < 0)
                     {
                         tradetype = "3";
                     }
