@@ -169,6 +169,10 @@ namespace EVMETOR.DataImportTool.Utils
                         else { strStockType = "B"; }
 
                     }
+                    if (!data.Columns.Contains("vip_acc_num"))
+                    {
+                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0m });
+                    }
                     if (data.Rows.Count > 0)
                     {
                         for (int i = 0; i < data.Rows.Count; i++)
@@ -325,10 +329,6 @@ namespace EVMETOR.DataImportTool.Utils
                             dr["package_ratio"] = package_ratio;
                         }
                     }
-                    if (!data.Columns.Contains("vip_acc_num"))
-                    {
-                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0m });
-                    }
                     break;
                 case "新品商品数据"://商品数据（新品）
 
@@ -363,6 +363,10 @@ namespace EVMETOR.DataImportTool.Utils
                         {
                             decSaleTaxa = Convert.ToDecimal(dtUpSet.Rows[0]["sale_tax"].ToString());
                         }
+                    }
+                    if (!data.Columns.Contains("vip_acc_num"))
+                    {
+                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0m });
                     }
                     if (data.Rows.Count > 0)
                     {
@@ -490,10 +494,6 @@ namespace EVMETOR.DataImportTool.Utils
                             }
                             dr["measure_flag"] = measure_flag;
                         }
-                    }
-                    if (!data.Columns.Contains("vip_acc_num"))
-                    {
-                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0m });
                     }
                     break;
 

@@ -56,7 +56,7 @@ namespace EVMETOR.DataImportTool.Utils
                                 string brandNo = item["item_brand"].ToString().Trim();
                                 if (brandNo.Length == 4 || brandNo.Length == 6)
                                 {
-                                    string parentNo = item["item_brand"].ToString().Substring(0, item["item_brand"].ToString().Length - 2);
+                                    string parentNo = brandNo.Substring(0, brandNo.Length - 2);
                                     if (data.Rows.OfType<DataRow>().Any((DataRow r) => r["item_brand"].ToString().Equals(parentNo)))
                                     {
                                         item["brand_parent"] = parentNo;

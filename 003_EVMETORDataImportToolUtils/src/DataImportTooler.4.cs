@@ -307,7 +307,7 @@ end", i.ToString()),
             }
             string item_no = row["item_no"].ToString().Trim();
             string item_barcode = row["item_barcode"].ToString().Trim();
-            string[] barcodearr = item_barcode.Split('|');
+            string[] barcodearr = item_barcode.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string item in barcodearr)
             {

@@ -301,6 +301,7 @@ namespace EVMETOR.DataImportTool.Utils
 	            --6,导入数据到正式表
 	            SET @Insert = 'INSERT INTO ' + @destTable + ' ( ' + @Fields +' ) SELECT ' + @Insert + ' FROM ' + @srcTable + ' WHERE ISNULL(ErrorMsg, '''') = '''' AND REPLACE(CONVERT(VARCHAR(20), oper_date, 120), ''/'', ''-'') = REPLACE(@oper_date, ''/'', ''-'')'	
 	            EXEC sys.sp_executesql @Insert, N'@oper_date varchar(20)', @oper_date
+	            SET @RowCount = @@ROWCOUNT
 
                 ---220619-1261395 联营不管理库存
 				IF LOWER(@destTable) = 't_bd_item_info'
@@ -315,7 +316,7 @@ namespace EVMETOR.DataImportTool.Utils
 				end
 
 
-	            SELECT @@ROWCOUNT
+	            SELECT @RowCount
             END";
             // Each destination column that also exists in the source is checked next. Non-nullable
             // date columns that fail ISDATE and numeric columns that fail ISNUMERIC get ErrorMsg
@@ -325,7 +326,7 @@ namespace EVMETOR.DataImportTool.Utils
             // col, and decimal 18,2 gives CONVERT(decimal(18, 2), col). Only rows with an empty
             // ErrorMsg are inserted. For t_bd_item_info, item_stock is then set to '0' for the
             // rows in temp_t_bd_item_info whose main supplier has supcust_flag 'S' and sale_way
-            // 'C'.
+            // 'C'. The procedure returns the number of rows inserted.
             Sqltxts.Add(Sqltxt, null);
 
 

@@ -50,7 +50,7 @@ namespace EVMETOR.DataImportTool.Utils
                     //供应商数据的详细验证
                     if (typeName.Contains("供应商数据") && dc.ColumnName == "sale_way")
                     {
-                        var validate = "A,B,C,F";
+                        var validate = "A,B,C,F,";
                         if (!validate.Split(',').Contains(row["sale_way"].ToString()))
                         {
                             row["ErrorMsg"] = string.Format("{0} 错误数据：列：[{1}]为必须是A（购销）  B（代销)  C(联营) F(扣率代销)或空。", row["ErrorMsg"].ToString(), dc.ColumnName);
@@ -232,7 +232,7 @@ namespace EVMETOR.DataImportTool.Utils
                     #region 填充数据
                     string telephone = SIString.TryStr(row["mobile"]);
                     vipinfo.accountScore = SIString.TryDec(row["now_acc_num"]);
-                    vipinfo.accountBalance = SIString.TryLong(row["residual_amt"]) * 100;
+                    vipinfo.accountBalance = (long)(SIString.TryDec(row["residual_amt"]) * 100);
                     vipinfo.realAmount = vipinfo.accountBalance;
                     vipinfo.bindRealCard = 0;
                     vipinfo.birthFlag = 1;
@@ -343,13 +343,13 @@ namespace EVMETOR.DataImportTool.Utils
                             int year = cal.GetYear(updateDt);
                             int leapMonth = cal.GetLeapMonth(year);
                             int month;
-                            if (leapMonth > 0)
+                            if (leapMonth > 0 && cal.GetMonth(updateDt) >= leapMonth)
                                 month = cal.GetMonth(updateDt) - 1;
                             else
                                 month = cal.GetMonth(updateDt);
                             if (month == 0)
                                 month = 1;
-                            int day = cal.GetDayOfMonth(updateDt);
+                            int day = Math.Min(cal.GetDayOfMonth(updateDt), DateTime.DaysInMonth(year, month));
                             row["baby_birthday_lunar"] = new DateTime(year, month, day);
                         }
                     }
@@ -371,11 +371,11 @@ namespace EVMETOR.DataImportTool.Utils
                     string itemNo = row["item_no"].ToString();
                     if (String.IsNullOrEmpty(combItemNo))
                     {
-                        row["ErrorMsg"] = row["ErrorMsg"] ?? ($"异常数据：主商品货号不能为空");
+                        row["ErrorMsg"] = string.IsNullOrEmpty(row["ErrorMsg"].ToString()) ? ($"异常数据：主商品货号不能为空") : row["ErrorMsg"];
                     }
                     else if (String.IsNullOrEmpty(itemNo))
                     {
-                        row["ErrorMsg"] = row["ErrorMsg"] ?? ($"异常数据：成份商品货号不能为空");
+                        row["ErrorMsg"] = string.IsNullOrEmpty(row["ErrorMsg"].ToString()) ? ($"异常数据：成份商品货号不能为空") : row["ErrorMsg"];
                     }
                     else if (!Decimal.TryParse(row["item_qty"].ToString(), out decimal itemQty))
                     {

@@ -28,7 +28,7 @@ namespace EVMETOR.DataImportTool.Utils
                 }
 
                 var column = schema.Columns.Where(c => c.ColumnName.Equals(dc.ColumnName, StringComparison.CurrentCulture)).SingleOrDefault();
-                if (column != null && column.Precision < row[dc].ToString().Trim().Length)
+                if (column != null && Math.Truncate(Math.Abs(row[dc].TryDecimal(0))).ToString().TrimStart('0').Length > column.Precision - column.Scale)
                 {
                     row["ErrorMsg"] = string.Format("{0} 列：[{1}]不能超过最大值：{2}", row["ErrorMsg"].ToString(), dc.ColumnName, string.Format("{0}.{1}", "9".PadLeft(column.Precision - column.Scale, '9'), "9".PadLeft(column.Scale, '9')));
                 }
@@ -172,12 +172,12 @@ namespace EVMETOR.DataImportTool.Utils
                 row[dc] = "0";
             }
 
-            if (dc.ColumnName.EndsWith("measure_flag", StringComparison.CurrentCultureIgnoreCase) && "0,1,2".IndexOf(row[dc].ToString()) < 0)
+            if (dc.ColumnName.EndsWith("measure_flag", StringComparison.CurrentCultureIgnoreCase) && !"0,1,2".Split(',').Contains(row[dc].ToString()))
             {
                 row[dc] = "0";
             }
 
-            if (dc.ColumnName.EndsWith("item_stock", StringComparison.CurrentCultureIgnoreCase) && "0,1".IndexOf(row[dc].ToString()) < 0)
+            if (dc.ColumnName.EndsWith("item_stock", StringComparison.CurrentCultureIgnoreCase) && !"0,1".Split(',').Contains(row[dc].ToString()))
             {
                 row[dc] = "1";
             }
