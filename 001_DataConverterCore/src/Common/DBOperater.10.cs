@@ -206,7 +206,8 @@ namespace DataConverter.Core.Common
             Dictionary<string, DbParameter[]> sqlDictionary = new Dictionary<string, DbParameter[]>();
             DateTime? beginSetDate = null;
             DateTime? endSetDate = null;
-            var existsPlusCard = false;
+            var existsPlusCards = new HashSet<string>();             //目标库已有未到期PLUS的卡
+            var batchEndDates = new Dictionary<string, object>();     //本批已组合语句的卡及其到期日
             DataTable fullPlusInfoData = null;
             DateTime now = DateTime.Now;
             if (sourceData.Rows.Count > 0)
@@ -231,7 +232,10 @@ namespace DataConverter.Core.Common
 
                             endSetDate = Convert.ToDateTime(endDate.ToString("yyyy-MM-dd") + " 23:59:59.997");
                             sql = "SELECT end_date FROM t_rm_vip_plusinfo WITH(NOLOCK) WHERE card_id = '" + EscapeSql(dr["card_id"].ToString()) + "'";
-                            object strEndDate = TargetDBHelper.ExecuteQueryAsSingle(sql, CommandType.Text, null);
+                            string cardId = SIString.TryStr(dr["card_id"]);
+                            object strEndDate;
+                            if (!batchEndDates.TryGetValue(cardId, out strEndDate))
+                                strEndDate = TargetDBHelper.ExecuteQueryAsSingle(sql, CommandType.Text, null);
                             if (strEndDate == null)
                             {
                                 sql = string.Format(@"INSERT INTO t_rm_vip_plusinfo (plus_no, card_id, [start_date], end_date, tip_flag, limit_consume) 
@@ -244,24 +248,22 @@ namespace DataConverter.Core.Common
                             else
                             {
                                 DateTime? eDate = SIString.TryDateTime(strEndDate);
-                                if (eDate.HasValue)
+                                if (!eDate.HasValue || eDate.Value < beginSetDate) //到期日不是日期的按已到期处理
                                 {
-                                    if (eDate.Value < beginSetDate)
-                                    {
-                                        sql = string.Format(@"UPDATE t_rm_vip_plusinfo SET plus_no = '{0}', limit_consume={1}, end_date = '{2}', stop_flag='0' WHERE card_id = '{3}'",
-                                           EscapeSql(SIString.TryStr(dr["plus_no"])), 0, endSetDate, EscapeSql(SIString.TryStr(dr["card_id"])));
-                                    }
-                                    else
-                                    {
-                                        existsPlusCard = true;
-                                        beginSetDate = eDate;
-                                        endSetDate = eDate.Value.AddDays(iValidDays);
-                                        sql = string.Format(@"UPDATE t_rm_vip_plusinfo SET end_date = '{0}', stop_flag='0' WHERE card_id = '{1}'",
-                                            endSetDate, EscapeSql(SIString.TryStr(dr["card_id"])));
-                                    }
+                                    sql = string.Format(@"UPDATE t_rm_vip_plusinfo SET plus_no = '{0}', limit_consume={1}, end_date = '{2}', stop_flag='0' WHERE card_id = '{3}'",
+                                       EscapeSql(SIString.TryStr(dr["plus_no"])), 0, endSetDate, EscapeSql(SIString.TryStr(dr["card_id"])));
+                                }
+                                else
+                                {
+                                    if (!batchEndDates.ContainsKey(cardId)) existsPlusCards.Add(cardId);
+                                    beginSetDate = eDate;
+                                    endSetDate = eDate.Value.AddDays(iValidDays);
+                                    sql = string.Format(@"UPDATE t_rm_vip_plusinfo SET end_date = '{0}', stop_flag='0' WHERE card_id = '{1}'",
+                                        endSetDate, EscapeSql(SIString.TryStr(dr["card_id"])));
                                 }
                             }
-                            sqlDictionary.Add(sql, null);
+                            batchEndDates[cardId] = endSetDate;
+                            sqlDictionary[sql] = null;
 
                             //生成PLUS会员付款流水
                             transHelper.ReportMessage(string.Format("开始PLUS付款流水。"));
@@ -293,11 +295,11 @@ namespace DataConverter.Core.Common
                     foreach (DataRow dr in sourceData.Rows)
                     {
                         sql = string.Format("EXEC pr_vip_plus_run '{0}', '{1}','{2}'", EscapeSql(SIString.TryStr(dr["plus_no"])), EscapeSql(SIString.TryStr(dr["card_id"])), "1001");
-                        sqlDictionary.Add(sql, null);
-                        if (!existsPlusCard) //历史有，没必要做升级
+                        sqlDictionary[sql] = null; //同卡同PLUS的续费行只执行一次
+                        if (!existsPlusCards.Contains(SIString.TryStr(dr["card_id"]))) //历史有，没必要做升级
                         {
                             sql = string.Format("EXEC pr_plus_upgrade_run '{0}', '{1}'", EscapeSql(SIString.TryStr(dr["card_id"])), EscapeSql(SIString.TryStr(dr["plus_no"])));
-                            sqlDictionary.Add(sql, null);
+                            sqlDictionary[sql] = null;
                         }
                     }
                     transHelper.ReportMessage(string.Format("结束 组合PLUS会员 送券和自动升级会员等级语句。"));

@@ -497,7 +497,7 @@ namespace DataConverter.Core.Common
                 List<string> targetbrand = targettable.Rows.Cast<DataRow>().Select(row => row.Field<string>("item_brand")).ToList();
                 List<DataRow> removerow = new List<DataRow>();
 
-                Dictionary<string, string> ReplceOldNewList = new Dictionary<string, string>();
+                Dictionary<string, string> ReplceOldNewList = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
                 #region 如果品牌代码长度不是2，替换成自动生成的2位品牌代码
                 if (paratable.Rows.OfType<DataRow>().Any(p => p["item_brand"].ToString().Trim().Length != 2))
@@ -506,6 +506,7 @@ namespace DataConverter.Core.Common
                     //首先获取商品资料所有的品牌代码
                     paratable.Rows.OfType<DataRow>().ToList().ForEach(row =>
                     {
+                        if (row["item_brand"].ToString().Trim().Length == 2) return; //两位的品牌代码不替换
                         while (true)
                         {
                             //生成两位序号当品牌代码
@@ -517,10 +518,12 @@ namespace DataConverter.Core.Common
                             }
                             else
                             {
-                                if (paratable.Rows.OfType<DataRow>().Any(p => p["item_brand"].ToString().Equals(newitembrand, StringComparison.OrdinalIgnoreCase)))
+                                if (paratable.Rows.OfType<DataRow>().Any(p => p["item_brand"].ToString().Equals(newitembrand, StringComparison.OrdinalIgnoreCase)))//源库品牌已使用，跳过
                                 {
-                                    ReplceOldNewList.Add(row["item_brand"].ToString().Trim(), newitembrand);
+                                    continue;
                                 }
+                                ReplceOldNewList.Add(row["item_brand"].ToString().Trim(), newitembrand);
+                                row["item_brand"] = newitembrand; //品牌表也写新代码
                                 break;
                             }
                         }

@@ -440,7 +440,7 @@ namespace DataConverter.Core.Common
 
                                     foreach (var stock in adjustitem.rows)
                                     {
-                                        if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("孕婴童") || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("爱贝"))
+                                        if (dt.Columns.Contains("item_barcode")) //库存查询带条码、效期列的版本
                                         {
                                             TargetDBHelper.ExecuteNonQuery(connection, SqlCreateAdjustDetialNegative, CommandType.Text, new List<DbParameter>()
                                             {
@@ -496,7 +496,7 @@ namespace DataConverter.Core.Common
                                         for (int j = i * config.TransferSheetMaxCount; j < Math.Min(adjustitem.rows.Count(), (i + 1) * config.TransferSheetMaxCount); j++)
                                         {
                                             var stock = adjustitem.rows.ElementAt(j);
-                                            if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("孕婴童") || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("爱贝"))
+                                            if (dt.Columns.Contains("item_barcode")) //库存查询带条码、效期列的版本
                                             {
                                                 TargetDBHelper.ExecuteNonQuery(connection, SqlCreateAdjustDetialNegative, CommandType.Text, new List<DbParameter>()
                                             {
@@ -596,7 +596,7 @@ namespace DataConverter.Core.Common
 
                                     foreach (var stock in adjustitem.rows)
                                     {
-                                        if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("孕婴童") || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("爱贝"))
+                                        if (dt.Columns.Contains("item_barcode")) //库存查询带条码、效期列的版本
                                         {
                                             TargetDBHelper.ExecuteNonQuery(connection, SqlCreateAdjustDetialNegative, CommandType.Text, new List<DbParameter>()
                                             {
@@ -652,7 +652,7 @@ namespace DataConverter.Core.Common
                                         for (int j = i * config.TransferSheetMaxCount; j < Math.Min(adjustitem.rows.Count(), (i + 1) * config.TransferSheetMaxCount); j++)
                                         {
                                             var stock = adjustitem.rows.ElementAt(j);
-                                            if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("孕婴童") || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("爱贝"))
+                                            if (dt.Columns.Contains("item_barcode")) //库存查询带条码、效期列的版本
                                             {
                                                 TargetDBHelper.ExecuteNonQuery(connection, SqlCreateAdjustDetialNegative, CommandType.Text, new List<DbParameter>()
                                             {

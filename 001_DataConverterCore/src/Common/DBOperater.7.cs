@@ -294,7 +294,7 @@ namespace DataConverter.Core.Common
                                     dt_sheetdetail.Rows.Add(row_detail);
                                 }
 
-                                TargetDBHelper.BulkWriteData(dt_sheetdetail, dt_sheetdetail.Rows.Count, Int32.MaxValue, SqlBulkCopyOptions.Default);
+                                ((MsSqlHelper)TargetDBHelper).BulkWriteData(conn, trans, dt_sheetdetail, dt_sheetdetail.Rows.Count, Int32.MaxValue, SqlBulkCopyOptions.Default);
                             }
                             else
                             {
@@ -334,7 +334,7 @@ namespace DataConverter.Core.Common
                                         dt_sheetdetail.Rows.Add(row_detail);
                                     }
 
-                                    TargetDBHelper.BulkWriteData(dt_sheetdetail, dt_sheetdetail.Rows.Count, Int32.MaxValue, SqlBulkCopyOptions.Default);
+                                    ((MsSqlHelper)TargetDBHelper).BulkWriteData(conn, trans, dt_sheetdetail, dt_sheetdetail.Rows.Count, Int32.MaxValue, SqlBulkCopyOptions.Default);
                                 }
                             }
                         }
@@ -374,7 +374,7 @@ namespace DataConverter.Core.Common
                                     dt_sheetdetail.Rows.Add(dr_detail);
                                 }
 
-                                TargetDBHelper.BulkWriteData(dt_sheetdetail, 1000, Int32.MaxValue, SqlBulkCopyOptions.Default);
+                                ((MsSqlHelper)TargetDBHelper).BulkWriteData(conn, trans, dt_sheetdetail, 1000, Int32.MaxValue, SqlBulkCopyOptions.Default);
                             }
                             else
                             {
@@ -415,7 +415,7 @@ namespace DataConverter.Core.Common
                                         dt_sheetdetail.Rows.Add(row_detail);
                                     }
 
-                                    TargetDBHelper.BulkWriteData(dt_sheetdetail, 1000, Int32.MaxValue, SqlBulkCopyOptions.Default);
+                                    ((MsSqlHelper)TargetDBHelper).BulkWriteData(conn, trans, dt_sheetdetail, 1000, Int32.MaxValue, SqlBulkCopyOptions.Default);
                                 }
                             }
                         }

@@ -118,7 +118,7 @@ namespace DataConverter.Core.Common
             string sql = string.Empty;
 
             if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("专卖10")
-                || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("孕婴童")
+                || (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("孕婴童") && !transHelper.UserSettingInfo.SourceDB.VersionName.Contains("孕婴童专业版")) //专业版由下方单独导入
                 || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("爱贝")
                 )
             {

@@ -267,7 +267,7 @@ namespace DataConverter.Core.Common
                     {
                         transHelper.ReportMessage(string.Format("开始初始化清空【{0}】。", "商品"));
 
-                        Sql = @"DELETE FROM t_bd_base_code where type_no='S5' OR type_no='S6' and  isnull(import_flag,'') = '工具导入'";
+                        Sql = @"DELETE FROM t_bd_base_code where (type_no='S5' OR type_no='S6') and  isnull(import_flag,'') = '工具导入'";
                         TargetDBHelper.ExecuteNonQuery(conn, Sql, CommandType.Text, null, null);
                     }
                     if (transHelper.TrasDataTypeList != null
@@ -407,7 +407,7 @@ namespace DataConverter.Core.Common
 
             if (IsShowErrorData)
             {
-                sqlWhere = sqlWhere + " and branch_no not in(select branch_no from t_bd_branch_info) or LEN(branch_no)!=4 ";
+                sqlWhere = sqlWhere + " and (branch_no not in(select branch_no from t_bd_branch_info) or LEN(branch_no)!=4) ";
             }
             if (!string.IsNullOrEmpty(SelectValue.Trim()))
             {
