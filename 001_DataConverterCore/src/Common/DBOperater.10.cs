@@ -466,7 +466,7 @@ namespace DataConverter.Core.Common
             DataTable dt = SourceDBHelper.ExecuteQueryAsDataTable(
                 string.Format("SELECT {0} FROM {1} WHERE [ope_date] >= @oper_date or {2}", columns, srcTableName, config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter>()
                 {
-                    new SqlParameter("@oper_date",limitDay){SqlDbType = SqlDbType.VarChar}
+                    new SqlParameter("@oper_date",limitDay){SqlDbType = SqlDbType.DateTime}
                 });
             dt.TableName = string.Format("{0}_his", srcTableName);
             FillMissingColumns(dt);
@@ -518,7 +518,7 @@ namespace DataConverter.Core.Common
             DataTable dt = SourceDBHelper.ExecuteQueryAsDataTable(
                 string.Format("SELECT {0} FROM {1} WHERE [ope_date] >= @oper_date", columns, srcTableName), CommandType.Text, new List<DbParameter>()
                 {
-                    new SqlParameter("@oper_date",limitDay){SqlDbType = SqlDbType.VarChar}
+                    new SqlParameter("@oper_date",limitDay){SqlDbType = SqlDbType.DateTime}
                 });
             dt.TableName = string.Format("{0}_his", srcTableName);
             FillMissingColumns(dt);
@@ -537,7 +537,7 @@ namespace DataConverter.Core.Common
             DataTable dt = SourceDBHelper.ExecuteQueryAsDataTable(
                 string.Format("SELECT {0} FROM {1} WHERE [oper_date] >= @oper_date", columns, srcTableName), CommandType.Text, new List<DbParameter>()
                 {
-                    new SqlParameter("@oper_date",limitDay){SqlDbType = SqlDbType.VarChar}
+                    new SqlParameter("@oper_date",limitDay){SqlDbType = SqlDbType.DateTime}
                 });
             dt.TableName = string.Format("{0}_his", srcTableName);
             FillMissingColumns(dt);

@@ -25,7 +25,7 @@ namespace DataConverter.Core.Common
             Table table = srcMsSqlHelper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             var strColumns = table.Columns.Select(c => c.CSharpType.Equals("string", StringComparison.CurrentCultureIgnoreCase) ? "RTRIM([" + c.ColumnName + "]) AS " + c.ColumnName.ToLower() : "[" + c.ColumnName.ToLower() + "]").Aggregate((s1, s2) => s1 + ", " + s2);
 
-            DataTable data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format("SELECT {0} FROM {1} WHERE [oper_date] >= @oper_date or ({2})", strColumns, srcTableName, config.IsTransferMemberHistoryFlowAll ? "isnull(card_id,'')<>''" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            DataTable data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format("SELECT {0} FROM {1} WHERE [oper_date] >= @oper_date or ({2})", strColumns, srcTableName, config.IsTransferMemberHistoryFlowAll ? "isnull(card_id,'')<>''" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
             data.TableName = string.Format("{0}_his", srcTableName);
             TargetDBHelper.ExecuteNonQuery(string.Format("ALTER TABLE {0} ALTER COLUMN {1} VARCHAR(150)", data.TableName, "memo"), CommandType.Text, null);
             FillMissingColumns(data);
@@ -42,7 +42,7 @@ namespace DataConverter.Core.Common
             EVMETOR.Core.Data.MsSqlHelper srcMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
             Table table = srcMsSqlHelper.Tables.Where(t => t.TableName.Equals(srcTableName, StringComparison.CurrentCultureIgnoreCase)).SingleOrDefault();
             var strColumns = table.Columns.Select(c => c.CSharpType.Equals("string", StringComparison.CurrentCultureIgnoreCase) ? "RTRIM([" + c.ColumnName + "]) AS " + c.ColumnName.ToLower() : "[" + c.ColumnName.ToLower() + "]").Aggregate((s1, s2) => s1 + ", " + s2);
-            DataTable data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format("SELECT {0} FROM {1} WHERE [oper_date] >= @oper_date or ({2})", strColumns, srcTableName, config.IsTransferMemberHistoryFlowAll ? "isnull(card_id,'')<>''" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            DataTable data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format("SELECT {0} FROM {1} WHERE [oper_date] >= @oper_date or ({2})", strColumns, srcTableName, config.IsTransferMemberHistoryFlowAll ? "isnull(card_id,'')<>''" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
             data.TableName = string.Format("{0}_his", srcTableName);
             FillMissingColumns(data);
             TargetDBHelper.BulkWriteData(data, data.Rows.Count, 60000, SqlBulkCopyOptions.TableLock | SqlBulkCopyOptions.KeepIdentity | SqlBulkCopyOptions.KeepNulls);
@@ -155,7 +155,7 @@ namespace DataConverter.Core.Common
             var data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format(@"SELECT  card_id , branch_no , flow_no , 1 AS db_flag , vip_acc AS acc_num , oper_des =CASE WHEN card_type='1' THEN '会员消费积分' ELSE '会员其它消费积分' end, '2' AS oper_type , 
                         '1001' AS oper_id , pay_time AS ope_date , amount AS sale_amount 
                         FROM    t_rm_card_paylist 
-                        WHERE (card_type='1' OR vip_acc<>0) AND (pay_time>= @oper_date or ({0}))", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+                        WHERE (card_type='1' OR vip_acc<>0) AND (pay_time>= @oper_date or ({0}))", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
 
             var srcTableName = "t_rm_vip_good_flow";
             EVMETOR.Core.Data.MsSqlHelper srcMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
@@ -177,7 +177,7 @@ namespace DataConverter.Core.Common
 
             if (sql.Length > 0)
             {
-                DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+                DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
                 data.Merge(tempData2);
             }
             data.TableName = "t_rm_vip_acclist_his";
@@ -189,7 +189,7 @@ namespace DataConverter.Core.Common
         {
             Config config = Singleton<Config>.Instance;
             var date = DateTime.Now.AddDays(-config.TransferMemberScoreHistoryDays);
-            var data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format(@"SELECT card_id ,card_no, card_type,oper_id, new_cardno, CONVERT(VARCHAR(8),branch_no) AS branch_no,flow_no , consum_amt AS sale_amount , acc_num , ( CASE oper_type WHEN 'F' THEN '3' WHEN '3' THEN '3' WHEN '2' THEN '2' WHEN '1' THEN '1' WHEN '0' THEN '2' WHEN '6' THEN '6' ELSE oper_type END ) AS oper_type , ope_date , ( CASE WHEN oper_type = '3' AND oper_des = '兑换礼品减积分' THEN '兑换礼品减积分' WHEN oper_type = '3' THEN '积分付款' WHEN oper_type = '2' AND ( oper_des = '会员卡积分(批量)' ) THEN '批量制卡(预存积分)' WHEN oper_type = '2' THEN '会员消费积分' WHEN oper_type = '1' THEN '积分冲减' WHEN oper_type = '0' AND ( oper_des = '积分兑换礼品' ) THEN '兑换礼品减积分' WHEN oper_type = '0' AND ( oper_des = '使用积分抽奖' OR oper_des = '抽奖' ) THEN '兑换礼品减积分' WHEN oper_type = '0' THEN '会员消费积分' WHEN oper_type = '6' THEN '积分转储值' WHEN oper_type = 'F' THEN '积分付款' ELSE oper_des END ) AS oper_des , CONVERT( VARCHAR(40), ( CASE WHEN LEN(ISNULL(memo, '')) = 0 THEN oper_des ELSE memo END )) AS memo , ( CASE WHEN oper_type = 'F' THEN -1 WHEN oper_type = '3' THEN -1 WHEN oper_type = '2' THEN 1 WHEN oper_type = '1' THEN -1  WHEN oper_type = '0' THEN 1 WHEN oper_type = '6' THEN -1  ELSE 1 END ) AS db_flag FROM    t_rm_vip_acclist  WHERE ope_date>= @oper_date or {0}", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            var data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format(@"SELECT card_id ,card_no, card_type,oper_id, new_cardno, CONVERT(VARCHAR(8),branch_no) AS branch_no,flow_no , consum_amt AS sale_amount , acc_num , ( CASE oper_type WHEN 'F' THEN '3' WHEN '3' THEN '3' WHEN '2' THEN '2' WHEN '1' THEN '1' WHEN '0' THEN '2' WHEN '6' THEN '6' ELSE oper_type END ) AS oper_type , ope_date , ( CASE WHEN oper_type = '3' AND oper_des = '兑换礼品减积分' THEN '兑换礼品减积分' WHEN oper_type = '3' THEN '积分付款' WHEN oper_type = '2' AND ( oper_des = '会员卡积分(批量)' ) THEN '批量制卡(预存积分)' WHEN oper_type = '2' THEN '会员消费积分' WHEN oper_type = '1' THEN '积分冲减' WHEN oper_type = '0' AND ( oper_des = '积分兑换礼品' ) THEN '兑换礼品减积分' WHEN oper_type = '0' AND ( oper_des = '使用积分抽奖' OR oper_des = '抽奖' ) THEN '兑换礼品减积分' WHEN oper_type = '0' THEN '会员消费积分' WHEN oper_type = '6' THEN '积分转储值' WHEN oper_type = 'F' THEN '积分付款' ELSE oper_des END ) AS oper_des , CONVERT( VARCHAR(40), ( CASE WHEN LEN(ISNULL(memo, '')) = 0 THEN oper_des ELSE memo END )) AS memo , ( CASE WHEN oper_type = 'F' THEN -1 WHEN oper_type = '3' THEN -1 WHEN oper_type = '2' THEN 1 WHEN oper_type = '1' THEN -1  WHEN oper_type = '0' THEN 1 WHEN oper_type = '6' THEN -1  ELSE 1 END ) AS db_flag FROM    t_rm_vip_acclist  WHERE ope_date>= @oper_date or {0}", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
             data.TableName = "t_rm_vip_acclist_his";
             FillMissingColumns(data);
             TargetDBHelper.BulkWriteData(data, data.Rows.Count, 600, SqlBulkCopyOptions.TableLock | SqlBulkCopyOptions.KeepIdentity | SqlBulkCopyOptions.KeepNulls);
@@ -199,7 +199,7 @@ namespace DataConverter.Core.Common
         {
             Config config = Singleton<Config>.Instance;
             var date = DateTime.Now.AddDays(-config.TransferMemberScoreHistoryDays);
-            var data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format(@"SELECT  card_id , branch_no , flow_no , 1 AS db_flag , vip_acc AS acc_num , oper_des =CASE WHEN card_type='1' THEN '会员消费积分' ELSE '会员其它消费积分' end, '2' AS oper_type , '1001' AS oper_id , pay_time AS ope_date , amount AS sale_amount FROM    t_rm_card_paylist WHERE (card_type='1' OR vip_acc<>0) AND (pay_time>= @oper_date or ({0}))", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            var data = SourceDBHelper.ExecuteQueryAsDataTable(string.Format(@"SELECT  card_id , branch_no , flow_no , 1 AS db_flag , vip_acc AS acc_num , oper_des =CASE WHEN card_type='1' THEN '会员消费积分' ELSE '会员其它消费积分' end, '2' AS oper_type , '1001' AS oper_id , pay_time AS ope_date , amount AS sale_amount FROM    t_rm_card_paylist WHERE (card_type='1' OR vip_acc<>0) AND (pay_time>= @oper_date or ({0}))", config.IsTransferMemberHistoryFlowAll ? "1=1" : "1=0"), CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
 
             var srcTableName = "t_rm_vip_good_flow";
             EVMETOR.Core.Data.MsSqlHelper srcMsSqlHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
@@ -220,7 +220,7 @@ namespace DataConverter.Core.Common
 
             if (sql.Length > 0)
             {
-                DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+                DataTable tempData2 = SourceDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
                 data.Merge(tempData2);
             }
             data.TableName = "t_rm_vip_acclist_his";
@@ -232,9 +232,9 @@ namespace DataConverter.Core.Common
         {
             Config config = Singleton<Config>.Instance;
             var date = DateTime.Now.AddDays(-config.TransferMemberAmountHistoryDays);
-            var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id ,branch_no ,flow_no ,1 AS db_flag ,amount AS consum_amt ,'储值卡消费' AS oper_des ,'5' AS oper_type ,'1001' AS oper_id ,pay_time AS ope_date ,0.00 AS real_amt FROM    t_rm_card_paylist WHERE card_type='2' AND pay_time>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id ,branch_no ,flow_no ,1 AS db_flag ,amount AS consum_amt ,'储值卡消费' AS oper_des ,'5' AS oper_type ,'1001' AS oper_id ,pay_time AS ope_date ,0.00 AS real_amt FROM    t_rm_card_paylist WHERE card_type='2' AND pay_time>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
 
-            var tempData2 = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id , branch_no , '' AS flow_no , 1 AS db_flag , plus_count AS consum_amt , '储值卡充值' AS oper_des ,  '4' AS oper_type , oper_id , oper_date AS ope_date ,  plus_real_count AS real_amt , other1 AS memo FROM    t_rm_saving_plus_record WHERE (ISNULL(other1,'')='' OR other1 like  '%积分转储值%') AND oper_date>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            var tempData2 = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id , branch_no , '' AS flow_no , 1 AS db_flag , plus_count AS consum_amt , '储值卡充值' AS oper_des ,  '4' AS oper_type , oper_id , oper_date AS ope_date ,  plus_real_count AS real_amt , other1 AS memo FROM    t_rm_saving_plus_record WHERE (ISNULL(other1,'')='' OR other1 like  '%积分转储值%') AND oper_date>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
             data.Merge(tempData2);
             data.TableName = "t_rm_vip_savelist_his";
             FillMissingColumns(data);
@@ -245,9 +245,9 @@ namespace DataConverter.Core.Common
         {
             Config config = Singleton<Config>.Instance;
             var date = DateTime.Now.AddDays(-config.TransferMemberAmountHistoryDays);
-            var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id ,branch_no ,flow_no ,1 AS db_flag ,amount AS consum_amt ,'储值卡消费' AS oper_des ,'5' AS oper_type ,'1001' AS oper_id ,pay_time AS ope_date ,0.00 AS real_amt FROM    t_rm_card_paylist WHERE card_type='2' AND pay_time>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            var data = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id ,branch_no ,flow_no ,1 AS db_flag ,amount AS consum_amt ,'储值卡消费' AS oper_des ,'5' AS oper_type ,'1001' AS oper_id ,pay_time AS ope_date ,0.00 AS real_amt FROM    t_rm_card_paylist WHERE card_type='2' AND pay_time>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
 
-            var tempData2 = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id , branch_no , '' AS flow_no , 1 AS db_flag , plus_count AS consum_amt , '储值卡充值' AS oper_des ,  '4' AS oper_type , oper_id , oper_date AS ope_date ,  plus_real_count AS real_amt , other1 AS memo FROM    t_rm_saving_plus_record WHERE (ISNULL(other1,'')='' OR other1 like  '%积分转储值%') AND oper_date>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.VarChar } });
+            var tempData2 = SourceDBHelper.ExecuteQueryAsDataTable("SELECT  card_id , branch_no , '' AS flow_no , 1 AS db_flag , plus_count AS consum_amt , '储值卡充值' AS oper_des ,  '4' AS oper_type , oper_id , oper_date AS ope_date ,  plus_real_count AS real_amt , other1 AS memo FROM    t_rm_saving_plus_record WHERE (ISNULL(other1,'')='' OR other1 like  '%积分转储值%') AND oper_date>= @oper_date", CommandType.Text, new List<DbParameter> { new SqlParameter("@oper_date", date) { SqlDbType = SqlDbType.DateTime } });
             data.Merge(tempData2);
             data.TableName = "t_rm_vip_savelist_his";
             FillMissingColumns(data);
