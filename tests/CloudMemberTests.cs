@@ -8,6 +8,7 @@ using Xunit;
 
 namespace DataConverter.Tests
 {
+    [Collection("CloudVipStore")]
     public class CloudMemberTests
     {
         public CloudMemberTests()

@@ -401,7 +401,7 @@ namespace EVMETOR.DataImportSevice
                                 dataRow["dpfm_type"] = "1";
                             }
                             dataRow["return_rate"] = string.IsNullOrEmpty(dataRow["return_rate"].ToString()) ? "0" : dataRow["return_rate"].ToString().Trim();
-                            dataRow["vip_acc_num"] = string.IsNullOrEmpty(dataRow["vip_acc_num"].ToString()) ? "0" : dataRow["vip_acc_num"].ToString().Trim();
+                            if (data.Columns.Contains("vip_acc_num")) dataRow["vip_acc_num"] = string.IsNullOrEmpty(dataRow["vip_acc_num"].ToString()) ? "0" : dataRow["vip_acc_num"].ToString().Trim();
                             // A blank measure_flag becomes "0"; a non-blank value is copied back
                             // untrimmed.
                             var measure_flag = dataRow["measure_flag"].ToString();
@@ -589,7 +589,7 @@ namespace EVMETOR.DataImportSevice
                                 dataR["dpfm_type"] = "1";
                             }
                             dataR["return_rate"] = string.IsNullOrEmpty(dataR["return_rate"].ToString()) ? "0" : dataR["return_rate"].ToString().Trim();
-                            dataR["vip_acc_num"] = string.IsNullOrEmpty(dataR["vip_acc_num"].ToString()) ? "0" : dataR["vip_acc_num"].ToString().Trim();
+                            if (data.Columns.Contains("vip_acc_num")) dataR["vip_acc_num"] = string.IsNullOrEmpty(dataR["vip_acc_num"].ToString()) ? "0" : dataR["vip_acc_num"].ToString().Trim();
                             var measure_flag = dataR["measure_flag"].ToString();
                             if (string.IsNullOrEmpty(measure_flag))
                             {
@@ -673,12 +673,12 @@ namespace EVMETOR.DataImportSevice
                      ,new DataColumn("stock_flag",typeof(string)){AllowDBNull=false,DefaultValue="1"}
                      ,new DataColumn("memo",typeof(string)){AllowDBNull=false,DefaultValue="寄存"}
                     });
-                    // One query runs per row. Only items whose item_stock is 1 are returned, and
-                    // rows for items not found are left as they are.
+                    // One query runs per row. Rows for items not found are left as they are, and
+                    // items whose item_stock is 0 get stock_flag "0".
                     for (int i = 0; i < data.Rows.Count; i++)
                     {
                         var itemNO = Convert.ToString(data.Rows[i]["item_no"]);
-                        var sqlStock = "SELECT item_stock,stock_type FROM dbo.t_bd_item_info with(nolock) WHERE item_stock=1 AND item_no=@item_no";
+                        var sqlStock = "SELECT item_stock,stock_type FROM dbo.t_bd_item_info with(nolock) WHERE item_no=@item_no";
                         DataTable dt = _dbHelper.ExecuteQueryAsDataTable(sqlStock, CommandType.Text, new DbParameter[] { new SqlParameter("@item_no", itemNO ?? string.Empty) });
                         if (dt.Rows.Count > 0)
                         {

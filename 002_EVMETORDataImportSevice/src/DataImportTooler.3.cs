@@ -73,7 +73,7 @@ namespace EVMETOR.DataImportSevice
                                 // no parent, and every other length is an error.
                                 if (brandno.Length == 4 || brandno.Length == 6)
                                 {
-                                    string parentNo = row["item_brand"].ToString().Substring(0, row["item_brand"].ToString().Length - 2);
+                                    string parentNo = brandno.Substring(0, brandno.Length - 2);
                                     // The parent is looked for first among the rows of the same
                                     // import, so a parent and its children can arrive together.
                                     // The database is queried only when the parent is absent
@@ -283,7 +283,7 @@ namespace EVMETOR.DataImportSevice
                     _dbHelper.ExecuteNonQuery(dicCmds, _dbHelper.CommandTimeout);
                     dicCmds = new Dictionary<string, DbParameter[]>();
                 }
-                else if (tableNameCn == "商品数据" && notRepairDateItem == false)
+                if (tableNameCn == "商品数据" && notRepairDateItem == false)
                 {
                     //第一批数据
                     dicCmds.Add("UPDATE t_bd_item_info SET return_rate = 0 WHERE return_rate is NULL OR return_rate < 0", null);
@@ -293,7 +293,7 @@ namespace EVMETOR.DataImportSevice
                     _dbHelper.ExecuteNonQuery(dicCmds, _dbHelper.CommandTimeout);
                     dicCmds = new Dictionary<string, DbParameter[]>();
                 }
-                else if (tableNameCn == "商品数据" && notRepairDateItem == false)
+                if (tableNameCn == "商品数据" && notRepairDateItem == false)
                 {
                     //第三批数据
                     dicCmds.Add(@"UPDATE dbo.t_bd_item_info SET pro_code1 = ISNULL(pro_code1, ''), pro_code2 = ISNULL(pro_code2, ''), pro_code3 = ISNULL(pro_code3, ''), pro_code4 = ISNULL(pro_code4, ''), pro_code5 = ISNULL(pro_code5, ''), pro_code6 = ISNULL(pro_code6, ''), pro_code7 = ISNULL(pro_code7, ''), pro_code8 = ISNULL(pro_code8, ''), pro_code9 = ISNULL(pro_code9, '') 

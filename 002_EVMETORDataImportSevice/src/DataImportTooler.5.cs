@@ -80,10 +80,10 @@ namespace EVMETOR.DataImportSevice
                     {
                         if (dc.ColumnName == "sale_way")
                         {
-                            // For supplier sheets, sale_way must match one of these four codes
-                            // exactly, case included.
+                            // For supplier sheets, sale_way must be empty or match one of these
+                            // four codes exactly, case included.
                             string nativeItems = "A,B,C,F";
-                            if (!nativeItems.Split(',').Contains(row["sale_way"].ToString()))
+                            if (!string.IsNullOrEmpty(row["sale_way"].ToString()) && !nativeItems.Split(',').Contains(row["sale_way"].ToString()))
                             {
                                 row["ErrorMsg"] = string.Format("{0} 错误数据：列：[{1}]为必须是A（购销）  B（代销)  C(联营) F(扣率代销)或空。", row["ErrorMsg"].ToString(), dc.ColumnName);
                             }
@@ -270,16 +270,15 @@ namespace EVMETOR.DataImportSevice
                         continue;
                     }
                 }
-                // Member DTOs are built for every row of this sheet, rows with errors included,
-                // because nothing above skips them.
-                if (Gfunc2.CurrentProductIsXN(_ProductCode) && CurrentProductVersion >= 20211214 && typeName == "会员数据")
+                // Member DTOs are built only for rows of this sheet that have no error.
+                if (Gfunc2.CurrentProductIsXN(_ProductCode) && CurrentProductVersion >= 20211214 && typeName == "会员数据" && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
                 {
                     MemberDetailedInfoDTO memberInfoDTO = new MemberDetailedInfoDTO();
                     string mobile = SIString.TryStr(row["mobile"]);
                     memberInfoDTO.accountScore = SIString.TryDec(row["now_acc_num"]);//积分
-                    // residual_amt is read as a whole number and scaled by 100; for example, 12
-                    // becomes 1200, and realAmount gets the same value.
-                    memberInfoDTO.accountBalance = SIString.TryLong(row["residual_amt"]) * 100;//余额
+                    // residual_amt is scaled by 100 to cents; for example, 12.34 becomes 1234,
+                    // and realAmount gets the same value.
+                    memberInfoDTO.accountBalance = (long)(SIString.TryDec(row["residual_amt"]) * 100);//余额
                     memberInfoDTO.realAmount = memberInfoDTO.accountBalance;//实收
                     memberInfoDTO.bindRealCard = 0;
                     memberInfoDTO.birthFlag = 1;
@@ -398,18 +397,19 @@ namespace EVMETOR.DataImportSevice
                             var newYear = chineseLunisolarCalendar.GetYear(datettime);
                             var leapMonth = chineseLunisolarCalendar.GetLeapMonth(newYear); //该年是否有闰年，0：没有
                             // In a year with a leap month, the month index from
-                            // ChineseLunisolarCalendar is reduced by one; for example, an index of
-                            // 1 becomes 0, and the next step raises it back to 1.
-                            var newMonth = leapMonth > 0 ? chineseLunisolarCalendar.GetMonth(datettime) - 1 : chineseLunisolarCalendar.GetMonth(datettime);
+                            // ChineseLunisolarCalendar is reduced by one from the leap month on;
+                            // for example, with leap month index 5 (闰四月), index 5 and 6 become 4
+                            // and 5, while 1 to 4 stay as they are.
+                            var newMonth = leapMonth > 0 && chineseLunisolarCalendar.GetMonth(datettime) >= leapMonth ? chineseLunisolarCalendar.GetMonth(datettime) - 1 : chineseLunisolarCalendar.GetMonth(datettime);
                             if (newMonth == 0)
                             {
                                 newMonth = 1;
                             }
                             var newDay = chineseLunisolarCalendar.GetDayOfMonth(datettime);
                             // The lunar year, month and day are stored as a DateTime in
-                            // baby_birthday_lunar; the new DateTime throws if that day does not
-                            // exist in the resulting Gregorian month.
-                            row["baby_birthday_lunar"] = new DateTime(newYear, newMonth, newDay);
+                            // baby_birthday_lunar; a lunar day that the Gregorian month lacks (2-30)
+                            // becomes the last day of that month.
+                            row["baby_birthday_lunar"] = new DateTime(newYear, newMonth, Math.Min(newDay, DateTime.DaysInMonth(newYear, newMonth)));
                         }
                     }
 
@@ -434,11 +434,11 @@ namespace EVMETOR.DataImportSevice
                     string uestvalue = (row["item_no"]).ToString();/*成份商品货号*/
                     if (string.IsNullOrEmpty(mainvalue))
                     {
-                        row["ErrorMsg"] = row["ErrorMsg"] ?? string.Format("异常数据：主商品货号不能为空");
+                        row["ErrorMsg"] = string.IsNullOrEmpty(row["ErrorMsg"].ToString()) ? string.Format("异常数据：主商品货号不能为空") : row["ErrorMsg"].ToString();
                     }
                     else if (string.IsNullOrEmpty(uestvalue))
                     {
-                        row["ErrorMsg"] = row["ErrorMsg"] ?? string.Format("异常数据：成份商品货号不能为空");
+                        row["ErrorMsg"] = string.IsNullOrEmpty(row["ErrorMsg"].ToString()) ? string.Format("异常数据：成份商品货号不能为空") : row["ErrorMsg"].ToString();
                     }
                     else if (!decimal.TryParse((row["item_qty"]).ToString(), out decimal numvalue))
                     {

@@ -26,7 +26,7 @@ namespace EVMETOR.DataImportSevice
                     row["now_acc_num"] = row["acc_num"];
                 }
                 var Col = schema.Columns.Where(c => c.ColumnName.Equals(dc.ColumnName, StringComparison.CurrentCulture)).SingleOrDefault();
-                if (Col != null && Col.Precision < row[dc].ToString().Trim().Length)
+                if (Col != null && Col.Precision - Col.Scale < row[dc].ToString().Trim().TrimStart('-', '+').Split('.')[0].Length)
                 {
                     row["ErrorMsg"] = string.Format("{0} 列：[{1}]不能超过最大值：{2}", row["ErrorMsg"].ToString(), dc.ColumnName, string.Format("{0}.{1}", "9".PadLeft(Col.Precision - Col.Scale, '9'), "9".PadLeft(Col.Scale, '9')));//超过精度
                 }
@@ -185,12 +185,12 @@ namespace EVMETOR.DataImportSevice
                 row[dc] = "0";
             }
             if (dc.ColumnName.EndsWith("measure_flag", StringComparison.CurrentCultureIgnoreCase) &&
-                    "0,1,2".IndexOf(row[dc].ToString()) < 0)
+                    !"0,1,2".Split(',').Contains(row[dc].ToString()))
             {
                 row[dc] = "0";
             }
             if (dc.ColumnName.EndsWith("item_stock", StringComparison.CurrentCultureIgnoreCase) &&
-                    "0,1".IndexOf(row[dc].ToString()) < 0)
+                    !"0,1".Split(',').Contains(row[dc].ToString()))
             {
                 row[dc] = "1";
             }

@@ -25,6 +25,12 @@ namespace EVMETOR.DataImportSevice
             {
                 Logger.Info(string.Format("传入参数：{0}", line));
                 arr = line.Split(new string[] { Symbol }, StringSplitOptions.None);
+                if (arr.Length < 5)
+                {
+                    Logger.Error("传入参数不全，需要5段");
+                    Environment.ExitCode = 1;
+                    return;
+                }
                 Logger.Info(string.Format("传入参数：{0}|{1}|{2}|{3}|{4}", arr[0], arr[1], arr[2], arr[3], arr[4]));
             }
             else
@@ -37,9 +43,10 @@ namespace EVMETOR.DataImportSevice
                 DataImportTooler tooler = new DataImportTooler(arr[0], arr[1]);
                 tooler.ImportTableExecute(arr[2], arr[3], arr[4]);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Logger.Info("无输入参");
+                Logger.Error(ex, "导入失败");
+                Environment.ExitCode = 1;
             }
         }
     }
