@@ -561,7 +561,7 @@ namespace EVMETOR.DataImportTool.Utils
                     {
                         #region 处理远程仓
                         string item_no = Convert.ToString(data.Rows[i]["item_no"]);
-                        string sqlItem = "SELECT item_stock,stock_type FROM dbo.t_bd_item_info with(nolock) WHERE item_stock=1 AND item_no='"
+                        string sqlItem = "SELECT item_stock,stock_type FROM dbo.t_bd_item_info with(nolock) WHERE item_no='"
                                         + item_no.Replace("'", "''") + "'";
                         DataTable dtItem = _dbHelper.ExecuteQueryAsDataTable(sqlItem, CommandType.Text, null);
                         if (dtItem.Rows.Count > 0)
