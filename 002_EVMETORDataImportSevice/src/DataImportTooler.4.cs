@@ -535,7 +535,7 @@ end", i.ToString()),
 
             var itemno = row["item_no"].ToString().Trim();
             var barcode = row["item_barcode"].ToString().Trim();
-            var barlist = barcode.Split('|');
+            var barlist = barcode.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (var bar in barlist)
             {
