@@ -1,11 +1,11 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Reflection;
 using DataConverter.Core.Common;
 using Xunit;
 using Tool = EVMETOR.DataImportTool.Utils.DataImportTooler;
 using Service = EVMETOR.DataImportSevice.DataImportTooler;
+using static DataConverter.Tests.ServiceImportTests;
 
 namespace DataConverter.Tests
 {
@@ -13,11 +13,6 @@ namespace DataConverter.Tests
     {
         // 端口 1 上没有 SQL Server：数据库步骤都走各自的出错分支
         const string NoServer = "Data Source=127.0.0.1,1;Connect Timeout=1";
-
-        static object Call(object target, string name, params object[] args)
-        {
-            return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-        }
 
         [Fact]
         public void ExportedCustomerFileBecomesCustomerRowsWithPriceLevelCodes()

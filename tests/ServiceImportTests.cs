@@ -16,20 +16,25 @@ namespace DataConverter.Tests
     {
         const string NoServer = "Data Source=127.0.0.1,1;Connect Timeout=1";
 
-        static object Call(object target, string name, params object[] args)
+        internal static object Call(object target, string name, params object[] args)
         {
             return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
         }
 
         static Service WithSchema(Table table)
         {
-            var service = new Service(NoServer, ".");
-            var helper = typeof(Service).GetField("_dbHelper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service);
-            helper.GetType().GetField("tables", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, new List<Table> { table });
-            return service;
+            return WithSchema(new Service(NoServer, "."), table);
         }
 
-        static DataTable Sheet(string tableName, string columns, params object[][] rows)
+        // 002 与 003 的导入器都把表结构放在私有的 _dbHelper 中
+        internal static T WithSchema<T>(T tooler, Table table)
+        {
+            var helper = typeof(T).GetField("_dbHelper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tooler);
+            helper.GetType().GetField("tables", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, new List<Table> { table });
+            return tooler;
+        }
+
+        internal static DataTable Sheet(string tableName, string columns, params object[][] rows)
         {
             var dt = new DataTable(tableName);
             foreach (var c in columns.Split(',')) dt.Columns.Add(c);

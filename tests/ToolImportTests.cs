@@ -2,52 +2,30 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Reflection;
-using EVMETOR.Core.Data;
 using EVMETOR.Core.Data.Schema;
 using JalviNo.eShop.CloudVIpService;
 using Xunit;
 using Tool = EVMETOR.DataImportTool.Utils.DataImportTooler;
+using static DataConverter.Tests.ServiceImportTests;
 
 namespace DataConverter.Tests
 {
-    // 会员上传写云会员本地存储（静态目录），与 CloudMemberTests 不并行
-    [CollectionDefinition("ToolImport", DisableParallelization = true)]
-    public class ToolImportCollection { }
-
-    [Collection("ToolImport")]
+    // 会员上传写云会员本地存储（静态目录），与 CloudMemberTests 同一组，不并行
+    [Collection("CloudVipStore")]
     public class ToolImportTests
     {
         // 端口 1 上没有 SQL Server：目标表结构由测试给出
         const string NoServer = "Data Source=127.0.0.1,1;Connect Timeout=1";
 
-        static object Call(object target, string name, params object[] args)
-        {
-            return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-        }
-
         static Tool WithTable(string tableName)
         {
-            var tool = new Tool(NoServer);
-            var helper = typeof(Tool).GetField("_dbHelper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
-            typeof(MsSqlHelper).GetField("tables", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(helper, new List<Table> { new Table { TableName = tableName, Columns = new List<Column>() } });
-            return tool;
-        }
-
-        static DataTable Rows(string tableName, string[] columns, params object[][] rows)
-        {
-            var dt = new DataTable(tableName);
-            foreach (var c in columns) dt.Columns.Add(c);
-            dt.Columns.Add("ErrorMsg");
-            foreach (var r in rows) dt.Rows.Add(r);
-            return dt;
+            return WithSchema(new Tool(NoServer), new Table { TableName = tableName, Columns = new List<Column>() });
         }
 
         [Fact]
         public void CombinationRowsWithoutMainOrComponentItemAreFlagged()
         {
-            var dt = Rows("t_bd_item_combsplit", new[] { "comb_item_no", "item_no", "item_qty", "combine_sta" },
+            var dt = Sheet("t_bd_item_combsplit", "comb_item_no,item_no,item_qty,combine_sta",
                 new object[] { "", "I2", "1", "" }, new object[] { "C1", "", "1", "" }, new object[] { "C1", "I2", "1", "捆绑商品" });
             Call(WithTable("t_bd_item_combsplit"), "Validation", "组合商品数据", dt);
 
@@ -59,7 +37,7 @@ namespace DataConverter.Tests
         [Fact]
         public void SupplierSaleWayMayBeEmptyButNotUnknown()
         {
-            var dt = Rows("t_bd_supcust_info", new[] { "supcust_no", "sale_way" },
+            var dt = Sheet("t_bd_supcust_info", "supcust_no,sale_way",
                 new object[] { "S1", "" }, new object[] { "S2", "B" }, new object[] { "S3", "E" });
             Call(WithTable("t_bd_supcust_info"), "Validation", "供应商数据", dt);
 
@@ -71,7 +49,7 @@ namespace DataConverter.Tests
         [Fact]
         public void BlankOrListLikeMeasureFlagAndItemStockGetTheirDefaults()
         {
-            var dt = Rows("t_bd_item_info", new[] { "item_no", "measure_flag", "item_stock" },
+            var dt = Sheet("t_bd_item_info", "item_no,measure_flag,item_stock",
                 new object[] { "I1", "", "" }, new object[] { "I2", "1,2", "0,1" }, new object[] { "I3", "2", "0" });
             var tool = new Tool(NoServer);
             foreach (DataRow row in dt.Rows)
@@ -88,8 +66,7 @@ namespace DataConverter.Tests
         public void CloudMemberBalanceKeepsItsCents()
         {
             LocalStore.Folder = Path.Combine(Path.GetTempPath(), "cloudvip-" + Guid.NewGuid().ToString("N"));
-            var dt = Rows("t_rm_vip_info", new[] { "card_id", "card_no", "card_type", "branch_no", "vip_name", "vip_sex", "mobile", "social_id",
-                "oper_id", "acc_num", "now_acc_num", "residual_amt", "sav_start_date", "sav_end_date", "birthday", "oper_date" },
+            var dt = Sheet("t_rm_vip_info", "card_id,card_no,card_type,branch_no,vip_name,vip_sex,mobile,social_id,oper_id,acc_num,now_acc_num,residual_amt,sav_start_date,sav_end_date,birthday,oper_date",
                 new object[] { "M1", "M1", "01", "0000", "张三", "女", "", "", "1001", "0", "0", "12.34", "", "", "", "" },
                 new object[] { "M2", "M2", "01", "0000", "李四", "男", "", "", "1001", "0", "0", "0.5", "", "", "", "" });
             var tool = WithTable("t_rm_vip_info");

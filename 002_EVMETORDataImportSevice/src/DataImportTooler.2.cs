@@ -252,6 +252,12 @@ namespace EVMETOR.DataImportSevice
                             balanceMode = "B";
                         }
                     }
+                    // Adds vip_acc_num with a default of 0 when the sheet lacks it, before the rows fill it,
+                    // so the table always carries the column after this case.
+                    if (data.Columns.Contains("vip_acc_num") == false)
+                    {
+                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0 });
+                    }
                     if (data.Rows.Count > 0)
                     {
                         for (int tud = 0; tud < data.Rows.Count; tud++)
@@ -401,7 +407,7 @@ namespace EVMETOR.DataImportSevice
                                 dataRow["dpfm_type"] = "1";
                             }
                             dataRow["return_rate"] = string.IsNullOrEmpty(dataRow["return_rate"].ToString()) ? "0" : dataRow["return_rate"].ToString().Trim();
-                            if (data.Columns.Contains("vip_acc_num")) dataRow["vip_acc_num"] = string.IsNullOrEmpty(dataRow["vip_acc_num"].ToString()) ? "0" : dataRow["vip_acc_num"].ToString().Trim();
+                            dataRow["vip_acc_num"] = string.IsNullOrEmpty(dataRow["vip_acc_num"].ToString()) ? "0" : dataRow["vip_acc_num"].ToString().Trim();
                             // A blank measure_flag becomes "0"; a non-blank value is copied back
                             // untrimmed.
                             var measure_flag = dataRow["measure_flag"].ToString();
@@ -424,12 +430,6 @@ namespace EVMETOR.DataImportSevice
                             }
                             dataRow["package_ratio"] = package_ratio;
                         }
-                    }
-                    // Adds vip_acc_num with a default of 0 when the sheet lacks it, so the table
-                    // always carries the column after this case.
-                    if (data.Columns.Contains("vip_acc_num") == false)
-                    {
-                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0 });
                     }
                     break;
                 case "新品商品数据":
@@ -472,6 +472,12 @@ namespace EVMETOR.DataImportSevice
                         {
                             saleTax1 = Convert.ToDecimal(taxData1.Rows[0]["sale_tax"].ToString());
                         }
+                    }
+                    // As in the product case, the column is guaranteed to exist afterwards, with a
+                    // default of 0.
+                    if (data.Columns.Contains("vip_acc_num") == false)
+                    {
+                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0 });
                     }
                     if (data.Rows.Count > 0)
                     {
@@ -589,7 +595,7 @@ namespace EVMETOR.DataImportSevice
                                 dataR["dpfm_type"] = "1";
                             }
                             dataR["return_rate"] = string.IsNullOrEmpty(dataR["return_rate"].ToString()) ? "0" : dataR["return_rate"].ToString().Trim();
-                            if (data.Columns.Contains("vip_acc_num")) dataR["vip_acc_num"] = string.IsNullOrEmpty(dataR["vip_acc_num"].ToString()) ? "0" : dataR["vip_acc_num"].ToString().Trim();
+                            dataR["vip_acc_num"] = string.IsNullOrEmpty(dataR["vip_acc_num"].ToString()) ? "0" : dataR["vip_acc_num"].ToString().Trim();
                             var measure_flag = dataR["measure_flag"].ToString();
                             if (string.IsNullOrEmpty(measure_flag))
                             {
@@ -597,12 +603,6 @@ namespace EVMETOR.DataImportSevice
                             }
                             dataR["measure_flag"] = measure_flag;
                         }
-                    }
-                    // As in the product case, the column is guaranteed to exist afterwards, with a
-                    // default of 0.
-                    if (data.Columns.Contains("vip_acc_num") == false)
-                    {
-                        data.Columns.Add(new DataColumn("vip_acc_num", typeof(decimal)) { DefaultValue = 0 });
                     }
                     break;
                 case "会员数据":
