@@ -101,7 +101,7 @@ namespace DataConverter.Core.Utils
             for (int i = headrow.FirstCellNum; i < headrow.LastCellNum; i++)
             {
                 var cell = headrow.GetCell(i);
-                if (cell != null && cell.StringCellValue != null)
+                if (cell != null && (cell.CellType == CellType.String || cell.CellType == CellType.Formula && cell.CachedFormulaResultType == CellType.String) && cell.StringCellValue != null)
                 {
                     string caption = cell.StringCellValue.Trim();
                     // Captions are compared after trimming the header text, with exact,
