@@ -41,10 +41,10 @@ namespace DataConverter.Core.Common
                 {
                     TargetDBHelper.ExecuteNonQuery("truncate table t_pc_branch_price", CommandType.Text, null);
                 }
-                StringBuilder lolumnNames;
-                StringBuilder columnValues;
+                StringBuilder selectColumns;
+                StringBuilder keyColumn;
                 StringBuilder wheres;
-                GetSelectSQLString(out lolumnNames, out columnValues, out wheres, tableInfo, transHelper);
+                GetSelectSQLString(out selectColumns, out keyColumn, out wheres, tableInfo, transHelper);
                 EVMETOR.Core.Data.MsSqlHelper sourceDbHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
                 sourceDbHelper.CommandTimeout = this.CommandTimeout;
                 // Paging query for older databases. w1 holds one store's rows keyed by item_no. w2
@@ -66,7 +66,7 @@ namespace DataConverter.Core.Common
 								w4 as (select max(row_num) as max_num from w3),
 								w5 as (select count(1) as row_cnt,@pageIndex as page_index from w1)
 								select w5.row_cnt,w4.max_num,w3.* from w5,w4,w3 ORDER BY row_num ASC ;"
-                    , lolumnNames.ToString().Trim(','), tableInfo.SourceName, wheres.ToString(), wheres.Length > 0 ? "AND" : "WHERE");
+                    , selectColumns.ToString().Trim(','), tableInfo.SourceName, wheres.ToString(), wheres.Length > 0 ? "AND" : "WHERE");
                 transHelper.ReportLog(theSql);
 
                 // At first this counts the whole source table, for the starting message only. It
@@ -75,27 +75,27 @@ namespace DataConverter.Core.Common
                 all_count = Convert.ToDecimal(sourceDbHelper.ExecuteQueryAsSingle(string.Format(@"select count(1) as cnt from {0}", tableInfo.SourceName), CommandType.Text));
                 transHelper.ReportMessage(string.Format("将导入{0}，数量{1}，请稍候。", tableInfo.ZWName, all_count));
                 stepInfo = "查询门店信息";
-                string sqlsj = ";with w1 as (select branch_no,count(1) as cnt from t_pc_branch_price group by branch_no),w2 as (select isnull(sum(cnt),0) as sumcnt from w1)\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\tselect * from w1,w2 ";
+                string branchCountSql = ";with w1 as (select branch_no,count(1) as cnt from t_pc_branch_price group by branch_no),w2 as (select isnull(sum(cnt),0) as sumcnt from w1)\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\tselect * from w1,w2 ";
                 // The version check picks the path. An older database gets the row-numbered paging
                 // SQL. A newer one gets a plain per-store select and a grouping query that returns
                 // the grand total on every row.
                 bool isNewDbVer = CheckSourceDBVersion(VersionInfoCls.Check_DB_Version, transHelper);
                 if (isNewDbVer)
                 {
-                    sqlsj = @"SELECT   branch_no ,
+                    branchCountSql = @"SELECT   branch_no ,
                                             COUNT(1) AS cnt,
 		                                    sumcnt=(SELECT   COUNT(1)  FROM  t_pc_branch_price)
                                     FROM     t_pc_branch_price
                                     GROUP BY branch_no";
-                    theSql = string.Format(@"SELECT row_key = (item_no), {0} FROM {1} {2} {3} branch_no = @branch_no ", lolumnNames.ToString().Trim(','), tableInfo.SourceName, wheres.ToString(), wheres.Length > 0 ? "AND" : "WHERE");
+                    theSql = string.Format(@"SELECT row_key = (item_no), {0} FROM {1} {2} {3} branch_no = @branch_no ", selectColumns.ToString().Trim(','), tableInfo.SourceName, wheres.ToString(), wheres.Length > 0 ? "AND" : "WHERE");
                 }
                 // Both grouping queries run on the source connection. Each returned row is one
                 // store, with its own count (cnt) and the table total (sumcnt).
-                DataTable dtb = sourceDbHelper.ExecuteQueryAsDataTable(sqlsj, CommandType.Text);
-                if (dtb != null && dtb.Rows.Count > 0)
+                DataTable branchCounts = sourceDbHelper.ExecuteQueryAsDataTable(branchCountSql, CommandType.Text);
+                if (branchCounts != null && branchCounts.Rows.Count > 0)
                 {
                     all_count = 0;
-                    foreach (DataRow dr in dtb.Rows)
+                    foreach (DataRow dr in branchCounts.Rows)
                     {
                         string branch_no = string.Empty;
                         decimal sm_count = 0;

@@ -82,11 +82,11 @@ namespace DataConverter.Core.Common
                 branch.merchantId = SIString.TryLong(Global.MerchantId); //商户ID
                 if (!string.IsNullOrEmpty(SIString.TryStr(branchSourceRow["geocode"])))
                 {
-                    string[] temp = SIString.TryStr(branchSourceRow["geocode"]).Split(',');
-                    if (temp.Length > 1)
+                    string[] latLng = SIString.TryStr(branchSourceRow["geocode"]).Split(',');
+                    if (latLng.Length > 1)
                     {
-                        branch.latitude = SIString.TryDec(temp[0]); //纬度
-                        branch.longitude = SIString.TryDec(temp[1]); //经度
+                        branch.latitude = SIString.TryDec(latLng[0]); //纬度
+                        branch.longitude = SIString.TryDec(latLng[1]); //经度
                     }
                 }
 
@@ -172,12 +172,12 @@ namespace DataConverter.Core.Common
                 _transHelper = transHelper;
                 EVMETOR.Core.Data.MsSqlHelper sourceDBHelper = new EVMETOR.Core.Data.MsSqlHelper(SourceDBHelper.ConnectionString);
                 sourceDBHelper.CommandTimeout = CommandTimeout;
-                StringBuilder str_Column, oldpkValue, whereString;
-               GetSelectSQLString(out str_Column, out oldpkValue, out whereString, tableInfo, transHelper);
+                StringBuilder selectColumns, keyColumn, whereString;
+               GetSelectSQLString(out selectColumns, out keyColumn, out whereString, tableInfo, transHelper);
                 stepInfo = "查询原数据";
                 string sql = string.Format("SELECT row_key = ({0}), {1} FROM {2} {3} ",
-                    oldpkValue.ToString().Trim(new char[] {',', '\'', '+'}).Replace("LTRIM(", "(").Replace("RTRIM(", "("),
-                    str_Column.ToString().Trim(','), tableInfo.SourceName, whereString.ToString());
+                    keyColumn.ToString().Trim(new char[] {',', '\'', '+'}).Replace("LTRIM(", "(").Replace("RTRIM(", "("),
+                    selectColumns.ToString().Trim(','), tableInfo.SourceName, whereString.ToString());
                 //导入到云端需要的SQl
                 string sqlCloud = string.Format(@"
 								with w1 as ( 
@@ -210,13 +210,13 @@ namespace DataConverter.Core.Common
                 Int32 pageNums = 1;
                 double rowCnt = 0; // 数据库数据总
                 double maxNum = 0; // 数据库数据当前最大行号
-                Dictionary<string, int> dic=new Dictionary<string, int>();
-                string file = Path.GetDirectoryName(CloudMemberManager.Instance.TemplateFile);
-                var tempFile = Path.Combine(file, Guid.NewGuid().ToString("N") + ".xlsx");
+                Dictionary<string, int> dataFiles=new Dictionary<string, int>();
+                string templateDir = Path.GetDirectoryName(CloudMemberManager.Instance.TemplateFile);
+                var tempFile = Path.Combine(templateDir, Guid.NewGuid().ToString("N") + ".xlsx");
                 File.Copy(CloudMemberManager.Instance.TemplateFile, tempFile, true);
                 int startIndex = 2;
-                bool b = false;
-                transHelper.ReportMessage(string.Format("正在准备第 {0} 个数据文件...", dic.Count + 1));
+                bool full = false;
+                transHelper.ReportMessage(string.Format("正在准备第 {0} 个数据文件...", dataFiles.Count + 1));
 
                 DataTable dt = new DataTable("异常和修复数据");
                 dt.Columns.AddRange(new DataColumn[]
@@ -249,7 +249,7 @@ namespace DataConverter.Core.Common
                         {
                             stepInfo = "过滤目标库中重复主键";
                             transHelper.ReportLog(stepInfo);
-                            dtSource = DelTargetRepeatRows(transHelper, dtSource, oldpkValue.ToString(), tableInfo);
+                            dtSource = DelTargetRepeatRows(transHelper, dtSource, keyColumn.ToString(), tableInfo);
                         }
 
                         stepInfo = "其他处理";
@@ -262,16 +262,16 @@ namespace DataConverter.Core.Common
                         dtSource.TableName = tableInfo.Name;
                         ExportLog(dtSource);
                         var listMember = CreateUploadMemberDtos(transHelper, dtSource,ref dt);
-                        startIndex = SaveIntoExcelFile(startIndex, tempFile, listMember, out b);
+                        startIndex = SaveIntoExcelFile(startIndex, tempFile, listMember, out full);
                         pageNums++;
-                        if (b && pageNums <=intPageCnt)
+                        if (full && pageNums <=intPageCnt)
                         {
-                            dic.Add(tempFile, startIndex - 2);
+                            dataFiles.Add(tempFile, startIndex - 2);
                             tempFile = Path.Combine(Path.GetDirectoryName(CloudMemberManager.Instance.TemplateFile),
                                  Guid.NewGuid().ToString("N") + ".xlsx");
                             File.Copy(CloudMemberManager.Instance.TemplateFile, tempFile, true);
                             startIndex = 2;
-                            transHelper.ReportMessage(string.Format("正在准备第 {0} 个数据文件...", dic.Count + 1));
+                            transHelper.ReportMessage(string.Format("正在准备第 {0} 个数据文件...", dataFiles.Count + 1));
                         }
                     } while (pageNums <= intPageCnt);
                     datableQuery.Dispose();
@@ -308,7 +308,7 @@ namespace DataConverter.Core.Common
                         {
                             stepInfo = "过滤目标库中重复主键";
                             transHelper.ReportLog(stepInfo);
-                            sourceDt = DelTargetRepeatRows(transHelper, sourceDt, oldpkValue.ToString(), tableInfo);
+                            sourceDt = DelTargetRepeatRows(transHelper, sourceDt, keyColumn.ToString(), tableInfo);
                         }
 
                         stepInfo = "其他处理";
@@ -320,29 +320,29 @@ namespace DataConverter.Core.Common
                         transHelper.ReportLog(stepInfo);
                         sourceDt.TableName = tableInfo.Name;
                         var listMember = CreateUploadMemberDtos(transHelper, sourceDt, ref dt);
-                        startIndex = SaveIntoExcelFile(startIndex, tempFile, listMember, out b);
+                        startIndex = SaveIntoExcelFile(startIndex, tempFile, listMember, out full);
                         pageNums++;
-                        if (b && rowCnt > maxNum)
+                        if (full && rowCnt > maxNum)
                         {
-                            dic.Add(tempFile, startIndex - 2);
+                            dataFiles.Add(tempFile, startIndex - 2);
                             tempFile = Path.Combine(Path.GetDirectoryName(CloudMemberManager.Instance.TemplateFile),
                                  Guid.NewGuid().ToString("N") + ".xlsx");
                             File.Copy(CloudMemberManager.Instance.TemplateFile, tempFile, true);
                             startIndex = 2;
-                            transHelper.ReportMessage(string.Format("正在准备第 {0} 个数据文件...", dic.Count + 1));
+                            transHelper.ReportMessage(string.Format("正在准备第 {0} 个数据文件...", dataFiles.Count + 1));
                         }
                     } while (rowCnt > maxNum);
                 }
 
-                dic.Add(tempFile, startIndex - 2);
+                dataFiles.Add(tempFile, startIndex - 2);
 
-                transHelper.ReportMessage(string.Format("数据文件准备完成，共 {0} 个文件", dic.Count));
-                if (dic.Count == 0)
+                transHelper.ReportMessage(string.Format("数据文件准备完成，共 {0} 个文件", dataFiles.Count));
+                if (dataFiles.Count == 0)
                 {
                     return;
                 }
 
-                if (!UploadCloudMemberFiles(transHelper, dic))
+                if (!UploadCloudMemberFiles(transHelper, dataFiles))
                 {
                     return;
                 }

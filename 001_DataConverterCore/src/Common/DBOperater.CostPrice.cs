@@ -19,17 +19,17 @@ namespace DataConverter.Core.Common
         /// <summary>
         /// 将行集合并为一张表
         /// </summary>
-        public DataTable GetTable(DataRow[] drow1)
+        public DataTable GetTable(DataRow[] rows)
         {
             DataTable dt = new DataTable();
-            if (drow1.Length == 0)
+            if (rows.Length == 0)
             {
                 return dt;
             }
-            dt = drow1[0].Table.Clone();
+            dt = rows[0].Table.Clone();
             DataSet ds = new DataSet();
             ds.Tables.Add(dt);
-            ds.Merge(drow1);
+            ds.Merge(rows);
             return ds.Tables[0];
         }
 
@@ -135,8 +135,8 @@ namespace DataConverter.Core.Common
             transHelper.ReportMessage(string.Format("开始生成成本调价单......"));
             string sqlStr_Stock = string.Empty;
             string sheetNo = string.Empty;
-            object obj_provider = TargetDBHelper.ExecuteQueryAsSingle("select top 1 sheet_no from t_pc_price_flow_master where import_flag='1' AND trans_no='PC'", CommandType.Text, null);
-            if (obj_provider != null)
+            object importedSheetNo = TargetDBHelper.ExecuteQueryAsSingle("select top 1 sheet_no from t_pc_price_flow_master where import_flag='1' AND trans_no='PC'", CommandType.Text, null);
+            if (importedSheetNo != null)
             {
                 transHelper.ReportMessage(string.Format("已成功生成成本调价单，跳过成本价导入。"));
                 return;
@@ -193,8 +193,8 @@ namespace DataConverter.Core.Common
             foreach (DataRow drBranch in dtCost.Rows)
             {
                 i_count = i_count + 1;
-                string b = drBranch["branch_no"].ToString();
-                string branchno_source_bak = b;
+                string branchNo = drBranch["branch_no"].ToString();
+                string branchno_source_bak = branchNo;
                 transHelper.ReportMessage(string.Format("开始 生成门店{0}成本调价单。", branchno_source_bak));
                 if (!transHelper.UserSettingInfo.SourceDB.VersionName.Contains("eShop")
                     && !transHelper.UserSettingInfo.SourceDB.VersionName.Contains("考拉")
@@ -202,19 +202,19 @@ namespace DataConverter.Core.Common
                     && !transHelper.UserSettingInfo.SourceDB.VersionName.Contains("服装"))
                 {
                     //判断机构对照表中是否存在
-                    object source_branchno = TargetDBHelper.ExecuteQueryAsSingle("select Now_branchno from  t_sys_branchconversion_record where Source_branchno = @source_branchno and len(rtrim(Now_branchno))=4"
+                    object now_branchno = TargetDBHelper.ExecuteQueryAsSingle("select Now_branchno from  t_sys_branchconversion_record where Source_branchno = @source_branchno and len(rtrim(Now_branchno))=4"
                            , CommandType.Text, new List<DbParameter>() { TargetDBHelper.CreateParameter("@source_branchno", branchno_source_bak, ParameterDirection.Input) });
-                    if (source_branchno == null)
+                    if (now_branchno == null)
                     {
-                        source_branchno = TargetDBHelper.ExecuteQueryAsSingle("select Now_branchno from  t_sys_branchconversion_record where Source_branchno = @source_branchno and len(rtrim(Now_branchno))=4"
+                        now_branchno = TargetDBHelper.ExecuteQueryAsSingle("select Now_branchno from  t_sys_branchconversion_record where Source_branchno = @source_branchno and len(rtrim(Now_branchno))=4"
                         , CommandType.Text, new List<DbParameter>() { TargetDBHelper.CreateParameter("@source_branchno", branchno_source_bak.Substring(0, Math.Min(branchnoLenth, branchno_source_bak.Length)), ParameterDirection.Input) });
-                        if (source_branchno == null)
+                        if (now_branchno == null)
                         {
                             transHelper.ReportMessage(string.Format("成本调价单--机构对照表中不存在源机构{0}工具将忽略!", branchno_source_bak));
                             continue;
                         }
                     }
-                    b = source_branchno.TryStr();
+                    branchNo = now_branchno.TryStr();
                 }
 
 
@@ -342,17 +342,17 @@ namespace DataConverter.Core.Common
                         {
                             if (maxNum == 1)
                             {
-                                sheetNo = GetSheetno(transHelper, conn, trans, "PC", b);
+                                sheetNo = GetSheetno(transHelper, conn, trans, "PC", branchNo);
                                 TargetDBHelper.ExecuteNonQuery(conn, sqlStr_F, CommandType.Text
                                                                                   , new List<DbParameter>()
                                                                                     {   
                                                                                         TargetDBHelper.CreateParameter("@sheet_no",sheetNo,ParameterDirection.Input),
-                                                                                        TargetDBHelper.CreateParameter("@branch_no",b,ParameterDirection.Input),
+                                                                                        TargetDBHelper.CreateParameter("@branch_no",branchNo,ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@oper_date",DateTime.Now,ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@oper_id","1001",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@confirm_man","",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@valid_date",DateTime.Now.Date,ParameterDirection.Input),
-                                                                                        TargetDBHelper.CreateParameter("@branch_list",b,ParameterDirection.Input),
+                                                                                        TargetDBHelper.CreateParameter("@branch_list",branchNo,ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@branch_flag","0000",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@price_list","00000",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@valid_flag","0",ParameterDirection.Input),
@@ -380,17 +380,17 @@ namespace DataConverter.Core.Common
                             {
                                 for (int i = 0; i < maxNum; i++)
                                 {
-                                    sheetNo = GetSheetno(transHelper, conn, trans, "PC", b);
+                                    sheetNo = GetSheetno(transHelper, conn, trans, "PC", branchNo);
                                     TargetDBHelper.ExecuteNonQuery(conn, sqlStr_F, CommandType.Text
                                                                                      , new List<DbParameter>()
                                                                                     {   
                                                                                         TargetDBHelper.CreateParameter("@sheet_no",sheetNo,ParameterDirection.Input),
-                                                                                        TargetDBHelper.CreateParameter("@branch_no",b,ParameterDirection.Input),
+                                                                                        TargetDBHelper.CreateParameter("@branch_no",branchNo,ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@oper_date",DateTime.Now,ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@oper_id","1001",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@confirm_man","",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@valid_date",DateTime.Now.Date,ParameterDirection.Input),
-                                                                                        TargetDBHelper.CreateParameter("@branch_list",b,ParameterDirection.Input),
+                                                                                        TargetDBHelper.CreateParameter("@branch_list",branchNo,ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@branch_flag","0000",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@price_list","00000",ParameterDirection.Input),
                                                                                         TargetDBHelper.CreateParameter("@valid_flag","0",ParameterDirection.Input),

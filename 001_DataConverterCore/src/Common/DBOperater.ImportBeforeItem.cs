@@ -26,7 +26,7 @@ namespace DataConverter.Core.Common
             {
                 return dt;
             }
-            List<DataRow> removeRakrXXXXs = new List<DataRow>();
+            List<DataRow> removeRows = new List<DataRow>();
             string sql = String.Format("SELECT {0} FROM {1}", keyColumn.Trim(new char[] { '\'', ',', '\'', '+' }), tableInfo.Name);
             DataTable targetDT = TargetDBHelper.ExecuteQueryAsDataTable(sql, CommandType.Text, null);
             List<string> targetKeyList = new List<string>();
@@ -48,10 +48,10 @@ namespace DataConverter.Core.Common
                     rowKey = rowKey.TrimEnd(',');
                     if (targetKeyList.Contains(rowKey))
                     {
-                        removeRakrXXXXs.Add(row);
+                        removeRows.Add(row);
                     }
                 }
-                foreach (DataRow row in removeRakrXXXXs)
+                foreach (DataRow row in removeRows)
                 {
                     dt.Rows.Remove(row);
                 }
@@ -71,27 +71,27 @@ namespace DataConverter.Core.Common
             {
                 return dt;
             }
-            List<DataRow> removeRakrXXXXs = new List<DataRow>();
-            List<string> tmpList = new List<string>();
-            string tmp = string.Empty;
+            List<DataRow> removeRows = new List<DataRow>();
+            List<string> keyList = new List<string>();
+            string rowKey = string.Empty;
             foreach (DataRow row in dt.Rows)
             {
-                tmp = string.Empty;
+                rowKey = string.Empty;
                 foreach (TransColumnInfo columnInfo in tableInfo.KeyColumnList.Values)
                 {
-                    tmp += String.Format("{0},", row[columnInfo.Name].ToString().Trim());
+                    rowKey += String.Format("{0},", row[columnInfo.Name].ToString().Trim());
                 }
-                tmp = tmp.TrimEnd(',');
-                if (tmpList.Contains(tmp))
+                rowKey = rowKey.TrimEnd(',');
+                if (keyList.Contains(rowKey))
                 {
-                    removeRakrXXXXs.Add(row);
+                    removeRows.Add(row);
                 }
                 else
                 {
-                    tmpList.Add(tmp);
+                    keyList.Add(rowKey);
                 }
             }
-            foreach (DataRow row in removeRakrXXXXs)
+            foreach (DataRow row in removeRows)
             {
                 dt.Rows.Remove(row);
             }
@@ -111,25 +111,25 @@ namespace DataConverter.Core.Common
                 return dt;
             }
             List<string> repeatRows = new List<string>();
-            List<DataRow> removeRakrXXXXs = new List<DataRow>();
-            List<string> tmpList = new List<string>();
-            string tmp = string.Empty;
+            List<DataRow> removeRows = new List<DataRow>();
+            List<string> keyList = new List<string>();
+            string rowKey = string.Empty;
             foreach (DataRow row in dt.Rows)
             {
-                tmp = string.Empty;
+                rowKey = string.Empty;
                 foreach (TransColumnInfo columnInfo in tableInfo.KeyColumnList.Values)
                 {
-                    tmp += String.Format("{0},", row[columnInfo.Name].ToString().Trim());
+                    rowKey += String.Format("{0},", row[columnInfo.Name].ToString().Trim());
                 }
-                tmp = tmp.TrimEnd(',');
-                if (tmpList.Contains(tmp))
+                rowKey = rowKey.TrimEnd(',');
+                if (keyList.Contains(rowKey))
                 {
-                    repeatRows.Add(tmp);
-                    removeRakrXXXXs.Add(row);
+                    repeatRows.Add(rowKey);
+                    removeRows.Add(row);
                 }
                 else
                 {
-                    tmpList.Add(tmp);
+                    keyList.Add(rowKey);
                 }
             }
             repeatRows.ForEach(a =>
@@ -138,7 +138,7 @@ namespace DataConverter.Core.Common
                 msg = String.Format("清除源库中重复的主键（{0}）", a);
                 transHelper.ReportLog(msg);
             });
-            foreach (DataRow row in removeRakrXXXXs)
+            foreach (DataRow row in removeRows)
             {
                 dt.Rows.Remove(row);
             }
@@ -200,8 +200,8 @@ namespace DataConverter.Core.Common
                             dr["item_sup_flag"] = "A";
                             continue;
                         }
-                        string tmp = "D,E";//品牌、属性等标识码
-                        if (tmp.Split(',').Contains(dr["item_sup_flag"].ToString()))
+                        string mergedFlags = "D,E";//品牌、属性等标识码
+                        if (mergedFlags.Split(',').Contains(dr["item_sup_flag"].ToString()))
                         {
                             dr["item_sup_flag"] = "A";
                         }
@@ -298,9 +298,9 @@ namespace DataConverter.Core.Common
                         }
                     }
                 }
-                catch (Exception ms)
+                catch (Exception ex)
                 {
-                    transHelper.ReportMessage(string.Format("原库执行不了{0}：原因：{1}", sql, ms.Message));
+                    transHelper.ReportMessage(string.Format("原库执行不了{0}：原因：{1}", sql, ex.Message));
                 }
             }
         }
@@ -334,10 +334,10 @@ namespace DataConverter.Core.Common
                             //如果parent为空，4位类别编码的父id为前两位，6位类别编码的父id为前四位
                             if (dr["item_clsno"] != DBNull.Value)
                             {
-                                var item = dr["item_clsno"].ToString();
-                                if (item.Trim().Length == 4)
+                                var itemClsno = dr["item_clsno"].ToString();
+                                if (itemClsno.Trim().Length == 4)
                                 {
-                                    dr["cls_parent"] = item.Substring(0, 2);
+                                    dr["cls_parent"] = itemClsno.Substring(0, 2);
                                     if (!paradt.AsEnumerable().Any(e1 => e1.Field<string>("item_clsno") == dr["cls_parent"].ToString()))//第一级
                                     {
                                         if (!fullItemCls.Contains(dr["cls_parent"].ToString()))
@@ -346,9 +346,9 @@ namespace DataConverter.Core.Common
                                         }
                                     }
                                 }
-                                if (item.Trim().Length == 6)
+                                if (itemClsno.Trim().Length == 6)
                                 {
-                                    dr["cls_parent"] = item.Substring(0, 4);
+                                    dr["cls_parent"] = itemClsno.Substring(0, 4);
                                     if (!paradt.AsEnumerable().Any(e1 => e1.Field<string>("item_clsno") == dr["cls_parent"].ToString()))//第二级
                                     {
                                         if (!fullItemCls.Contains(dr["cls_parent"].ToString()))
@@ -356,11 +356,11 @@ namespace DataConverter.Core.Common
                                             fullItemCls.Add(dr["cls_parent"].ToString());
                                         }
                                     }
-                                    if (!paradt.AsEnumerable().Any(e1 => e1.Field<string>("item_clsno") == item.Substring(0, 2)))//第一级
+                                    if (!paradt.AsEnumerable().Any(e1 => e1.Field<string>("item_clsno") == itemClsno.Substring(0, 2)))//第一级
                                     {
-                                        if (!fullItemCls.Contains(item.Substring(0, 2)))
+                                        if (!fullItemCls.Contains(itemClsno.Substring(0, 2)))
                                         {
-                                            fullItemCls.Add(item.Substring(0, 2));
+                                            fullItemCls.Add(itemClsno.Substring(0, 2));
                                         }
                                     }
                                 }
@@ -370,24 +370,24 @@ namespace DataConverter.Core.Common
                     if (fullItemCls.Count > 0)
                     {
                         DataRow row = paradt.Select("item_clsno > '0'", "item_clsno").FirstOrDefault();
-                        foreach (string str in fullItemCls)
+                        foreach (string clsno in fullItemCls)
                         {
-                            DataRow rrow = paradt.NewRow();
-                            rrow.ItemArray = row.ItemArray.Clone() as object[];
-                            rrow["item_clsno"] = str;
-                            rrow["item_clsname"] = "自动添加";
-                            if (str.Length > 2)
+                            DataRow newRow = paradt.NewRow();
+                            newRow.ItemArray = row.ItemArray.Clone() as object[];
+                            newRow["item_clsno"] = clsno;
+                            newRow["item_clsname"] = "自动添加";
+                            if (clsno.Length > 2)
                             {
-                                rrow["cls_parent"] = str.Substring(0, str.Length - 2);
+                                newRow["cls_parent"] = clsno.Substring(0, clsno.Length - 2);
                             }
-                            paradt.Rows.Add(rrow);
+                            paradt.Rows.Add(newRow);
                         }
                     }
                 }
             }
-            catch (Exception ms)
+            catch (Exception ex)
             {
-                transHelper.ReportMessage(string.Format("商品类别特殊处理失败，原因：{0}", ms.Message));
+                transHelper.ReportMessage(string.Format("商品类别特殊处理失败，原因：{0}", ex.Message));
             }
         }
 
@@ -430,9 +430,9 @@ namespace DataConverter.Core.Common
                     }
                 }
             }
-            catch (Exception ms)
+            catch (Exception ex)
             {
-                transHelper.ReportMessage(string.Format("混售商品成分特殊处理失败，原因：{0}", ms.Message));
+                transHelper.ReportMessage(string.Format("混售商品成分特殊处理失败，原因：{0}", ex.Message));
             }
         }
 
@@ -611,15 +611,15 @@ namespace DataConverter.Core.Common
                                                 //渠道库存标识(A -> B)
                                                 paradt.Rows[paradt.Rows.Count - 1]["stock_type"] = "B";
                                                 //③生成商品资料名称(母商品资料+颜色名称+尺寸名称)
-                                                List<DataRow> listTmp = subcodelist.Where(m => m["type_no"].ToString() == "CO" && m["code_id"].ToString() == itemSubRow["color_code"].ToString()).ToList();//颜色
-                                                if (listTmp.Count() > 0)
+                                                List<DataRow> codeRows = subcodelist.Where(m => m["type_no"].ToString() == "CO" && m["code_id"].ToString() == itemSubRow["color_code"].ToString()).ToList();//颜色
+                                                if (codeRows.Count() > 0)
                                                 {
-                                                    subname += listTmp[0]["code_name"].ToString();
+                                                    subname += codeRows[0]["code_name"].ToString();
                                                 }
-                                                listTmp = subcodelist.Where(m => m["type_no"].ToString() == "SI" && m["code_id"].ToString() == itemSubRow["size_code"].ToString()).ToList();//尺码
-                                                if (listTmp.Count() > 0)
+                                                codeRows = subcodelist.Where(m => m["type_no"].ToString() == "SI" && m["code_id"].ToString() == itemSubRow["size_code"].ToString()).ToList();//尺码
+                                                if (codeRows.Count() > 0)
                                                 {
-                                                    subname += listTmp[0]["code_name"].ToString();
+                                                    subname += codeRows[0]["code_name"].ToString();
                                                 }
                                                 if (subname.Length > 60)
                                                 {
@@ -646,10 +646,10 @@ namespace DataConverter.Core.Common
 
                 transHelper.ReportMessage(string.Format("导入编码表中的品牌信息成功。"));
             }
-            catch (Exception se)
+            catch (Exception ex)
             {
-                transHelper.ReportMessage(string.Format("导入编码表中的品牌信息失败，原因：{0}", se.Message));
-                transHelper.ReportErr(se);
+                transHelper.ReportMessage(string.Format("导入编码表中的品牌信息失败，原因：{0}", ex.Message));
+                transHelper.ReportErr(ex);
             }
         }
 

@@ -313,8 +313,8 @@ namespace DataConverter.Core.Common
                 #region 卡信息去除空格
                 foreach (DataColumn dc in dt.Columns)
                 {
-                    var ls = new List<string> { "card_type", "card_id", "card_no", };
-                    if (ls.Contains(dc.ColumnName))
+                    var cardColumns = new List<string> { "card_type", "card_id", "card_no", };
+                    if (cardColumns.Contains(dc.ColumnName))
                     {
                         var dcStr = dc.ColumnName;
                         if (dr[dcStr] != DBNull.Value) dr[dcStr] = dr[dcStr].ToString().Trim();
@@ -330,8 +330,8 @@ namespace DataConverter.Core.Common
                     {
                         if (DataConverter.Core.Model.XNVersionConfig.SourceVersionName.Contains("爱贝"))
                         {
-                            var de = IssO2OApi.of_2019decrypt(transHelper.UserSettingInfo.SourceDB.DBIP + "," + transHelper.UserSettingInfo.SourceDB.DBPort, transHelper.UserSettingInfo.SourceDB.DBName, strEncryResidualAmt);
-                            decimal.TryParse(de, out residualAmt);
+                            var decrypted = IssO2OApi.of_2019decrypt(transHelper.UserSettingInfo.SourceDB.DBIP + "," + transHelper.UserSettingInfo.SourceDB.DBPort, transHelper.UserSettingInfo.SourceDB.DBName, strEncryResidualAmt);
+                            decimal.TryParse(decrypted, out residualAmt);
                         }
                         else
                         {
@@ -414,42 +414,42 @@ namespace DataConverter.Core.Common
             transHelper.TranTargetBranchNo(dt, false, false);
             foreach (var kv in XNVersionConfig.DicBranOri2BranTo)
             {
-                string[] str = kv.Value.Split(new string[] { "dmc" }, StringSplitOptions.None);
-                var branchTo = str[0];
+                string[] parts = kv.Value.Split(new string[] { "dmc" }, StringSplitOptions.None);
+                var branchTo = parts[0];
                 var branchWareHouse = dt.Rows.Cast<DataRow>().Where(row =>
                 row["branch_no"].ToString().Trim().StartsWith(branchTo) && row["branch_no"].ToString().Trim().Length == 6);
-                var new_dr = dt.Select("branch_no='" + branchTo + "'").FirstOrDefault();
-                if (new_dr != null)
+                var branchRow = dt.Select("branch_no='" + branchTo + "'").FirstOrDefault();
+                if (branchRow != null)
                 {
                     if (branchWareHouse.Count() == 0)
                     {
-                        var dr_jia = dt.NewRow();
-                        dr_jia.ItemArray = (new_dr.ItemArray).Clone() as object[];
-                        dr_jia["property"] = (branchTo == "0000" ? "1" : "0");
-                        dr_jia["branch_no"] = string.Format("{0}01", branchTo.ToString().Trim());
-                        dr_jia["branch_name"] = string.Format("{0}仓库", dr_jia["branch_name"].ToString().Trim());
-                        dr_jia["property"] = (branchTo == "0000" ? "1" : "0");
-                        dr_jia["branch_clsno"] = new_dr["branch_clsno"].ToString().Trim();
-                        dr_jia["display_flag"] = new_dr["display_flag"].ToString().Trim();
-                        dr_jia["price_ratio"] = Convert.ToDecimal(new_dr["price_ratio"].ToString().Trim());
-                        dr_jia["trade_type"] = "5";
-                        dr_jia["branch_header"] = new_dr["branch_header"].ToString().Trim();
+                        var warehouseRow = dt.NewRow();
+                        warehouseRow.ItemArray = (branchRow.ItemArray).Clone() as object[];
+                        warehouseRow["property"] = (branchTo == "0000" ? "1" : "0");
+                        warehouseRow["branch_no"] = string.Format("{0}01", branchTo.ToString().Trim());
+                        warehouseRow["branch_name"] = string.Format("{0}仓库", warehouseRow["branch_name"].ToString().Trim());
+                        warehouseRow["property"] = (branchTo == "0000" ? "1" : "0");
+                        warehouseRow["branch_clsno"] = branchRow["branch_clsno"].ToString().Trim();
+                        warehouseRow["display_flag"] = branchRow["display_flag"].ToString().Trim();
+                        warehouseRow["price_ratio"] = Convert.ToDecimal(branchRow["price_ratio"].ToString().Trim());
+                        warehouseRow["trade_type"] = "5";
+                        warehouseRow["branch_header"] = branchRow["branch_header"].ToString().Trim();
                         if (dt.Columns.Contains("price_option"))
                         {
-                            if (new_dr["trade_type"].ToString().Trim() == "8")
+                            if (branchRow["trade_type"].ToString().Trim() == "8")
                             {
-                                dr_jia["price_option"] = "3";
+                                warehouseRow["price_option"] = "3";
                             }
                             else
                             {
-                                dr_jia["price_option"] = new_dr["price_option"];
+                                warehouseRow["price_option"] = branchRow["price_option"];
                             }
                         }
-                        dt.Rows.Add(dr_jia);
+                        dt.Rows.Add(warehouseRow);
                         continue;
                     }
 
-                    if (new_dr["trade_type"].ToString().Trim() == "8" && dt.Columns.Contains("price_option"))
+                    if (branchRow["trade_type"].ToString().Trim() == "8" && dt.Columns.Contains("price_option"))
                     {
                         foreach (DataRow dr in branchWareHouse)
                         {

@@ -94,17 +94,17 @@ namespace DataConverter.Core.Common
             sameParams = string.Empty;
             foreach (DataRow dr in targetColumns.Rows)
             {
-                DataRow[] ss = sourceColumns.Select("  ColumnName='" + dr[0].ToString() + "'");
-                if (ss != null && ss.Length > 0 && dr[0].ToString() != "time_stamp")
+                DataRow[] sourceRows = sourceColumns.Select("  ColumnName='" + dr[0].ToString() + "'");
+                if (sourceRows != null && sourceRows.Length > 0 && dr[0].ToString() != "time_stamp")
                 {
                     sameParams = sameParams + dr[0].ToString() + ',';
                 }
                 else
                 {
-                    DataRow[] dv = defaultColumns.Select("   name='" + dr[0].ToString() + "'");
-                    if (dv != null && !Convert.IsDBNull(dv[0][1]))
+                    DataRow[] defaultRows = defaultColumns.Select("   name='" + dr[0].ToString() + "'");
+                    if (defaultRows != null && !Convert.IsDBNull(defaultRows[0][1]))
                     {
-                        var defaultValue = dv[0][1].ToString();
+                        var defaultValue = defaultRows[0][1].ToString();
                         if (defaultValue.Contains("df_zero"))
                         {
                             dic.Add(dr[0].ToString(), "0");
@@ -233,10 +233,10 @@ namespace DataConverter.Core.Common
                             endSetDate = Convert.ToDateTime(endDate.ToString("yyyy-MM-dd") + " 23:59:59.997");
                             sql = "SELECT end_date FROM t_rm_vip_plusinfo WITH(NOLOCK) WHERE card_id = '" + EscapeSql(dr["card_id"].ToString()) + "'";
                             string cardId = SIString.TryStr(dr["card_id"]);
-                            object strEndDate;
-                            if (!batchEndDates.TryGetValue(cardId, out strEndDate))
-                                strEndDate = TargetDBHelper.ExecuteQueryAsSingle(sql, CommandType.Text, null);
-                            if (strEndDate == null)
+                            object endDateValue;
+                            if (!batchEndDates.TryGetValue(cardId, out endDateValue))
+                                endDateValue = TargetDBHelper.ExecuteQueryAsSingle(sql, CommandType.Text, null);
+                            if (endDateValue == null)
                             {
                                 sql = string.Format(@"INSERT INTO t_rm_vip_plusinfo (plus_no, card_id, [start_date], end_date, tip_flag, limit_consume) 
                                     VALUES ('{0}', '{1}','{2}', '{3}', '0', '0')",
@@ -247,7 +247,7 @@ namespace DataConverter.Core.Common
                             }
                             else
                             {
-                                DateTime? eDate = SIString.TryDateTime(strEndDate);
+                                DateTime? eDate = SIString.TryDateTime(endDateValue);
                                 if (!eDate.HasValue || eDate.Value < beginSetDate) //到期日不是日期的按已到期处理
                                 {
                                     sql = string.Format(@"UPDATE t_rm_vip_plusinfo SET plus_no = '{0}', limit_consume={1}, end_date = '{2}', stop_flag='0' WHERE card_id = '{3}'",
@@ -333,11 +333,11 @@ namespace DataConverter.Core.Common
         private string GetVersion(IHelper helper)
         {
             string sql = " select sys_var_value from t_sys_system where sys_var_id ='DataBase_Version'";
-            object strVersion = helper.ExecuteQueryAsSingle(sql, CommandType.Text, new List<DbParameter>());
+            object versionValue = helper.ExecuteQueryAsSingle(sql, CommandType.Text, new List<DbParameter>());
 
             try
             {
-                string[] strArr = strVersion.ToString().Split(' ');
+                string[] strArr = versionValue.ToString().Split(' ');
                 return strArr[1];
             }
             catch
@@ -371,12 +371,12 @@ namespace DataConverter.Core.Common
             try
             {
                 string sql = " select sys_var_value from t_sys_system where sys_var_id = @key ";
-                object obj = helper.ExecuteQueryAsSingle(sql, CommandType.Text, new List<DbParameter>() { new SqlParameter("@key", (object)key ?? string.Empty) });
+                object sysVarValue = helper.ExecuteQueryAsSingle(sql, CommandType.Text, new List<DbParameter>() { new SqlParameter("@key", (object)key ?? string.Empty) });
                 string value = string.Empty;
 
-                if (obj != null && obj is String)
+                if (sysVarValue != null && sysVarValue is String)
                 {
-                    value = (string)obj;
+                    value = (string)sysVarValue;
                 }
 
                 if (string.IsNullOrWhiteSpace(value))

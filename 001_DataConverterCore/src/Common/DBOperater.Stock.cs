@@ -531,7 +531,7 @@ namespace DataConverter.Core.Common
                         }
                         if (dt2 != null && dt2.Rows.Count > 0)//正库存
                         {
-                            var stockNP = from row in dt2.Rows.Cast<DataRow>()
+                            var stockPP = from row in dt2.Rows.Cast<DataRow>()
                                           group row by Convert.ToString(row["branch_no"]) into @group
                                           select new
                                           {
@@ -540,7 +540,7 @@ namespace DataConverter.Core.Common
                                               StockAmt = @group.Sum(x => Convert.ToDecimal(x["cost_amt"]))
                                           };
                             string strbranch = string.Empty;
-                            foreach (var adjustitem in stockNP)
+                            foreach (var adjustitem in stockPP)
                             {
                                 strbranch = adjustitem.Key.TrimEnd();
                                 if (!transHelper.UserSettingInfo.SourceDB.VersionName.Contains("eShop") &&

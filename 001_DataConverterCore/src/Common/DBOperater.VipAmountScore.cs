@@ -109,7 +109,7 @@ namespace DataConverter.Core.Common
                 bool triggersOff = false;
                 try
                 {
-                    decimal goint = 0;
+                    decimal points = 0;
                     string cardno = "card_no";
 
                 //如果源数据未含有 card_no 字段，使用 card_flowno 字段
@@ -160,33 +160,33 @@ namespace DataConverter.Core.Common
                         }
 
                         //积分转换
-                        goint = JalviNo.eShop.CloudVIpService.SIString.TryDec(item["acc_num"]) - JalviNo.eShop.CloudVIpService.SIString.TryDec(item["dec_num"]);
+                        points = JalviNo.eShop.CloudVIpService.SIString.TryDec(item["acc_num"]) - JalviNo.eShop.CloudVIpService.SIString.TryDec(item["dec_num"]);
                         //定制版有两个积分字段
                         if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("eShop4.0") || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("eShop4"))
                         {
-                            goint = JalviNo.eShop.CloudVIpService.SIString.TryDec(item["now_acc_num"]);
+                            points = JalviNo.eShop.CloudVIpService.SIString.TryDec(item["now_acc_num"]);
                         }
                         //爱贝 积分加密
                         else if (transHelper.UserSettingInfo.SourceDB.VersionName.Contains("爱贝") || transHelper.UserSettingInfo.SourceDB.VersionName.Contains("issabmy"))
                         {
                             residual_amt = item["Acc_num_str"].ToString().Trim();
-                            goint = 0;
+                            points = 0;
                             if (!string.IsNullOrEmpty(residual_amt))
                             {
-                                string a = IssO2OApi.of_2019decrypt(transHelper.UserSettingInfo.SourceDB.DBIP + "," + transHelper.UserSettingInfo.SourceDB.DBPort, transHelper.UserSettingInfo.SourceDB.DBName, residual_amt);
-                                transHelper.ReportLog($"Acc_num_str解密前{residual_amt}解密后{a}：");
-                                goint = JalviNo.eShop.CloudVIpService.SIString.TryDec(a);
+                                string decrypted = IssO2OApi.of_2019decrypt(transHelper.UserSettingInfo.SourceDB.DBIP + "," + transHelper.UserSettingInfo.SourceDB.DBPort, transHelper.UserSettingInfo.SourceDB.DBName, residual_amt);
+                                transHelper.ReportLog($"Acc_num_str解密前{residual_amt}解密后{decrypted}：");
+                                points = JalviNo.eShop.CloudVIpService.SIString.TryDec(decrypted);
                             }
                             residual_amt = item["dec_num_str"].ToString().Trim();
                             if (!string.IsNullOrEmpty(residual_amt))
                             {
-                                string a = IssO2OApi.of_2019decrypt(transHelper.UserSettingInfo.SourceDB.DBIP + "," + transHelper.UserSettingInfo.SourceDB.DBPort, transHelper.UserSettingInfo.SourceDB.DBName, residual_amt);
-                                transHelper.ReportLog($"dec_num_str解密前{residual_amt}解密后{a}：");
-                                goint = goint - JalviNo.eShop.CloudVIpService.SIString.TryDec(a);
+                                string decrypted = IssO2OApi.of_2019decrypt(transHelper.UserSettingInfo.SourceDB.DBIP + "," + transHelper.UserSettingInfo.SourceDB.DBPort, transHelper.UserSettingInfo.SourceDB.DBName, residual_amt);
+                                transHelper.ReportLog($"dec_num_str解密前{residual_amt}解密后{decrypted}：");
+                                points = points - JalviNo.eShop.CloudVIpService.SIString.TryDec(decrypted);
                             }
 
                         }
-                        if (goint > 0)
+                        if (points > 0)
                         {
                             DataRow dr = acclist.NewRow();
                             dr["card_id"] = item["card_id"].ToString().Trim();
@@ -194,7 +194,7 @@ namespace DataConverter.Core.Common
                             dr["card_type"] = item["card_type"] == DBNull.Value ? "" : item["card_type"].ToString().Trim();
                             dr["branch_no"] = "0000";
                             dr["flow_no"] = "";
-                            dr["acc_num"] = goint;
+                            dr["acc_num"] = points;
                             dr["oper_des"] = "";
                             dr["oper_id"] = item["oper_id"] == DBNull.Value ? "1001" : item["oper_id"].ToString().Trim();
                             dr["ope_date"] = DateTime.Now;

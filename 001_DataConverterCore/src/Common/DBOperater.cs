@@ -277,7 +277,7 @@ namespace DataConverter.Core.Common
 
             var sqlbuilder = new StringBuilder();
             var index = 0;
-            var guid = DateTime.Now;
+            var operDate = DateTime.Now;
             var insertparameterdic = new Dictionary<string, DbParameter[]>();
             //读取源数据
             datatable = new DataTable();
@@ -514,7 +514,7 @@ namespace DataConverter.Core.Common
                     new System.Data.SqlClient.SqlParameter(string.Format("@Now_branchno_{0}", index),tobebranchno){ SqlDbType = System.Data.SqlDbType.VarChar,Size=40 },
                     new System.Data.SqlClient.SqlParameter(string.Format("@branch_name_{0}", index),branchname){ SqlDbType = System.Data.SqlDbType.VarChar,Size=40 },
                     new System.Data.SqlClient.SqlParameter(string.Format("@trade_type_{0}", index),tradetype){ SqlDbType = System.Data.SqlDbType.VarChar,Size=40 },
-                    new System.Data.SqlClient.SqlParameter("@Oper_date",guid){ SqlDbType = System.Data.SqlDbType.DateTime},
+                    new System.Data.SqlClient.SqlParameter("@Oper_date",operDate){ SqlDbType = System.Data.SqlDbType.DateTime},
                     new System.Data.SqlClient.SqlParameter(string.Format("@Memo_{0}", index),branchname){ SqlDbType = System.Data.SqlDbType.VarChar,Size=100 }
                 });
 
