@@ -41,7 +41,7 @@ namespace DataConverter.Core.Common
                 "select  card_id,card_no, card_type,oper_id, new_cardno, CONVERT(VARCHAR(8),branch_no) AS branch_no,flow_no,consum_amt,real_amt,(case when oper_type='5' and oper_des='充值卡退款' then '4' when oper_type='5' then '5' when oper_type='2' then '2' when oper_type='4' and (oper_des='充值卡退卡' or oper_des='会员换卡退原卡余额') then '7' else oper_type end)oper_type,  ope_date,   (case when oper_type = '4' and oper_des='充值卡充值(批量)' then '批量制卡(预存金额)' when oper_type = '4' and oper_des='会员换卡新卡充值' then '换卡转入余额' when oper_type = '4' and oper_des='会员换卡退原卡余额' then '换卡余额清零' when oper_type = '4' and oper_des='充值卡退卡' then '充值卡退卡' when oper_type = '4' then '储值卡充值' when oper_type = '5' and oper_des='充值卡退款' then '储值卡金额返还' when oper_type = '5' then '储值卡消费' when oper_type = '6' then '积分转储值' else oper_des end) AS oper_des, CONVERT( VARCHAR(40),(case when len(isnull(memo,''))=0 then oper_des else memo end)) as memo, (case when oper_type = '4' and (oper_des='充值卡充值(批量)' or oper_des='会员换卡新卡充值') then 1 when oper_type = '4' and oper_des='会员换卡退原卡余额' then -1 when oper_type = '4' and oper_des='充值卡退卡' then -1 when oper_type = '4' then 1 when oper_type = '5' and oper_des='充值卡退款' then -1 when oper_type = '5' then 1 when oper_type = '6' then 1 else 1 end ) as db_flag from t_rm_vip_savelist  WHERE ope_date>= @oper_date",
                 CommandType.Text, new List<DbParameter>()
                 {
-                    new SqlParameter("@oper_date", (DateTime) oper_date){SqlDbType = SqlDbType.DateTime},
+                    new SqlParameter("@oper_date", oper_date){SqlDbType = SqlDbType.DateTime},
                 });
 
             sourceDt.TableName = "t_rm_vip_savelist_his";
@@ -77,7 +77,7 @@ namespace DataConverter.Core.Common
                 }
                 branch.createdTime = Tools.GetTimeStamp(null); //创建时间
                 branch.manageModel =
-                    CloudMemberService.GetManageModel(SIString.TryInt((object) SIString.TryStr(branchSourceRow["trade_type"]))); //经营模式
+                    CloudMemberService.GetManageModel(SIString.TryInt(SIString.TryStr(branchSourceRow["trade_type"]))); //经营模式
                 branch.remark = SIString.TryStr(branchSourceRow["memo"]); //备注
                 branch.merchantId = SIString.TryLong(Global.MerchantId); //商户ID
                 if (!string.IsNullOrEmpty(SIString.TryStr(branchSourceRow["geocode"])))
@@ -147,7 +147,7 @@ namespace DataConverter.Core.Common
                 vipLevel.preferentialWay = Tools.PreferentialWay(SIString.TryStr(vipTypeSourceRow["sale_way"]).Trim()); //优惠方式 1组合优惠2折扣优惠3积分优惠
                 vipLevel.applyFlag = 1; //appflag 0禁用 1启用
                 vipLevel.preferentialDiscount =
-                    SIString.TryInt((object) (SIString.TryDec(vipTypeSourceRow["discount"]) * 100)); //折扣
+                    SIString.TryInt(SIString.TryDec(vipTypeSourceRow["discount"]) * 100); //折扣
                 vipLevel.@operator = SIString.TryStr(vipTypeSourceRow["oper_id"]).Trim(); //操作人
                 vipLevel.preferentialItem = Tools.PriceTypeToOnline(SIString.TryInt(vipTypeSourceRow["price_type"])); //优惠适用范围 1 折扣类，2 促销类
                 vipLevels.Add(vipLevel);

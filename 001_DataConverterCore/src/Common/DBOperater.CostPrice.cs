@@ -108,7 +108,6 @@ namespace DataConverter.Core.Common
         /// </summary>
         private string GetSheetno(ITransHelper transHelper, DbConnection conn, DbTransaction trans, string sheet_id, string branch_no)
         {
-            string sheetNo = string.Empty;
             SqlParameter outParam = new SqlParameter("@v_no", "1");
             outParam.Direction = ParameterDirection.Output;
             outParam.DbType = DbType.String;
@@ -120,8 +119,7 @@ namespace DataConverter.Core.Common
                                                  TargetDBHelper.CreateParameter("@branch_no",branch_no,ParameterDirection.Input),
                                                  outParam
                                              }, trans);
-            sheetNo = outParam.Value.ToString();
-            return sheetNo;
+            return outParam.Value.ToString();
         }
 
         //生成成本调价单

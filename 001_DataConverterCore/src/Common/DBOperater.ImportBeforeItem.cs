@@ -134,9 +134,7 @@ namespace DataConverter.Core.Common
             }
             repeatRows.ForEach(a =>
             {
-                string msg = string.Empty;
-                msg = String.Format("清除源库中重复的主键（{0}）", a);
-                transHelper.ReportLog(msg);
+                transHelper.ReportLog(String.Format("清除源库中重复的主键（{0}）", a));
             });
             foreach (DataRow row in removeRows)
             {

@@ -426,7 +426,7 @@ namespace DataConverter.Core.Common
                         var warehouseRow = dt.NewRow();
                         warehouseRow.ItemArray = (branchRow.ItemArray).Clone() as object[];
                         warehouseRow["property"] = (branchTo == "0000" ? "1" : "0");
-                        warehouseRow["branch_no"] = string.Format("{0}01", branchTo.ToString().Trim());
+                        warehouseRow["branch_no"] = string.Format("{0}01", branchTo.Trim());
                         warehouseRow["branch_name"] = string.Format("{0}仓库", warehouseRow["branch_name"].ToString().Trim());
                         warehouseRow["property"] = (branchTo == "0000" ? "1" : "0");
                         warehouseRow["branch_clsno"] = branchRow["branch_clsno"].ToString().Trim();

@@ -62,7 +62,6 @@ namespace DataConverter.Core.Common
         {
             columnKey = "";
             SqlLiteTransBLL bll = new SqlLiteTransBLL();
-            string columns = string.Empty;
             DataTable targetDt = TargetDBHelper.ExecuteQueryAsDataTable(bll.ColumnSQL(t.TargetName), CommandType.Text, null);
             DataTable sourceDt = SourceDBHelper.ExecuteQueryAsDataTable(bll.ColumnSQL(t.SourceName), CommandType.Text, null);
 
@@ -74,8 +73,6 @@ namespace DataConverter.Core.Common
 
             CompareColumn(sourceDt, targetDt, defaultValue, out sameDics, out sameColumns);
 
-            columns = sameColumns;
-
             foreach (DataRow dr in sourceDt.Rows)
             {
                 if (dr["PrimaryKey"].ToString() == "True")
@@ -84,7 +81,7 @@ namespace DataConverter.Core.Common
                     break;
                 }
             }
-            return columns;
+            return sameColumns;
         }
 
 
@@ -371,7 +368,7 @@ namespace DataConverter.Core.Common
             try
             {
                 string sql = " select sys_var_value from t_sys_system where sys_var_id = @key ";
-                object sysVarValue = helper.ExecuteQueryAsSingle(sql, CommandType.Text, new List<DbParameter>() { new SqlParameter("@key", (object)key ?? string.Empty) });
+                object sysVarValue = helper.ExecuteQueryAsSingle(sql, CommandType.Text, new List<DbParameter>() { new SqlParameter("@key", key ?? string.Empty) });
                 string value = string.Empty;
 
                 if (sysVarValue != null && sysVarValue is String)

@@ -179,7 +179,7 @@ namespace DataConverter.Core.Common
                         if (sheetcount == 1)
                         {
                             #region 单据数量最大为0，不分单
-                            object AdjustMaster = 0;
+                            decimal AdjustMaster = 0;
                             if (stockHQNP.Count > 0)
                             {
                                 //负库存
@@ -193,7 +193,7 @@ namespace DataConverter.Core.Common
                                         TargetDBHelper.CreateParameter("@order_man","",ParameterDirection.Input),
                                         TargetDBHelper.CreateParameter("@oper_id","1001",ParameterDirection.Input),
                                         TargetDBHelper.CreateParameter("@confirm_man","",ParameterDirection.Input),
-                                        TargetDBHelper.CreateParameter("@sheet_amt",(decimal)AdjustMaster,ParameterDirection.Input)
+                                        TargetDBHelper.CreateParameter("@sheet_amt",AdjustMaster,ParameterDirection.Input)
                                     }, transaction);
 
 
@@ -231,7 +231,7 @@ namespace DataConverter.Core.Common
                                         TargetDBHelper.CreateParameter("@order_man","",ParameterDirection.Input),
                                         TargetDBHelper.CreateParameter("@oper_id","1001",ParameterDirection.Input),
                                         TargetDBHelper.CreateParameter("@confirm_man","",ParameterDirection.Input),
-                                        TargetDBHelper.CreateParameter("@sheet_amt",(decimal)AdjustMaster,ParameterDirection.Input)
+                                        TargetDBHelper.CreateParameter("@sheet_amt",AdjustMaster,ParameterDirection.Input)
                                     }, transaction);
 
                                 decimal valid_price = 0;

@@ -283,13 +283,13 @@ namespace DataConverter.Core.Common
             datatable = new DataTable();
             datatable = SourceDBHelper.ExecuteQueryAsDataTable("select branch_no,branch_name,trade_type from t_bd_branch_info ", CommandType.Text, null);
             var branchnocontian = new Dictionary<string, string>();
-            foreach (var row in datatable.Rows)
+            foreach (DataRow row in datatable.Rows)
             {
-                var sourcebranchno = ((DataRow)row)["branch_no"].ToString().Trim();
+                var sourcebranchno = row["branch_no"].ToString().Trim();
                 var tobebranchno = sourcebranchno;
 
-                var branchname = ((DataRow)row)["branch_name"].ToString().Trim();
-                var tradetype = ((DataRow)row)["trade_type"].ToString();
+                var branchname = row["branch_name"].ToString().Trim();
+                var tradetype = row["trade_type"].ToString();
                 if (branchnocontian.ContainsKey(sourcebranchno)) { continue; }
                 if (XNVersionConfig.SourceVersionName.Contains("专卖"))
                 {
@@ -303,8 +303,8 @@ namespace DataConverter.Core.Common
                     }
                     else
                     {
-                        if (((DataRow)row)["branch_no"].ToString().Trim().Length != 6) { continue; }
-                        if (((DataRow)row)["trade_type"].ToString().Trim() != "5")
+                        if (row["branch_no"].ToString().Trim().Length != 6) { continue; }
+                        if (row["trade_type"].ToString().Trim() != "5")
                         {
                             var n1 = sourcebranchno.Substring(0, 1);
                             var n2 = sourcebranchno.Substring(1, 1);
@@ -335,8 +335,8 @@ namespace DataConverter.Core.Common
                     }
                     else
                     {
-                        if (((DataRow)row)["branch_no"].ToString().Trim().Length != 6) { continue; }
-                        if (((DataRow)row)["trade_type"].ToString().Trim() != "5")
+                        if (row["branch_no"].ToString().Trim().Length != 6) { continue; }
+                        if (row["trade_type"].ToString().Trim() != "5")
                         {
                             var n1 = sourcebranchno.Substring(0, 1);
                             var n2 = sourcebranchno.Substring(1, 1);
@@ -354,8 +354,8 @@ namespace DataConverter.Core.Common
                     }
                     else
                     {
-                        if (((DataRow)row)["branch_no"].ToString().Trim().Length != 6) { continue; }
-                        if (((DataRow)row)["trade_type"].ToString().Trim() != "5")
+                        if (row["branch_no"].ToString().Trim().Length != 6) { continue; }
+                        if (row["trade_type"].ToString().Trim() != "5")
                         {
                             var n1 = sourcebranchno.Substring(0, 1);
                             var n2 = sourcebranchno.Substring(1, 1);
@@ -381,11 +381,11 @@ namespace DataConverter.Core.Common
                     {
                         tradetype = "0";
                     }
-                    else if (((DataRow)row)["trade_type"].ToString().Trim() == "8")
+                    else if (row["trade_type"].ToString().Trim() == "8")
                     {
                         tradetype = "1";
                     }
-                    else if (Array.IndexOf("0,1,2,3,8".Split(','), ((DataRow)row)["trade_type"].ToString().Trim()) < 0)
+                    else if (Array.IndexOf("0,1,2,3,8".Split(','), row["trade_type"].ToString().Trim()) < 0)
                     {
                         tradetype = "3";
                     }
@@ -502,7 +502,7 @@ namespace DataConverter.Core.Common
                     {
                         tradetype = "0";
                     }
-                    else if (Array.IndexOf("1,4,5,6,7".Split(','), ((DataRow)row)["trade_type"].ToString().Trim()) < 0)
+                    else if (Array.IndexOf("1,4,5,6,7".Split(','), row["trade_type"].ToString().Trim()) < 0)
                     {
                         tradetype = "3";
                     }
