@@ -283,7 +283,7 @@ namespace DataConverter.Core.Common
 
                     transHelper.ReportMessage(string.Format("结束 组合PLUS会员和付款流水语句。"));
                     transHelper.ReportMessage(string.Format("开始 PLUS会员和付款流水转入数据库。"));
-                    TargetDBHelper.ExecuteNonQuery(sqlDictionary, 600);
+                    TargetDBHelper.ExecuteNonQuery(sqlDictionary, CommandTimeout);
                     transHelper.ReportMessage(string.Format("结束 PLUS会员和付款流水转入数据库。"));
 
                     //送优惠券和自动升级会员等级。
@@ -301,7 +301,7 @@ namespace DataConverter.Core.Common
                     }
                     transHelper.ReportMessage(string.Format("结束 组合PLUS会员 送券和自动升级会员等级语句。"));
                     transHelper.ReportMessage(string.Format("开始 PLUS会员和付款流水转入数据库。"));
-                    TargetDBHelper.ExecuteNonQuery(sqlDictionary, 600);
+                    TargetDBHelper.ExecuteNonQuery(sqlDictionary, CommandTimeout);
                     transHelper.ReportMessage(string.Format("转换PLUS会员成功。"));
                 }
                 catch (Exception ex)
