@@ -60,31 +60,31 @@ namespace DataConverter.Core.Utils
             if (string.IsNullOrEmpty(source) || source == "0")
             { return 0; }
 
-            char[] list1 = source.ToCharArray();
-            int length = list1.Length;
+            char[] chars = source.ToCharArray();
+            int length = chars.Length;
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             for (int i = 0; i < length; i++)
             {
                 // The offset is 2 * (length - i - 3). Encoding does not change the length, so
                 // these are the same offsets Encrypt added; for five characters they are +4, +2,
                 // 0, -2, -4.
-                char ch = Convert.ToChar(Convert.ToInt16(list1[i]) - ((length - (i + 1) - 2) * 2));
+                char ch = Convert.ToChar(Convert.ToInt16(chars[i]) - ((length - (i + 1) - 2) * 2));
                 builder.Append(ch);
             }
-            list1 = builder.ToString().ToCharArray();
-            for (int i = 0; i < list1.Length; i++)
+            chars = builder.ToString().ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
                 // Only the first half swaps with its mirrored position, so each pair is swapped
                 // once and the middle character of an odd length stays in place.
-                if (i <= list1.Length / 2 - 1)
+                if (i <= chars.Length / 2 - 1)
                 {
-                    char text1 = list1[i];
-                    list1[i] = list1[list1.Length - 1 - i];
-                    list1[list1.Length - 1 - i] = text1;
+                    char front = chars[i];
+                    chars[i] = chars[chars.Length - 1 - i];
+                    chars[chars.Length - 1 - i] = front;
                 }
             }
             decimal value = 0;
-            decimal.TryParse(new string(list1), out value);
+            decimal.TryParse(new string(chars), out value);
             value = value / 10000;
 
             return value;
@@ -112,20 +112,20 @@ namespace DataConverter.Core.Utils
             // decimal keeps the input's scale, so "1.5" becomes "15000.0" and the dot is encoded
             // along with the digits.
             source = price.ToString().Trim();
-            char[] list1 = source.ToCharArray();
-            for (int i = 0; i < list1.Length; i++)
+            char[] chars = source.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
-                if (i <= list1.Length / 2 - 1)
+                if (i <= chars.Length / 2 - 1)
                 {
-                    char text1 = list1[i];
-                    list1[i] = list1[list1.Length - 1 - i];
-                    list1[list1.Length - 1 - i] = text1;
+                    char front = chars[i];
+                    chars[i] = chars[chars.Length - 1 - i];
+                    chars[chars.Length - 1 - i] = front;
                 }
             }
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            for (int i = 0; i < list1.Length; i++)
+            for (int i = 0; i < chars.Length; i++)
             {
-                char ch = Convert.ToChar(Convert.ToInt16(list1[i]) + ((list1.Length - (i + 1) - 2) * 2));
+                char ch = Convert.ToChar(Convert.ToInt16(chars[i]) + ((chars.Length - (i + 1) - 2) * 2));
                 builder.Append(ch);
             }
 
@@ -324,26 +324,26 @@ namespace DataConverter.Core.Utils
             if (string.IsNullOrEmpty(source) || source == "0")
             { return 0; }
 
-            char[] list1 = source.ToCharArray();
-            int length = list1.Length;
+            char[] chars = source.ToCharArray();
+            int length = chars.Length;
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             for (int i = 0; i < length; i++)
             {
-                char ch = Convert.ToChar(Convert.ToInt16(list1[i]) - ((length - (i + 1) - 2) * 2));
+                char ch = Convert.ToChar(Convert.ToInt16(chars[i]) - ((length - (i + 1) - 2) * 2));
                 builder.Append(ch);
             }
-            list1 = builder.ToString().ToCharArray();
-            for (int i = 0; i < list1.Length; i++)
+            chars = builder.ToString().ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
-                if (i <= list1.Length / 2 - 1)
+                if (i <= chars.Length / 2 - 1)
                 {
-                    char text1 = list1[i];
-                    list1[i] = list1[list1.Length - 1 - i];
-                    list1[list1.Length - 1 - i] = text1;
+                    char front = chars[i];
+                    chars[i] = chars[chars.Length - 1 - i];
+                    chars[chars.Length - 1 - i] = front;
                 }
             }
             decimal value = 0;
-            decimal.TryParse(new string(list1), out value);
+            decimal.TryParse(new string(chars), out value);
             value = value / 10000;
 
             return value;
@@ -367,20 +367,20 @@ namespace DataConverter.Core.Utils
 
             price = price * 10000;
             source = price.ToString().Trim();
-            char[] list1 = source.ToCharArray();
-            for (int i = 0; i < list1.Length; i++)
+            char[] chars = source.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
-                if (i <= list1.Length / 2 - 1)
+                if (i <= chars.Length / 2 - 1)
                 {
-                    char text1 = list1[i];
-                    list1[i] = list1[list1.Length - 1 - i];
-                    list1[list1.Length - 1 - i] = text1;
+                    char front = chars[i];
+                    chars[i] = chars[chars.Length - 1 - i];
+                    chars[chars.Length - 1 - i] = front;
                 }
             }
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            for (int i = 0; i < list1.Length; i++)
+            for (int i = 0; i < chars.Length; i++)
             {
-                char ch = Convert.ToChar(Convert.ToInt16(list1[i]) + ((list1.Length - (i + 1) - 2) * 2));
+                char ch = Convert.ToChar(Convert.ToInt16(chars[i]) + ((chars.Length - (i + 1) - 2) * 2));
                 builder.Append(ch);
             }
 
