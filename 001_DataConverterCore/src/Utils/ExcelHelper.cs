@@ -76,8 +76,8 @@ namespace DataConverter.Core.Utils
 
             // OpenExcel throws for files it can't identify, so such a file ends in an exception
             // rather than an errMsgList entry.
-            var hssfWorkbook = OpenExcel(filePath);
-            ISheet sheet = hssfWorkbook.GetSheetAt(0);
+            var workbook = OpenExcel(filePath);
+            ISheet sheet = workbook.GetSheetAt(0);
 
             if (sheet == null)
             {
@@ -128,10 +128,10 @@ namespace DataConverter.Core.Utils
 
             // The first mapping still at Index -1 whose caption is not one of the optional captions
             // listed above is reported; missing optional captions alone let reading go on.
-            var excelcolumn = excelColumns.Where(x => x.Index < 0 && !checkColumnCaption.Contains(x.Caption)).FirstOrDefault();
-            if (excelcolumn != null)
+            var missingColumn = excelColumns.Where(x => x.Index < 0 && !checkColumnCaption.Contains(x.Caption)).FirstOrDefault();
+            if (missingColumn != null)
             {
-                errMsgList.Add(string.Format("请更换最新的 导入模板-ALL(模板在本工具目录下)导入的文件缺少: \"{0}\"", excelcolumn.Caption));
+                errMsgList.Add(string.Format("请更换最新的 导入模板-ALL(模板在本工具目录下)导入的文件缺少: \"{0}\"", missingColumn.Caption));
                 return null;
             }
             // Data starts on the row right after the header, so with headerIndex 0 the first data
@@ -149,9 +149,9 @@ namespace DataConverter.Core.Utils
         {
             int i = startIndex;
             int rowCount = sheet.LastRowNum;
-            // j counts the non-null rows handled so far, including rows left out as batch items,
-            // and drives the row limit.
-            int j = 1;
+            // rowsHandled counts the non-null rows handled so far, including rows left out as batch
+            // items, and drives the row limit.
+            int rowsHandled = 1;
             for (; i <= rowCount; i++)
             {
                 var row = sheet.GetRow(i);
@@ -194,11 +194,11 @@ namespace DataConverter.Core.Utils
                     // The limit is checked after the row is handled. With LimitNum 3 the method
                     // returns after the third non-null row, and a LimitNum of 0 or less still
                     // reads one row.
-                    if ((IsLimt) && (j >= LimitNum))
+                    if ((IsLimt) && (rowsHandled >= LimitNum))
                     {
                         return;
                     }
-                    j++;
+                    rowsHandled++;
                 }
             }
         }
@@ -350,12 +350,12 @@ namespace DataConverter.Core.Utils
         public static int GetExcelRowCount(string filePath)
         {
             int rowCount = 0;
-            var hssfWorkbook = OpenExcel(filePath);
-            if (hssfWorkbook == null)
+            var workbook = OpenExcel(filePath);
+            if (workbook == null)
             {
                 return rowCount;
             }
-            ISheet sheet = hssfWorkbook.GetSheetAt(0);
+            ISheet sheet = workbook.GetSheetAt(0);
             if (sheet == null)
             {
                 return rowCount;
