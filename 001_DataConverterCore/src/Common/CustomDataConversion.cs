@@ -13,10 +13,10 @@ namespace DataConverter.Core.Common
     {
         public static void Transmission(ITransHelper transHelper)
         {
-            var transmissionInterface = new AppDomainTypeFinder();
+            var typeFinder = new AppDomainTypeFinder();
             // Matching follows the same exact-name rule as the custom SQL filters, with the first
             // match winning.
-            var transmissionConfigure = transmissionInterface.FindClassesOfType<ICustomDataConversion>(true)
+            var conversion = typeFinder.FindClassesOfType<ICustomDataConversion>(true)
                 .Where(t =>
                 {
                     var attribute = t.GetCustomAttribute<CustomFunctionAttribute>(false, false);
@@ -26,13 +26,13 @@ namespace DataConverter.Core.Common
                 .Select(type => Activator.CreateInstance(type) as ICustomDataConversion)
                 .FirstOrDefault();
             // If no routine matches, the call does nothing and reports nothing.
-            if (transmissionConfigure != null)
+            if (conversion != null)
             {
                 try
                 {
                     // Any exception from the routine is passed to ReportErr instead of being
                     // thrown further, so the caller keeps going.
-                    transmissionConfigure.Transmission(transHelper);
+                    conversion.Transmission(transHelper);
                 }
                 catch (Exception err)
                 {

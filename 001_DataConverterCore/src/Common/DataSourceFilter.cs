@@ -200,8 +200,8 @@ namespace DataConverter.Core.Common
             #region 自定义过滤条件
             // Every call scans the loaded assemblies again; a custom filter may add more clauses
             // after all built-in ones.
-            var transmissionInterface = new AppDomainTypeFinder();
-            var transmissionConfigure = transmissionInterface.FindClassesOfType<ICustomSqlFilter>(true)
+            var typeFinder = new AppDomainTypeFinder();
+            var customFilter = typeFinder.FindClassesOfType<ICustomSqlFilter>(true)
                 .Where(t =>
                 {
                     var attribute = t.GetCustomAttribute<CustomFunctionAttribute>(false, false);
@@ -213,9 +213,9 @@ namespace DataConverter.Core.Common
                 .Select(type => Activator.CreateInstance(type) as ICustomSqlFilter)
                 .FirstOrDefault();
             // No matching type means no custom filter is applied.
-            if (transmissionConfigure != null)
+            if (customFilter != null)
             {
-                transmissionConfigure.AppendCustomSqlWhere(tableInfo, whereInfo);
+                customFilter.AppendCustomSqlWhere(tableInfo, whereInfo);
             }
             #endregion
         }
