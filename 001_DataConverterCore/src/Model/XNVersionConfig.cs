@@ -93,8 +93,8 @@ namespace DataConverter.Core.Model
             // Reads one system variable. Any non-blank value of Vip_Offline_Key counts as
             // isolation switched on, whatever the value is; a missing row or a blank value counts
             // as off.
-            object obj = helper.ExecuteQueryAsSingle(sqlSelectVipOff, CommandType.Text, null);
-            if (obj == null || obj.ToString().Trim() == string.Empty)
+            object sysVarValue = helper.ExecuteQueryAsSingle(sqlSelectVipOff, CommandType.Text, null);
+            if (sysVarValue == null || sysVarValue.ToString().Trim() == string.Empty)
             {
                 //如果sys_var_value没找到值，则表示未开启隔离会员中心
                 return false;
@@ -115,9 +115,9 @@ namespace DataConverter.Core.Model
             try
             {
                 IHelper helper = DBFactory.GetNewDataBaseHelper(setting.GetDBConnectString());
-                string sqlSelectCompanyInfo = @"select sys_var_value from t_sys_system where sys_var_id = 'DataBase_Version'";
-                object obj = helper.ExecuteQueryAsSingle(sqlSelectCompanyInfo, CommandType.Text, null);
-                if (obj == null || obj.ToString().Trim() == string.Empty)
+                string sqlSelectDBVersion = @"select sys_var_value from t_sys_system where sys_var_id = 'DataBase_Version'";
+                object sysVarValue = helper.ExecuteQueryAsSingle(sqlSelectDBVersion, CommandType.Text, null);
+                if (sysVarValue == null || sysVarValue.ToString().Trim() == string.Empty)
                 {
                     return string.Empty;
                 }
@@ -125,8 +125,8 @@ namespace DataConverter.Core.Model
                 // gives index 2 and the result "2345678x". With no '2' the index is -1, and with
                 // fewer than eight characters from it Substring throws; both cases end in the
                 // catch and yield an empty string.
-                int x = obj.ToString().Trim().IndexOf('2');
-                dbVersion = obj.ToString().Trim().Substring(x, 8);
+                int start = sysVarValue.ToString().Trim().IndexOf('2');
+                dbVersion = sysVarValue.ToString().Trim().Substring(start, 8);
             }
             catch (Exception)
             {
