@@ -298,14 +298,14 @@ namespace DataConverter.Core.Model
                     Type = "定金"
                 });
             };
-            foreach (DataType item in TrasDataTypeList.Values.Where((DataType p) => p.IsTrans && p.IsShow))
+            foreach (DataType dataType in TrasDataTypeList.Values.Where((DataType p) => p.IsTrans && p.IsShow))
             {
-                foreach (TransTableInfo item2 in from p in dictionary.Values
-                                                 where p._DataType == item.Name
-                                                 select p)
+                foreach (TransTableInfo tableInfo in from p in dictionary.Values
+                                                     where p._DataType == dataType.Name
+                                                     select p)
                 {
-                    item2.SetSourceName(setting);
-                    item2.IsTrans = true;
+                    tableInfo.SetSourceName(setting);
+                    tableInfo.IsTrans = true;
                 }
             }
             if (!setting.SourceDB.VersionName.Contains("eShop4"))
