@@ -420,14 +420,14 @@ namespace DataConverter.Core.DBHelper
         /// <returns>执行成功返回true</returns>
         public Boolean ExecuteNonQueryWithTrans(IDictionary<String, DbParameter[]> cmdDic, int commandTimeout = 60)
         {
-            Boolean flag = false;
+            Boolean succeeded = false;
 
             using (DbConnection conn = new SqlConnection(ConnectionString))
             {
-                flag = ExecuteNonQueryWithTrans(conn, cmdDic, commandTimeout);
+                succeeded = ExecuteNonQueryWithTrans(conn, cmdDic, commandTimeout);
             }
 
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -439,7 +439,7 @@ namespace DataConverter.Core.DBHelper
         public Boolean ExecuteNonQueryWithTrans(DbConnection conn, IDictionary<String, DbParameter[]> cmdDic,
             int commandTimeout = 60)
         {
-            Boolean flag = false;
+            Boolean succeeded = false;
             DbTransaction trans = null;
 
             try
@@ -470,11 +470,11 @@ namespace DataConverter.Core.DBHelper
                 }
 
                 trans.Commit();
-                flag = true;
+                succeeded = true;
             }
             catch (Exception ex)
             {
-                flag = false;
+                succeeded = false;
                 if (trans != null)
                 {
                     if (conn.State == ConnectionState.Open)
@@ -485,7 +485,7 @@ namespace DataConverter.Core.DBHelper
                 throw ex;
             }
 
-            return flag;
+            return succeeded;
         }
         /// <summary>
         /// 执行非查询命令
@@ -495,14 +495,14 @@ namespace DataConverter.Core.DBHelper
         /// <returns>执行成功返回true</returns>
         public Boolean ExecuteNonQuery(IDictionary<String, DbParameter[]> cmdDic, int commandTimeout = 60)
         {
-            Boolean flag = false;
+            Boolean succeeded = false;
 
             using (DbConnection conn = new SqlConnection(ConnectionString))
             {
-                flag = ExecuteNonQuery(conn, cmdDic, commandTimeout);
+                succeeded = ExecuteNonQuery(conn, cmdDic, commandTimeout);
             }
 
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace DataConverter.Core.DBHelper
         /// <returns>执行成功返回true</returns>
         public Boolean ExecuteNonQuery(DbConnection conn, IDictionary<String, DbParameter[]> cmdDic, int commandTimeout = 60)
         {
-            Boolean flag = false;
+            Boolean succeeded = false;
 
             try
             {
@@ -539,15 +539,15 @@ namespace DataConverter.Core.DBHelper
                     cmd.ExecuteNonQuery();
                 }
 
-                flag = true;
+                succeeded = true;
             }
             catch (Exception ex)
             {
-                flag = false;
+                succeeded = false;
                 throw ex;
             }
 
-            return flag;
+            return succeeded;
         }
 
         #endregion
