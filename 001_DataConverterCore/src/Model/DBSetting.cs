@@ -125,14 +125,14 @@ namespace DataConverter.Core.Model
         /// <returns></returns>
         public string GetDBConnectString()
         {
-            string str = DBPort;
-            if (!string.IsNullOrEmpty(str))
+            string portSuffix = DBPort;
+            if (!string.IsNullOrEmpty(portSuffix))
             {
-                str = $",{str}";
+                portSuffix = $",{portSuffix}";
             }
             // Values are inserted as they stand, and a null DBName, account or password
             // interpolates as an empty string.
-            string connectString = $"Data Source={DBIP}{str};Initial Catalog={DBName};User ID={DBAccount};Password={DBPassWord};";
+            string connectString = $"Data Source={DBIP}{portSuffix};Initial Catalog={DBName};User ID={DBAccount};Password={DBPassWord};";
             return connectString;
         }
 
@@ -144,14 +144,14 @@ namespace DataConverter.Core.Model
         {
             // Same port handling as GetDBConnectString, so both strings always point at the same
             // server.
-            string str = DBPort;
-            if (!string.IsNullOrEmpty(str))
+            string portSuffix = DBPort;
+            if (!string.IsNullOrEmpty(portSuffix))
             {
-                str = $",{str}";
+                portSuffix = $",{portSuffix}";
             }
             // Names master instead of DBName, so this string works even when DBName is null or
             // names a database that does not exist.
-            string connectString = $"Data Source={DBIP}{str};Initial Catalog=master;User ID={DBAccount};Password={DBPassWord};";
+            string connectString = $"Data Source={DBIP}{portSuffix};Initial Catalog=master;User ID={DBAccount};Password={DBPassWord};";
             return connectString;
         }
     }
