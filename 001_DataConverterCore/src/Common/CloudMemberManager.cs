@@ -73,14 +73,14 @@ namespace DataConverter.Core.Common
                     UpdateFlag(vip.cardNo, dt, "0", msgleft);
                     continue;
                 }
-                var r = CloudMemberService.QueryMchMember(vip.cardNo);
-                if (r.returnCode != 1000)
+                var queryResponse = CloudMemberService.QueryMchMember(vip.cardNo);
+                if (queryResponse.returnCode != 1000)
                 {
-                    msgleft = "会员资料修改失败：" + r.message;
+                    msgleft = "会员资料修改失败：" + queryResponse.message;
                     UpdateFlag(vip.cardNo, dt, "0", msgleft);
                     continue;
                 }
-                var vipInfo = r.dataInfo;
+                var vipInfo = queryResponse.dataInfo;
                 if (vipInfo == null)
                 {
                     msgleft = "会员资料修改失败：会员信息转换失败";
