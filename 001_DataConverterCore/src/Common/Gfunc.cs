@@ -169,9 +169,8 @@ namespace DataConverter.Core.Common
                     return jsonResult;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string S = ex.Message;
             }
             return "";
         }

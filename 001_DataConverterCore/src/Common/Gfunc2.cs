@@ -722,9 +722,8 @@ namespace DataConverter.Core.Common
                     strPost = Encoding.UTF8.GetString(memoryStream.ToArray());
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string a = ex.Message;
             }
             return strPost;
         }

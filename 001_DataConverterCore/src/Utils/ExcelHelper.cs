@@ -390,8 +390,6 @@ namespace DataConverter.Core.Utils
 
             if (File.Exists(filePath)) File.Delete(filePath);
 
-            FileInfo info = new FileInfo(filePath);
-
             var hssfWorkbook = new HSSFWorkbook();
             var sheet = hssfWorkbook.CreateSheet(sheetName);
 
