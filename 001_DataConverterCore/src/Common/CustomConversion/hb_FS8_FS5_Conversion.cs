@@ -33,43 +33,43 @@ namespace DataConverter.Core.Common.CustomConversion
                 // Truncate runs before the bulk copy in the transaction; a failed copy throws and the
                 // uncommitted transaction is rolled back when the connection is disposed.
                 _targetHelper.ExecuteNonQuery(conn, "truncate table t_bd_color_code", CommandType.Text, null, trans);
-                bool isok = _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
+                _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
 
                 //颜色组
                 dt = _sourceHelper.ExecuteQueryAsDataTable(@"SELECT rtrim(color_group_id) as color_group_id , color_group_name , sort_no FROM dbo.t_bd_color_group", CommandType.Text);
                 dt.TableName = "t_bd_color_group";
                 _targetHelper.ExecuteNonQuery(conn, "truncate table t_bd_color_group", CommandType.Text, null, trans);
-                isok = _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
+                _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
 
                 //颜色组明细
                 dt = _sourceHelper.ExecuteQueryAsDataTable(@"SELECT rtrim(color_group_id) as color_group_id, color_id , sort_no FROM dbo.t_bd_color_group_detail", CommandType.Text);
                 dt.TableName = "t_bd_color_group_detail";
                 _targetHelper.ExecuteNonQuery(conn, "truncate table t_bd_color_group_detail", CommandType.Text, null, trans);
-                isok = _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
+                _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
 
                 //尺码
                 dt = _sourceHelper.ExecuteQueryAsDataTable(@"SELECT DISTINCT rtrim(code_id) AS size_id,code_name AS size_name,memo FROM dbo.t_bd_base_code WHERE type_no = 'SI' and code_id <> '00'", CommandType.Text);
                 dt.TableName = "t_bd_size_code";
                 _targetHelper.ExecuteNonQuery(conn, "delete from t_bd_size_code where size_id <> '00'", CommandType.Text, null, trans);
-                isok = _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
+                _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
 
                 //尺码组
                 dt = _sourceHelper.ExecuteQueryAsDataTable(@"SELECT rtrim(code_id) AS size_group_id,code_name AS size_group_name, 1 as sort_no FROM dbo.t_bd_base_code WHERE type_no = 'CZ'", CommandType.Text);
                 dt.TableName = "t_bd_size_group";
                 _targetHelper.ExecuteNonQuery(conn, "truncate table t_bd_size_group", CommandType.Text, null, trans);
-                isok = _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
+                _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
 
                 //尺码组明细
                 dt = _sourceHelper.ExecuteQueryAsDataTable(@"SELECT rtrim(size_group_id) as size_group_id,rtrim(code_id) AS size_id, 1 as sort_no FROM dbo.t_bd_base_code WHERE type_no = 'SI'", CommandType.Text);
                 dt.TableName = "t_bd_size_group_detail";
                 _targetHelper.ExecuteNonQuery(conn, "truncate table t_bd_size_group_detail", CommandType.Text, null, trans);
-                isok = _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
+                _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
 
                 //条码
                 dt = _sourceHelper.ExecuteQueryAsDataTable(@"SELECT rtrim(item_no) as item_no, rtrim(item_barcode) as item_barcode, null as modify_date, color_code as color_id, size_code as size_id FROM dbo.t_bd_item_barcode", CommandType.Text);
                 dt.TableName = "t_bd_item_barcode";
                 _targetHelper.ExecuteNonQuery(conn, "truncate table t_bd_item_barcode", CommandType.Text, null, trans);
-                isok = _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
+                _targetHelper.BulkWriteData(conn, trans, dt, dt.Rows.Count, 600, SqlBulkCopyOptions.TableLock);
 
                 trans.Commit();
             }
