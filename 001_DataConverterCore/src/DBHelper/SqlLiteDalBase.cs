@@ -30,10 +30,10 @@ namespace DataConverter.Core.DBHelper
 
                 _db.OpenLite();
             }
-            catch (SQLiteException sex)
+            catch (SQLiteException sqliteEx)
             {
                 if (_db != null) _db.CloseLite();
-                throw (new Exception("打开本地资料库失败！请联系系统管理员！\r\n" + sex.Message));
+                throw (new Exception("打开本地资料库失败！请联系系统管理员！\r\n" + sqliteEx.Message));
             }
             catch (Exception ex)
             {
