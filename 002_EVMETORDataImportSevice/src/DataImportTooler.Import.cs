@@ -54,7 +54,7 @@ namespace EVMETOR.DataImportSevice
             }
             catch (Exception e)
             {
-                Logger.Error(e.Message.ToString());
+                Logger.Error(e.Message);
             }
 
         }
@@ -110,7 +110,7 @@ namespace EVMETOR.DataImportSevice
                 }
                 catch (Exception e)
                 {
-                    WriteUIMessage(string.Format("导入{0}失败,文件转TABLE时失败了", tableNameCnIn) + e.Message.ToString());
+                    WriteUIMessage(string.Format("导入{0}失败,文件转TABLE时失败了", tableNameCnIn) + e.Message);
                     continue;
                 }
             }

@@ -684,7 +684,7 @@ namespace EVMETOR.DataImportSevice
                         {
                             if (dt.Rows[0]["item_stock"].ToString().Trim() == "0")
                             {
-                                data.Rows[i]["stock_flag"] = (object)"0";
+                                data.Rows[i]["stock_flag"] = "0";
                             }
                             // Items with stock_type "P" must carry a batch number in item_barcode.
                             // A blank one appends this message to any message already there

@@ -147,12 +147,11 @@ namespace EVMETOR.DataImportSevice
                                 if (itemSubno == null || itemSubno.TrimEnd() == "")
                                     continue;
                                 else {
-                                    var itemSubnoCode = itemSubno;
                                     // Only codes already stored in t_bd_item_info count as
                                     // duplicates; two rows of the same import with the same code
                                     // are not compared with each other here. One query runs per
                                     // non-blank row.
-                                    var ret = _dbHelper.ExecuteQueryAsSingle("SELECT count(1) FROM t_bd_item_info with(nolock) WHERE item_subno=@item_subno", CommandType.Text, new SqlParameter[] { new SqlParameter("@item_subno", itemSubnoCode) });
+                                    var ret = _dbHelper.ExecuteQueryAsSingle("SELECT count(1) FROM t_bd_item_info with(nolock) WHERE item_subno=@item_subno", CommandType.Text, new SqlParameter[] { new SqlParameter("@item_subno", itemSubno) });
                                     if (Convert.ToInt32(ret) > 0)
                                     {
                                         if (string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
@@ -161,7 +160,7 @@ namespace EVMETOR.DataImportSevice
                                         }
                                         else
                                         {
-                                            row["ErrorMsg"] += string.Format(",自编码[{0}]重复", itemSubnoCode);
+                                            row["ErrorMsg"] += string.Format(",自编码[{0}]重复", itemSubno);
                                         }
                                     }
                                 }

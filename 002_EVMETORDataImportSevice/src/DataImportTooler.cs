@@ -22,7 +22,6 @@ namespace EVMETOR.DataImportSevice
             {
                 Dictionary<string, DbParameter[]> dictionary = new Dictionary<string, DbParameter[]>();
                 this.WriteUIMessage(string.Format("开始清除：{0}", typeName));
-                string item = string.Empty;
                 switch (typeName)
                 {
                     case "机构仓库数据":
