@@ -260,58 +260,58 @@ namespace EVMETOR.DataImportSevice
                     }
                     if (data.Rows.Count > 0)
                     {
-                        for (int tud = 0; tud < data.Rows.Count; tud++)
+                        for (int i = 0; i < data.Rows.Count; i++)
                         {
                             // Example: a blank purchase_tax with a setup value of 0.09 becomes
                             // 0.09, and with a setup value of 0 it becomes 0.13. A value already
                             // in the sheet is kept, even if it is zero.
-                            if (string.IsNullOrEmpty(data.Rows[tud]["purchase_tax"].ToString()))
+                            if (string.IsNullOrEmpty(data.Rows[i]["purchase_tax"].ToString()))
                             {
                                 if (purchaseTax > 0)
                                 {
-                                    data.Rows[tud]["purchase_tax"] = purchaseTax;
+                                    data.Rows[i]["purchase_tax"] = purchaseTax;
                                 }
                                 else
                                 {
-                                    data.Rows[tud]["purchase_tax"] = 0.13;
+                                    data.Rows[i]["purchase_tax"] = 0.13;
                                 }
                             }
-                            if (string.IsNullOrEmpty(data.Rows[tud]["sale_tax"].ToString()))
+                            if (string.IsNullOrEmpty(data.Rows[i]["sale_tax"].ToString()))
                             {
                                 if (saleTax > 0)
                                 {
-                                    data.Rows[tud]["sale_tax"] = saleTax;
+                                    data.Rows[i]["sale_tax"] = saleTax;
                                 }
                                 else
                                 {
-                                    data.Rows[tud]["sale_tax"] = 0.13;
+                                    data.Rows[i]["sale_tax"] = 0.13;
                                 }
                             }
                             // A blank combine_sta takes the setup value, or "0" when there is
                             // none; a blank stock_type does the same with the "B" fallback.
-                            if (string.IsNullOrEmpty(data.Rows[tud]["combine_sta"].ToString()))
+                            if (string.IsNullOrEmpty(data.Rows[i]["combine_sta"].ToString()))
                             {
                                 if (!string.IsNullOrEmpty(combineSta))
                                 {
-                                    data.Rows[tud]["combine_sta"] = combineSta;
+                                    data.Rows[i]["combine_sta"] = combineSta;
                                 }
                                 else
                                 {
-                                    data.Rows[tud]["combine_sta"] = "0";
+                                    data.Rows[i]["combine_sta"] = "0";
                                 }
                             }
-                            if (string.IsNullOrEmpty(data.Rows[tud]["stock_type"].ToString()))
+                            if (string.IsNullOrEmpty(data.Rows[i]["stock_type"].ToString()))
                             {
                                 if (!string.IsNullOrEmpty(balanceMode))
                                 {
-                                    data.Rows[tud]["stock_type"] = balanceMode;
+                                    data.Rows[i]["stock_type"] = balanceMode;
                                 }
                                 else
                                 {
-                                    data.Rows[tud]["stock_type"] = "B";
+                                    data.Rows[i]["stock_type"] = "B";
                                 }
                             }
-                            var dataRow = data.Rows[tud];
+                            var dataRow = data.Rows[i];
                             // item_subname is the first ten characters of item_name: "Orange juice
                             // 1L bottle" gives "Orange jui". Shorter names are copied whole.
                             dataRow["item_subname"] = dataRow["item_name"].ToString().Length > 10 ? dataRow["item_name"].ToString().Substring(0, 10) : dataRow["item_name"].ToString();
@@ -481,40 +481,40 @@ namespace EVMETOR.DataImportSevice
                     }
                     if (data.Rows.Count > 0)
                     {
-                        for (int tud = 0; tud < data.Rows.Count; tud++)
+                        for (int i = 0; i < data.Rows.Count; i++)
                         {
                             // When the column exists, every row gets the fixed "0000", replacing
                             // any value from the sheet.
                             if (data.Columns.Contains("app_branch_no"))
                             {
-                                data.Rows[tud]["app_branch_no"] = "0000";
+                                data.Rows[i]["app_branch_no"] = "0000";
                             }
-                            if (string.IsNullOrEmpty(data.Rows[tud]["purchase_tax"].ToString()))
+                            if (string.IsNullOrEmpty(data.Rows[i]["purchase_tax"].ToString()))
                             {
                                 if (purchaseTax1 > 0)
                                 {
-                                    data.Rows[tud]["purchase_tax"] = purchaseTax1;
+                                    data.Rows[i]["purchase_tax"] = purchaseTax1;
                                 }
                                 else
                                 {
-                                    data.Rows[tud]["purchase_tax"] = 0.13;
+                                    data.Rows[i]["purchase_tax"] = 0.13;
                                 }
                             }
-                            if (string.IsNullOrEmpty(data.Rows[tud]["sale_tax"].ToString()))
+                            if (string.IsNullOrEmpty(data.Rows[i]["sale_tax"].ToString()))
                             {
                                 if (saleTax1 > 0)
                                 {
-                                    data.Rows[tud]["sale_tax"] = saleTax1;
+                                    data.Rows[i]["sale_tax"] = saleTax1;
                                 }
                                 else
                                 {
-                                    data.Rows[tud]["sale_tax"] = 0.13;
+                                    data.Rows[i]["sale_tax"] = 0.13;
                                 }
                             }
                             // From here the row follows the product rules: ten-character subname,
                             // the four yes/no flags, blank VIP and rate cells set to "0", and the
                             // dpfm_type and measure_flag defaults.
-                            var dataR = data.Rows[tud];
+                            var dataR = data.Rows[i];
                             dataR["item_subname"] = dataR["item_name"].ToString().Length > 10 ? dataR["item_name"].ToString().Substring(0, 10) : dataR["item_name"].ToString();
                             string enDisStr = string.Empty;
                             if (dataR["en_dis"].ToString().Trim() == "1" || dataR["en_dis"].ToString().Trim() == "是" || dataR["en_dis"].ToString().Trim() == "可以")
@@ -612,20 +612,20 @@ namespace EVMETOR.DataImportSevice
                      new DataColumn("oper_id",typeof(string)){AllowDBNull=false,DefaultValue="1001"}
                      ,new DataColumn("save_amt",typeof(decimal))
                     });
-                    decimal residual_amt = Convert.ToDecimal(0);
+                    decimal memberAmount = Convert.ToDecimal(0);
                     foreach (DataRow row in data.Rows)
                     {
-                        var saleAmt = row["residual_amt"].ToString();
+                        var residual_amt = row["residual_amt"].ToString();
                         // decimal.TryParse sets its out value to 0 on failure, so a blank or
                         // non-numeric residual_amt becomes 0 in save_amt instead of throwing.
-                        decimal.TryParse(saleAmt, out residual_amt);
-                        row["save_amt"] = residual_amt;
+                        decimal.TryParse(residual_amt, out memberAmount);
+                        row["save_amt"] = memberAmount;
 
-                        residual_amt = Convert.ToDecimal(0);
+                        memberAmount = Convert.ToDecimal(0);
                         var vipTax = row["vip_tax"].ToString();
                         // vip_tax is written back as a decimal, and non-numeric text becomes 0.
-                        decimal.TryParse(vipTax, out residual_amt);
-                        row["vip_tax"] = residual_amt;
+                        decimal.TryParse(vipTax, out memberAmount);
+                        row["vip_tax"] = memberAmount;
 
                         // Later checks overwrite ErrorMsg, so a row failing several date rules
                         // keeps only the last message; stored-value messages win over membership
@@ -717,20 +717,20 @@ namespace EVMETOR.DataImportSevice
                     // positions 9 to 14, a five-digit sequence at 15 to 19, then P. This reads the
                     // highest sequence stored for today across all branches.
                     var cSql = "SELECT MAX(SUBSTRING(flow_no,15,5)) FROM t_rm_tend_luggage_info with(nolock) WHERE flow_no LIKE '%p' AND SUBSTRING(flow_no,9,6)='" + branchNoDate + "'";
-                    var count = Convert.ToString(_dbHelper.ExecuteQueryAsSingle(cSql, CommandType.Text));
+                    var maxSequence = Convert.ToString(_dbHelper.ExecuteQueryAsSingle(cSql, CommandType.Text));
                     // An empty result means no stored flow number for today matches, so numbering
                     // starts at 1.
-                    if (string.IsNullOrEmpty(count))
+                    if (string.IsNullOrEmpty(maxSequence))
                     {
                         sysDate = DateTime.Now;
                         var dateStr = sysDate.ToString("yyMMdd");
-                        int cScounts = 1;
+                        int sequence = 1;
                         foreach (DataRow row in data.Rows)
                         {
-                            var inScount = "00000";
+                            var zeros = "00000";
                             // Left-pads the counter to five digits: for 7, "00000".Substring(0, 4)
                             // + "7" gives "00007".
-                            var formatedcSL = inScount.Substring(0, 5 - cScounts.ToString().Length) + cScounts.ToString();
+                            var sequenceText = zeros.Substring(0, 5 - sequence.ToString().Length) + sequence.ToString();
                             var branchNo = row["branch_no"].ToString().Trim();
                             // Rows whose branch_no is shorter than four characters get no flow_no,
                             // but the counter still advances, leaving that number unused.
@@ -738,31 +738,31 @@ namespace EVMETOR.DataImportSevice
                             {
                                 // Example: branch "0105" with counter 7 gives "01050105" + yyMMdd
                                 // + "00007" + "P".
-                                row["flow_no"] = branchNo.Substring(0, 4) + branchNo.Substring(0, 4) + dateStr + formatedcSL + "P";
+                                row["flow_no"] = branchNo.Substring(0, 4) + branchNo.Substring(0, 4) + dateStr + sequenceText + "P";
                             }
-                            cScounts++;
+                            sequence++;
                         }
                     }
                     else
                     {
                         // Numbering continues from the stored maximum: if it is "00042", the first
                         // new row gets 43.
-                        int cScounts = Convert.ToInt32(count);
+                        int sequence = Convert.ToInt32(maxSequence);
                         sysDate = DateTime.Now;
                         var dateStr = sysDate.ToString("yyMMdd");
                         foreach (DataRow row in data.Rows)
                         {
                             // The counter is incremented before formatting, so no new number
                             // repeats the stored maximum.
-                            cScounts++;
-                            var inScount = "00000";
-                            var formatedcSL = inScount.Substring(0, 5 - cScounts.ToString().Length) + cScounts.ToString();
+                            sequence++;
+                            var zeros = "00000";
+                            var sequenceText = zeros.Substring(0, 5 - sequence.ToString().Length) + sequence.ToString();
                             var branchNo = row["branch_no"].ToString().Trim();
                             // Length > 3 is the same four-character rule as in the first branch,
                             // and the counter advances for short rows here too.
                             if (branchNo.Length > 3)
                             {
-                                row["flow_no"] = branchNo.Substring(0, 4) + branchNo.Substring(0, 4) + dateStr + formatedcSL + "P";
+                                row["flow_no"] = branchNo.Substring(0, 4) + branchNo.Substring(0, 4) + dateStr + sequenceText + "P";
                             }
                         }
                     }
