@@ -68,8 +68,8 @@ namespace EVMETOR.DataImportSevice
                 return;
             }
             this._ProductCode = ProductCode;
-            var pr = this.Prepare();
-            if (!pr)
+            var prepared = this.Prepare();
+            if (!prepared)
             {
                 WriteUIMessage("endthiserror");
                 return;
@@ -150,8 +150,8 @@ namespace EVMETOR.DataImportSevice
                 #region 删除已有数据
                 if (isDeleteFlag)
                 {
-                    var exit = this.Delete(dataSource.TableName, tableNameCn);
-                    if (!exit)
+                    var deleted = this.Delete(dataSource.TableName, tableNameCn);
+                    if (!deleted)
                     {
                         return "";
                     }
@@ -166,7 +166,7 @@ namespace EVMETOR.DataImportSevice
 
                 #region 写入数据
                 int totalRecord = 0;
-                int errorCount = 0;
+                int success = 0;
                 Tuple<bool, int, int> ret;
                 if (dataSource.TableName.ToLower() == "t_bd_item_combsplit")
                 {
@@ -226,13 +226,13 @@ namespace EVMETOR.DataImportSevice
 
                     AfterImport(batchTime, dataSource);
                     totalRecord = Convert.ToInt32(ds.Rows[0][0]);
-                    errorCount = Convert.ToInt32(ds.Rows[1][0]);
+                    success = Convert.ToInt32(ds.Rows[1][0]);
                 }
                 else if (dataSource.TableName.ToLower() == "t_bd_item_info")
                 {
                     var isok = false;
-                    var dataSourceTuples = SplitDataTable(dataSource, MAX_TEXT_LENGTH);
-                    foreach (DataTable item in dataSourceTuples.Tables)
+                    var pieces = SplitDataTable(dataSource, MAX_TEXT_LENGTH);
+                    foreach (DataTable item in pieces.Tables)
                     {
                         var newitem = item.Copy();
                         newitem.TableName = dataSource.TableName.ToLower();
@@ -244,7 +244,7 @@ namespace EVMETOR.DataImportSevice
                             return "error";
                         }
                         totalRecord += ret.Item2;
-                        errorCount += ret.Item3;
+                        success += ret.Item3;
                     }
                     if (!isok)
                     {
@@ -259,13 +259,13 @@ namespace EVMETOR.DataImportSevice
                         return "error";
                     }
                     totalRecord = ret.Item2;
-                    errorCount = ret.Item3;
+                    success = ret.Item3;
                 }
                 #endregion
 
                 sw.Stop();
 
-                WriteUIMessage(string.Format("{0} 导入完成。成功：{1}条，失败：{2}条。耗时：{3}毫秒。", tableNameCn, errorCount.ToString(), (totalRecord - errorCount).ToString(),sw.ElapsedMilliseconds.ToString()));
+                WriteUIMessage(string.Format("{0} 导入完成。成功：{1}条，失败：{2}条。耗时：{3}毫秒。", tableNameCn, success.ToString(), (totalRecord - success).ToString(),sw.ElapsedMilliseconds.ToString()));
             }
             catch (Exception e)
             {
@@ -410,7 +410,7 @@ namespace EVMETOR.DataImportSevice
             foreach (DataRow item in vipdata.Rows)
             {
                 // 新增会员时初始化没有操作，原因是软件里面多个商品零售单上打同一张会员卡，账户积分会因为累加变多
-                decimal add_car_num = item["acc_num"].TryDecimal() - item["now_acc_num"].TryDecimal();
+                decimal reduceScore = item["acc_num"].TryDecimal() - item["now_acc_num"].TryDecimal();
                 dic.Add(string.Format(@"UPDATE t_rm_vip_info SET [now_acc_num] = 0, [acc_num] = 0, [dec_num] = 0 WHERE [card_id] = @card_id_{0}", i.ToString()), new[] {
                     new SqlParameter("@card_id_" + i.ToString(), item["card_id"].ToString()){ SqlDbType = SqlDbType.VarChar, Size = 20 },
                 });
@@ -425,15 +425,15 @@ namespace EVMETOR.DataImportSevice
                     new SqlParameter("@memo","系统初始化导入"){ SqlDbType=SqlDbType.VarChar, Size=40 }
                 });
                 }
-                // add_car_num是否大于0最终还是需要验证，叠加的会员导致多扣除了积分
-                if (add_car_num > 0)
+                // reduceScore是否大于0最终还是需要验证，叠加的会员导致多扣除了积分
+                if (reduceScore > 0)
                 {
                     dic.Add(string.Format(@"insert into t_rm_vip_acclist (card_id, card_no, card_type, branch_no,db_flag, acc_num, remain_acc, oper_des,oper_type, oper_id, ope_date,memo) 
                     select card_id, card_no, card_type,'0000',-1, @addscore,  @now_acc_num, '积分冲减','1','1001', getdate(),@memo from t_rm_vip_info with(nolock) where card_id = @card_id_{0}", i.ToString()),
                      new[] {
                     new SqlParameter("@card_id_" + i.ToString(), item["card_id"].ToString()){ SqlDbType = SqlDbType.VarChar, Size = 20 },
-                    new SqlParameter("@addscore",add_car_num){ SqlDbType=SqlDbType.Decimal, Size=20 },
-                    new SqlParameter("@now_acc_num",item["acc_num"].TryDecimal() - add_car_num){ SqlDbType=SqlDbType.Decimal, Size=20 },
+                    new SqlParameter("@addscore",reduceScore){ SqlDbType=SqlDbType.Decimal, Size=20 },
+                    new SqlParameter("@now_acc_num",item["acc_num"].TryDecimal() - reduceScore){ SqlDbType=SqlDbType.Decimal, Size=20 },
                     new SqlParameter("@memo","系统初始化导入"){ SqlDbType=SqlDbType.VarChar, Size=40 }
                 });
                 }
@@ -461,10 +461,10 @@ end", i.ToString()),
                     WriteUIMessage("开始云会员上传");
                     var vipInfoUploadObj = new JalviNo.eShop.CloudVIpService.Main();
                     vipInfoUploadObj.Init("2", this.DbConnectionString);//2表示盘店导入
-                    var VipInfoUploadFlag = string.Empty;
-                    if (!vipInfoUploadObj.VipInfoUpload(ref VipInfoUploadFlag))
+                    var uploadMsg = string.Empty;
+                    if (!vipInfoUploadObj.VipInfoUpload(ref uploadMsg))
                     {
-                        WriteUIMessage("云会员上传异常：" + VipInfoUploadFlag);
+                        WriteUIMessage("云会员上传异常：" + uploadMsg);
                         return;
                     }
                     WriteUIMessage("云会员上传完成");
@@ -474,7 +474,7 @@ end", i.ToString()),
 
         void temp_t_bd_item_info(DateTime batchTime, DataTable data)
         {
-            var imsis = this._dbHelper.ExecuteQueryAsDataTable(@"SELECT item_no,combine_sta,memo,item_barcode,composition_item  FROM dbo.temp_t_bd_item_info with(nolock)  
+            var itemdata = this._dbHelper.ExecuteQueryAsDataTable(@"SELECT item_no,combine_sta,memo,item_barcode,composition_item  FROM dbo.temp_t_bd_item_info with(nolock)  
                 WHERE REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = REPLACE(CONVERT(VARCHAR(20), @oper_date, 120), '/', '-') AND ISNULL(ErrorMsg, '') = ''",
                 CommandType.Text,
                 new SqlParameter("@oper_date", batchTime) { SqlDbType = SqlDbType.DateTime });
@@ -482,7 +482,7 @@ end", i.ToString()),
             var dic = new Dictionary<string, DbParameter[]>();                 //t_bd_item_barcode
             var dic2 = new Dictionary<string, DbParameter[]>();               //t_bd_item_combsplit
 
-            foreach (DataRow item in imsis.Rows)
+            foreach (DataRow item in itemdata.Rows)
             {
                 if (item["item_no"] != null && !string.IsNullOrEmpty(item["item_no"].ToString().Trim()))
                 {
