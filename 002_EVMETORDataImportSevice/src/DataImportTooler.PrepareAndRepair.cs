@@ -325,22 +325,22 @@ namespace EVMETOR.DataImportSevice
                 {
                     if (notRepairDateItem == false)
                     {
-                        DataTable t_pc_branch_price = new DataTable();
+                        DataTable dtbranchprice = new DataTable();
                         // Lists each branch that already has price rows, with its row count.
                         // Branches with no rows in t_pc_branch_price do not appear here and get
                         // nothing from this step.
-                        t_pc_branch_price = _dbHelper.ExecuteQueryAsDataTable(" select count(1),branch_no from t_pc_branch_price with(nolock) group by  branch_no",CommandType.Text, null);
-                        DataTable t_bd_item_info = new DataTable();
-                        t_bd_item_info = _dbHelper.ExecuteQueryAsDataTable(" select count(1) from t_bd_item_info with(nolock)", CommandType.Text, null);
-                        if (t_pc_branch_price.Rows.Count > 0 && t_bd_item_info.Rows.Count > 0)
+                        dtbranchprice = _dbHelper.ExecuteQueryAsDataTable(" select count(1),branch_no from t_pc_branch_price with(nolock) group by  branch_no",CommandType.Text, null);
+                        DataTable dtitem = new DataTable();
+                        dtitem = _dbHelper.ExecuteQueryAsDataTable(" select count(1) from t_bd_item_info with(nolock)", CommandType.Text, null);
+                        if (dtbranchprice.Rows.Count > 0 && dtitem.Rows.Count > 0)
                         {
-                            foreach (DataRow row in t_pc_branch_price.Rows)
+                            foreach (DataRow row in dtbranchprice.Rows)
                             {
                                 // A branch is topped up only when it has fewer price rows than
                                 // there are items. For example, 480 rows against 500 items adds
                                 // the 20 missing items, and the NOT EXISTS clause keeps existing
                                 // rows from being inserted again.
-                                if(Convert.ToInt32(row[0].ToString()) < Convert.ToInt32(t_bd_item_info.Rows[0][0].ToString())){
+                                if(Convert.ToInt32(row[0].ToString()) < Convert.ToInt32(dtitem.Rows[0][0].ToString())){
                                     // The parameter name carries the current command count
                                     // (@branch_no0, @branch_no1, ...). This also makes each SQL
                                     // text, which serves as the dictionary key, unique per branch.

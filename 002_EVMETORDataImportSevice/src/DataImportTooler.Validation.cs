@@ -340,8 +340,8 @@ namespace EVMETOR.DataImportSevice
                     // A voucher type is accepted only when its code has cert_type 0 or 3 and today
                     // falls within its date range; a null begin or end date counts as today, so it
                     // always passes that side.
-                    var isExit = _dbHelper.ExecuteQueryAsDataTable(@"select * from t_rm_giftcert_baseinfo where GETDATE() between  isnull(begin_date,getdate()) and ISNULL(end_date,GETDATE()) and  (cert_type = '0' or cert_type = '3') and cert_code = @cert_code", CommandType.Text, new DbParameter[] { new SqlParameter("@cert_code", certCode) });//新增有效期限制
-                    if (isExit.Rows.Count <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
+                    var dtCert = _dbHelper.ExecuteQueryAsDataTable(@"select * from t_rm_giftcert_baseinfo where GETDATE() between  isnull(begin_date,getdate()) and ISNULL(end_date,GETDATE()) and  (cert_type = '0' or cert_type = '3') and cert_code = @cert_code", CommandType.Text, new DbParameter[] { new SqlParameter("@cert_code", certCode) });//新增有效期限制
+                    if (dtCert.Rows.Count <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
                     {
                         row["ErrorMsg"] = string.Format("{0} ：[{1}]券类别不符合要求(该类别开始时间和结束时间不在今天的有效期内)。", "cert_code", certCode);
                     }
@@ -431,12 +431,12 @@ namespace EVMETOR.DataImportSevice
                 if (typeName == "组合商品数据")
                 {
                     string mainvalue = (row["comb_item_no"]).ToString();/*主商品货号*/
-                    string uestvalue = (row["item_no"]).ToString();/*成份商品货号*/
+                    string itemvalue = (row["item_no"]).ToString();/*成份商品货号*/
                     if (string.IsNullOrEmpty(mainvalue))
                     {
                         row["ErrorMsg"] = string.IsNullOrEmpty(row["ErrorMsg"].ToString()) ? string.Format("异常数据：主商品货号不能为空") : row["ErrorMsg"].ToString();
                     }
-                    else if (string.IsNullOrEmpty(uestvalue))
+                    else if (string.IsNullOrEmpty(itemvalue))
                     {
                         row["ErrorMsg"] = string.IsNullOrEmpty(row["ErrorMsg"].ToString()) ? string.Format("异常数据：成份商品货号不能为空") : row["ErrorMsg"].ToString();
                     }
@@ -536,38 +536,38 @@ namespace EVMETOR.DataImportSevice
         {
             // CorrectErrorData trims every cell in place; a DBNull cell becomes an empty string
             // here, because DBNull.ToString returns "".
-            var tnl = row.Table.TableName;
+            var tableName = row.Table.TableName;
             row[dc] = row[dc].ToString().Trim();
 
-            if (tnl.Equals("t_bd_item_info", StringComparison.CurrentCultureIgnoreCase))
+            if (tableName.Equals("t_bd_item_info", StringComparison.CurrentCultureIgnoreCase))
             {
                 t_bd_item_info(row, dc, schema);
             }
             // t_bd_appitem_info rows are cleaned by the same handler as t_bd_item_info.
-            if (tnl.Equals("t_bd_appitem_info", StringComparison.CurrentCultureIgnoreCase))
+            if (tableName.Equals("t_bd_appitem_info", StringComparison.CurrentCultureIgnoreCase))
             {
                 t_bd_item_info(row, dc, schema);
             }
 
             // Table names are compared ignoring case, and each matching branch runs on its own, so
             // one call runs at most one handler.
-            if (tnl.Equals("t_rm_vip_info", StringComparison.CurrentCultureIgnoreCase))
+            if (tableName.Equals("t_rm_vip_info", StringComparison.CurrentCultureIgnoreCase))
             {
                 t_rm_vip_info(row, dc, schema);
             }
-            if (tnl.Equals("t_rm_vip_plusinfo", StringComparison.CurrentCultureIgnoreCase))
+            if (tableName.Equals("t_rm_vip_plusinfo", StringComparison.CurrentCultureIgnoreCase))
             {
                 t_rm_vip_plusinfo(row, dc, schema);
             }
-            if (tnl.Equals("t_bd_supcust_info", StringComparison.CurrentCultureIgnoreCase))
+            if (tableName.Equals("t_bd_supcust_info", StringComparison.CurrentCultureIgnoreCase))
             {
                 t_bd_supcust_info(row, dc, schema);
             }
-            if (tnl.Equals("t_bd_branch_Info", StringComparison.CurrentCultureIgnoreCase))
+            if (tableName.Equals("t_bd_branch_Info", StringComparison.CurrentCultureIgnoreCase))
             {
                 t_bd_branch_Info(row, dc, schema);
             }
-            if (tnl.Equals("t_rm_tend_luggage_info", StringComparison.CurrentCultureIgnoreCase))
+            if (tableName.Equals("t_rm_tend_luggage_info", StringComparison.CurrentCultureIgnoreCase))
             {
                 t_rm_tend_luggage_info(row, dc, schema);
             }
@@ -617,9 +617,9 @@ namespace EVMETOR.DataImportSevice
                     // has trade_type 3, property becomes "0".
                     var shortBranchno = row["branch_no"].ToString().Substring(0, 4);
                     // The lookup searches only the rows of this import table, not the database.
-                    var p = row.Table.Select(string.Format("branch_no='{0}'", shortBranchno)).FirstOrDefault();
+                    var theStoreRow = row.Table.Select(string.Format("branch_no='{0}'", shortBranchno)).FirstOrDefault();
 
-                    if (p != null && p["trade_type"].ToString().Equals("3"))
+                    if (theStoreRow != null && theStoreRow["trade_type"].ToString().Equals("3"))
                         row["property"] = "0";
                 }
             }
