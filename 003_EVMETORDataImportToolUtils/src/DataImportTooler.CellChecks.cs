@@ -40,13 +40,11 @@ namespace EVMETOR.DataImportTool.Utils
 
             if ("residual_amt".Equals(dc.ColumnName, StringComparison.CurrentCultureIgnoreCase))
             {
-                var Enc原始金额 = row[dc].ToString().TryDecimal(0).ToString();
                 decimal Enc原始金额2 = row[dc].ToString().TryDecimal(0);
 
                 string Enc金额 = Enc原始金额2.ToString();
 
-                var t1 = Gfunc2.CurrentProductIsXN(_ProductCode);
-                if (t1)
+                if (Gfunc2.CurrentProductIsXN(_ProductCode))
                 {
                     decimal ds = row[dc].TryDecimal(0) * 10000;
                     if (!Gfunc2.dictEncAmt.Keys.Contains(row["card_id"].ToString()))

@@ -560,7 +560,7 @@ end", i.ToString()),
             {
                 WriteUIMessage(string.Format("{0} 导入失败：{1} 将继续导入其它数据。", tableNameCn, ex.ToString()));
             }
-            bool RInfo = RepairDataRelationship(tableNameCn, repairRelationDateItem);
+            RepairDataRelationship(tableNameCn, repairRelationDateItem);
 
             return "end";
         }

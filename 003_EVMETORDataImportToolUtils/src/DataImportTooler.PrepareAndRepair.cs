@@ -117,8 +117,7 @@ namespace EVMETOR.DataImportTool.Utils
                                 string itemSubNo = item2["item_subno"].ToString().Trim();
                                 if (itemSubNo != null && itemSubNo.TrimEnd(new char[0]) != "")
                                 {
-                                    string subNo = itemSubNo;
-                                    object recordCount = this._dbHelper.ExecuteQueryAsSingle("SELECT count(1) FROM t_bd_item_info with(nolock) WHERE item_subno=@item_subno", CommandType.Text, new DbParameter[] { new SqlParameter("@item_subno", subNo) });
+                                    object recordCount = this._dbHelper.ExecuteQueryAsSingle("SELECT count(1) FROM t_bd_item_info with(nolock) WHERE item_subno=@item_subno", CommandType.Text, new DbParameter[] { new SqlParameter("@item_subno", itemSubNo) });
                                     if (Convert.ToInt32(recordCount) > 0)
                                     {
                                         if (string.IsNullOrEmpty(item2["ErrorMsg"].ToString()))
@@ -127,7 +126,7 @@ namespace EVMETOR.DataImportTool.Utils
                                         }
                                         else
                                         {
-                                            item2["ErrorMsg"] = item2["ErrorMsg"] + string.Format(",自编码[{0}]重复", subNo);
+                                            item2["ErrorMsg"] = item2["ErrorMsg"] + string.Format(",自编码[{0}]重复", itemSubNo);
                                         }
                                     }
                                 }
@@ -446,8 +445,7 @@ namespace EVMETOR.DataImportTool.Utils
             char[] charArray = source.ToCharArray();
             for (int i = 0; i < charArray.Length; i++)
             {
-                int num2 = i;
-                if (num2 <= charArray.Length / 2 - 1)
+                if (i <= charArray.Length / 2 - 1)
                 {
                     char c = charArray[i];
                     charArray[i] = charArray[charArray.Length - 1 - i];

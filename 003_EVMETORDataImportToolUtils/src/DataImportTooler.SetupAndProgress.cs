@@ -392,7 +392,7 @@ end";
             {
                 // An empty string means success. A failure returns the text "error" followed by
                 // the exception message, and nothing is thrown.
-                return "error" + ex.Message.ToString();
+                return "error" + ex.Message;
             }
         }
         /// <summary>

@@ -18,7 +18,6 @@ namespace EVMETOR.DataImportTool.Utils
             {
                 var sqlList = new Dictionary<string,System.Data.Common.DbParameter[]>();
                 WriteUIMessage(String.Format("开始清除：{0}",typeName));
-                string sql = string.Empty;
                 switch (typeName)
                 {
                     case "机构仓库数据":
