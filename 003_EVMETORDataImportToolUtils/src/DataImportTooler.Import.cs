@@ -511,7 +511,7 @@ end", i.ToString()),
                 else if (data.TableName.ToLower() == "t_bd_item_info")
                 {
                     var pieceArray = false;
-                    var pieces = SplitDataTable(data, 1000);
+                    var pieces = SplitDataTable(data, MAX_TEXT_LENGTH);
 
                     foreach (DataTable d in pieces.Tables)
                     {
