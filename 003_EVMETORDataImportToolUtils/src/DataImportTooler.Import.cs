@@ -368,12 +368,12 @@ end", i.ToString()),
 
         public string ImportTable(string deleteFlag, string tableNameCn, string tableName, DataTable DataTableFile, string notRepairDateItemFalg, string ProductCode)
         {
-            bool deleteToKeepSameTime = deleteFlag == "1";
-            bool repairRelationDateItem = notRepairDateItemFalg == "1";
+            bool isDeleteFlag = deleteFlag == "1";
+            bool isNotRepairDateItemFalg = notRepairDateItemFalg == "1";
             _ProductCode = ProductCode;
 
-            bool rLT = Prepare();
-            if (!rLT) return "end";
+            bool prepared = Prepare();
+            if (!prepared) return "end";
             {
                 //判断配置中是否有开启成分分拆必须校验数量是否为空，否则充许相关带入空值
                 bi_subitem_isnull_set = GetSingelValue(@"select sys_var_value from  t_sys_system with(nolock) where sys_var_id = 'bi_sub_have_set' and sys_var_value = '1'") == null;
@@ -401,18 +401,18 @@ end", i.ToString()),
                 }
                 else if (tableNameCn == "PLUS购买记录")
                 {
-                    Importrmvipplusflow(tableNameCn, data, deleteToKeepSameTime);//导入PLUS购买记录处理方法
+                    Importrmvipplusflow(tableNameCn, data, isDeleteFlag);//导入PLUS购买记录处理方法
                     return "end";
                 }
                 WriteUIMessage(string.Format("开始导入：{0}", tableNameCn));
 
                 #region Delete Imported Data
 
-                if (deleteToKeepSameTime)//是否删除相同的信息
+                if (isDeleteFlag)//是否删除相同的信息
                 {
-                    bool res = Delete(data.TableName, tableNameCn);
+                    bool deleted = Delete(data.TableName, tableNameCn);
 
-                    if (!res)
+                    if (!deleted)
                     {
                         return "end";
                     }
@@ -479,9 +479,9 @@ end", i.ToString()),
 
                     CreateIndexOnSrcTable(tableNameTemp, DestTableName);
 
-                    var row = Convert.ToDateTime(data.Rows[0]["oper_date"]);
+                    var batchTime = Convert.ToDateTime(data.Rows[0]["oper_date"]);
 
-                    CheckTempTable(tableNameTemp, row.ToString("yyyy-MM-dd HH:mm:ss"));
+                    CheckTempTable(tableNameTemp, batchTime.ToString("yyyy-MM-dd HH:mm:ss"));
 
                     #endregion
 
@@ -492,16 +492,16 @@ end", i.ToString()),
                     DbParameter[] pars = new[] {
                 new SqlParameter("@srcTable", tableNameTemp){SqlDbType = SqlDbType.VarChar,Size = MAX_TEXT_LENGTH},
                 new SqlParameter("@destTable", DestTableName){SqlDbType = SqlDbType.VarChar,Size = MAX_TEXT_LENGTH},
-                new SqlParameter("@oper_date", row.ToString("yyyy-MM-dd HH:mm:ss")){SqlDbType = SqlDbType.VarChar,Size = 20},
+                new SqlParameter("@oper_date", batchTime.ToString("yyyy-MM-dd HH:mm:ss")){SqlDbType = SqlDbType.VarChar,Size = 20},
                 new SqlParameter("@msg", string.Empty) {SqlDbType = SqlDbType.NVarChar,Size = MAX_TEXT_LENGTH , Direction= ParameterDirection.InputOutput}
             };
 
                     _dbHelper.ExecuteQueryAsSingle("pr_import_transferdata", CommandType.StoredProcedure, pars);
 
                     var dt = _dbHelper.ExecuteQueryAsDataTable(string.Format("SELECT ISNULL(COUNT(0), 0) FROM dbo.{0} WHERE REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}' UNION ALL SELECT ISNULL(COUNT(0),0) FROM dbo.{0} WHERE ISNULL({2}, '') = '' AND REPLACE(CONVERT(VARCHAR(20), oper_date, 120), '/', '-') = '{1}'",
-                    tableNameTemp, row.ToString("yyyy-MM-dd HH:mm:ss"), "ErrorMsg"), CommandType.Text);
+                    tableNameTemp, batchTime.ToString("yyyy-MM-dd HH:mm:ss"), "ErrorMsg"), CommandType.Text);
 
-                    AfterImport(row, data);//导入后处理
+                    AfterImport(batchTime, data);//导入后处理
 
                     total = Convert.ToInt32(dt.Rows[0][0]);
                     success = Convert.ToInt32(dt.Rows[1][0]);
@@ -510,7 +510,7 @@ end", i.ToString()),
                 }
                 else if (data.TableName.ToLower() == "t_bd_item_info")
                 {
-                    var pieceArray = false;
+                    var isok = false;
                     var pieces = SplitDataTable(data, MAX_TEXT_LENGTH);
 
                     foreach (DataTable d in pieces.Tables)
@@ -522,9 +522,9 @@ end", i.ToString()),
 
                         dt.Dispose();
 
-                        pieceArray = result.Item1;
+                        isok = result.Item1;
 
-                        if (!pieceArray)
+                        if (!isok)
                         {
                             return "error";
                         }
@@ -533,7 +533,7 @@ end", i.ToString()),
                         success += result.Item3;
                     }
 
-                    if (!pieceArray)
+                    if (!isok)
                     {
                         return "error";
                     }
@@ -560,7 +560,7 @@ end", i.ToString()),
             {
                 WriteUIMessage(string.Format("{0} 导入失败：{1} 将继续导入其它数据。", tableNameCn, ex.ToString()));
             }
-            RepairDataRelationship(tableNameCn, repairRelationDateItem);
+            RepairDataRelationship(tableNameCn, isNotRepairDateItemFalg);
 
             return "end";
         }

@@ -39,12 +39,12 @@ namespace EVMETOR.DataImportTool.Utils
                 case "品牌信息数据":
                     {
                         DataTable dt = this._dbHelper.ExecuteQueryAsDataTable("SELECT sys_var_value FROM dbo.t_sys_system with(nolock) WHERE sys_var_id='brand_one_level_6bit'", CommandType.Text, null);
-                        bool flag5 = false;
+                        bool is6Bit = false;
                         if (dt.Rows.Count > 0 && !string.IsNullOrEmpty(dt.Rows[0]["sys_var_value"].ToString()))
                         {
-                            flag5 = Convert.ToString(dt.Rows[0]["sys_var_value"]) == "1";
+                            is6Bit = Convert.ToString(dt.Rows[0]["sys_var_value"]) == "1";
                         }
-                        if (flag5)
+                        if (is6Bit)
                         {
                             break;
                         }
@@ -63,8 +63,8 @@ namespace EVMETOR.DataImportTool.Utils
                                     }
                                     else
                                     {
-                                        object oBrsnoPNo = this._dbHelper.ExecuteQueryAsSingle("SELECT item_brand FROM t_bd_item_brand with(nolock) WHERE item_brand=@item_brand", CommandType.Text, new DbParameter[] { new SqlParameter("@item_brand", parentNo) });
-                                        if (string.IsNullOrEmpty(Convert.ToString(oBrsnoPNo)))
+                                        object parentBrand = this._dbHelper.ExecuteQueryAsSingle("SELECT item_brand FROM t_bd_item_brand with(nolock) WHERE item_brand=@item_brand", CommandType.Text, new DbParameter[] { new SqlParameter("@item_brand", parentNo) });
+                                        if (string.IsNullOrEmpty(Convert.ToString(parentBrand)))
                                         {
                                             if (string.IsNullOrEmpty(item["ErrorMsg"].ToString()))
                                             {
@@ -77,7 +77,7 @@ namespace EVMETOR.DataImportTool.Utils
                                         }
                                         else
                                         {
-                                            item["brand_parent"] = oBrsnoPNo.ToString().Trim();
+                                            item["brand_parent"] = parentBrand.ToString().Trim();
                                         }
                                     }
                                 }
@@ -100,33 +100,33 @@ namespace EVMETOR.DataImportTool.Utils
                 case "商品数据":
                     {
                         DataTable icrtable = this._dbHelper.ExecuteQueryAsDataTable("SELECT sys_var_value FROM dbo.t_sys_system with(nolock) WHERE sys_var_id='bi_code_repeatabili'", CommandType.Text, null);
-                        bool falge2 = false;
+                        bool isDiDup = false;
                         if (icrtable.Rows.Count > 0 && !string.IsNullOrEmpty(icrtable.Rows[0]["sys_var_value"].ToString()))
                         {
-                            falge2 = (Convert.ToString(icrtable.Rows[0]["sys_var_value"]) == "1");
+                            isDiDup = (Convert.ToString(icrtable.Rows[0]["sys_var_value"]) == "1");
                         }
-                        if (falge2)
+                        if (isDiDup)
                         {
                             break;
                         }
-                        using (IEnumerator<DataRow> enumerator3 = data.Rows.OfType<DataRow>().GetEnumerator())
+                        using (IEnumerator<DataRow> enumerator = data.Rows.OfType<DataRow>().GetEnumerator())
                         {
-                            while (enumerator3.MoveNext())
+                            while (enumerator.MoveNext())
                             {
-                                DataRow item2 = enumerator3.Current;
-                                string itemSubNo = item2["item_subno"].ToString().Trim();
+                                DataRow item = enumerator.Current;
+                                string itemSubNo = item["item_subno"].ToString().Trim();
                                 if (itemSubNo != null && itemSubNo.TrimEnd(new char[0]) != "")
                                 {
                                     object recordCount = this._dbHelper.ExecuteQueryAsSingle("SELECT count(1) FROM t_bd_item_info with(nolock) WHERE item_subno=@item_subno", CommandType.Text, new DbParameter[] { new SqlParameter("@item_subno", itemSubNo) });
                                     if (Convert.ToInt32(recordCount) > 0)
                                     {
-                                        if (string.IsNullOrEmpty(item2["ErrorMsg"].ToString()))
+                                        if (string.IsNullOrEmpty(item["ErrorMsg"].ToString()))
                                         {
-                                            item2["ErrorMsg"] = string.Format("异常数据：自编码[{0}]重复", itemSubNo);
+                                            item["ErrorMsg"] = string.Format("异常数据：自编码[{0}]重复", itemSubNo);
                                         }
                                         else
                                         {
-                                            item2["ErrorMsg"] = item2["ErrorMsg"] + string.Format(",自编码[{0}]重复", itemSubNo);
+                                            item["ErrorMsg"] = item["ErrorMsg"] + string.Format(",自编码[{0}]重复", itemSubNo);
                                         }
                                     }
                                 }
@@ -430,18 +430,18 @@ namespace EVMETOR.DataImportTool.Utils
         /// <returns></returns>
         public string EncryptAmount(string source)
         {
-            decimal num = 0m;
+            decimal result = 0m;
             source = source.Trim();
             if (string.IsNullOrEmpty(source))
             {
                 return "";
             }
-            if (!decimal.TryParse(source, out num))
+            if (!decimal.TryParse(source, out result))
             {
                 return "";
             }
-            num *= 10000m;
-            source = num.ToString().Trim();
+            result *= 10000m;
+            source = result.ToString().Trim();
             char[] charArray = source.ToCharArray();
             for (int i = 0; i < charArray.Length; i++)
             {
