@@ -40,15 +40,15 @@ namespace EVMETOR.DataImportTool.Utils
 
             if ("residual_amt".Equals(dc.ColumnName, StringComparison.CurrentCultureIgnoreCase))
             {
-                decimal Enc原始金额2 = row[dc].ToString().TryDecimal(0);
+                decimal Enc原始金额 = row[dc].ToString().TryDecimal(0);
 
-                string Enc金额 = Enc原始金额2.ToString();
+                string Enc金额 = Enc原始金额.ToString();
 
                 if (Gfunc2.CurrentProductIsXN(_ProductCode))
                 {
-                    decimal ds = row[dc].TryDecimal(0) * 10000;
+                    decimal difResidualAmt = row[dc].TryDecimal(0) * 10000;
                     if (!Gfunc2.dictEncAmt.Keys.Contains(row["card_id"].ToString()))
-                        Gfunc2.dictEncAmt.Add(row["card_id"].ToString(), ds.ToString());
+                        Gfunc2.dictEncAmt.Add(row["card_id"].ToString(), difResidualAmt.ToString());
 
                 }
                 else
@@ -64,16 +64,16 @@ namespace EVMETOR.DataImportTool.Utils
             if ("mobile".Equals(dc.ColumnName, StringComparison.CurrentCultureIgnoreCase))
             {
                 var m = row[dc].ToString();
-                bool t176 = m.IsMobilePhone();
+                bool FlagIsPhone = m.IsMobilePhone();
 
-                if (t176 && row.Table.Columns.Contains("mobile_mantissa"))
+                if (FlagIsPhone && row.Table.Columns.Contains("mobile_mantissa"))
                 {
                     row["mobile_mantissa"] = m.Substring(7);
                 }
 
                 if (Gfunc2.CurrentProductIsXN(_ProductCode))
                 {
-                    if (t176)
+                    if (FlagIsPhone)
                         if (!Gfunc2.dictEncMobile.Keys.Contains(row["card_id"].ToString()))
                             Gfunc2.dictEncMobile.Add(row["card_id"].ToString(), m);
 

@@ -604,35 +604,35 @@ namespace EVMETOR.DataImportTool.Utils
                     {
                         dtNow = System.DateTime.Now;
                         string strDate2 = dtNow.ToString("yyMMdd");
-                        int j = 1;
+                        int sequence = 1;
                         foreach (DataRow dataRow in data.Rows)
                         {
-                            string str = "00000";
-                            string flow_no = str.Substring(0, 5 - j.ToString().Length) + j.ToString();
+                            string zeros = "00000";
+                            string sequenceText = zeros.Substring(0, 5 - sequence.ToString().Length) + sequence.ToString();
 
                             string branch_no = dataRow["branch_no"].ToString().Trim();
                             if (branch_no.Length >= 4)
                             {
-                                dataRow["flow_no"] = branch_no.Substring(0, 4) + branch_no.Substring(0, 4) + strDate2 + flow_no + "P";
+                                dataRow["flow_no"] = branch_no.Substring(0, 4) + branch_no.Substring(0, 4) + strDate2 + sequenceText + "P";
                             }
-                            j = j + 1;
+                            sequence = sequence + 1;
                         }
                     }
                     else
                     {
-                        int n = Convert.ToInt32(strMax);
+                        int sequence = Convert.ToInt32(strMax);
                         dtNow = System.DateTime.Now;
                         string strDate2 = dtNow.ToString("yyMMdd");
                         foreach (DataRow dataRow in data.Rows)
                         {
-                            n = n + 1;
-                            string str = "00000";
-                            string flow_no = str.Substring(0, 5 - n.ToString().Length) + n.ToString();
+                            sequence = sequence + 1;
+                            string zeros = "00000";
+                            string sequenceText = zeros.Substring(0, 5 - sequence.ToString().Length) + sequence.ToString();
 
                             string branch_no = dataRow["branch_no"].ToString().Trim();
                             if (branch_no.Length > 3)
                             {
-                                dataRow["flow_no"] = branch_no.Substring(0, 4) + branch_no.Substring(0, 4) + strDate2 + flow_no + "P";
+                                dataRow["flow_no"] = branch_no.Substring(0, 4) + branch_no.Substring(0, 4) + strDate2 + sequenceText + "P";
                             }
 
                         }

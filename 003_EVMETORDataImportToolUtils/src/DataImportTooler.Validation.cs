@@ -127,8 +127,8 @@ namespace EVMETOR.DataImportTool.Utils
 
                     string sql_supcust_exit = @"SELECT 1 FROM dbo.t_bd_supcust_info WHERE   supcust_flag='S' AND  supcust_no = @supcust_no ";
                     var TableofSupcust = _dbHelper.ExecuteQueryAsDataTable(sql_supcust_exit, CommandType.Text, new DbParameter[] { new SqlParameter("@supcust_no", supcust_no) });
-                    var rows = TableofSupcust.Rows.Count;
-                    if (rows <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
+                    var rowCount = TableofSupcust.Rows.Count;
+                    if (rowCount <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
                     {
                         row["ErrorMsg"] = $@"main_supcust 错误数据：供应商[{supcust_no}]在数据库中不存在。";
                     }
@@ -147,8 +147,8 @@ namespace EVMETOR.DataImportTool.Utils
                     {
                         var dbBranchTable = _dbHelper.ExecuteQueryAsDataTable(@"select 1 from t_bd_branch_info with(nolock) where branch_no = @branch_no and trade_type =5", CommandType.Text, new DbParameter[] { new SqlParameter("@branch_no", branch_no) });
 
-                        var rows2 = dbBranchTable.Rows.Count;
-                        if (rows2 <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
+                        var rowCount = dbBranchTable.Rows.Count;
+                        if (rowCount <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
                         {
                             row["ErrorMsg"] = $@"branch_no 错误数据：[{branch_no}]在数据库中不存在。";
                         }
@@ -271,8 +271,8 @@ namespace EVMETOR.DataImportTool.Utils
                     {
                         var dbBranchTable = _dbHelper.ExecuteQueryAsDataTable(@"select 1 from t_bd_branch_info with(nolock) where branch_no = @branch_no", CommandType.Text, new DbParameter[] { new SqlParameter("@branch_no", branch_no) });
 
-                        var rows2 = dbBranchTable.Rows.Count;
-                        if (rows2 <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
+                        var rowCount = dbBranchTable.Rows.Count;
+                        if (rowCount <= 0 && string.IsNullOrEmpty(row["ErrorMsg"].ToString()))
                         {
                             row["ErrorMsg"] = $@"branch_no ：[{branch_no}]在数据库中不存在。";
                         }
@@ -327,11 +327,11 @@ namespace EVMETOR.DataImportTool.Utils
                     }
 
                     //公历生日
-                    DateTime updateDt;
+                    DateTime babyBirthday;
                     sValue = row["baby_birthday"].ToString();
                     if (!String.IsNullOrEmpty(sValue))
                     {
-                        if (!DateTime.TryParse(sValue, out updateDt))
+                        if (!DateTime.TryParse(sValue, out babyBirthday))
                         {
                             row["ErrorMsg"] += "异常数据：【公历生日】不是日期格式!";
                         }
@@ -340,16 +340,16 @@ namespace EVMETOR.DataImportTool.Utils
                             //公历生日转换为农历生日
                             ChineseLunisolarCalendar cal = new ChineseLunisolarCalendar();
 
-                            int year = cal.GetYear(updateDt);
+                            int year = cal.GetYear(babyBirthday);
                             int leapMonth = cal.GetLeapMonth(year);
                             int month;
-                            if (leapMonth > 0 && cal.GetMonth(updateDt) >= leapMonth)
-                                month = cal.GetMonth(updateDt) - 1;
+                            if (leapMonth > 0 && cal.GetMonth(babyBirthday) >= leapMonth)
+                                month = cal.GetMonth(babyBirthday) - 1;
                             else
-                                month = cal.GetMonth(updateDt);
+                                month = cal.GetMonth(babyBirthday);
                             if (month == 0)
                                 month = 1;
-                            int day = Math.Min(cal.GetDayOfMonth(updateDt), DateTime.DaysInMonth(year, month));
+                            int day = Math.Min(cal.GetDayOfMonth(babyBirthday), DateTime.DaysInMonth(year, month));
                             row["baby_birthday_lunar"] = new DateTime(year, month, day);
                         }
                     }
@@ -403,9 +403,9 @@ namespace EVMETOR.DataImportTool.Utils
 
                 JalviNo.eShop.CloudVIpService.Main pClient = new JalviNo.eShop.CloudVIpService.Main();
                 pClient.Init("2", _DbConnectionString);
-                string batchId = string.Empty;
+                string uploadMsg = string.Empty;
                 Dictionary<string, string> dictResult = new Dictionary<string, string>();
-                pClient.BatchCreateVipInfo(vipInfos, ref batchId, ref dictResult);
+                pClient.BatchCreateVipInfo(vipInfos, ref uploadMsg, ref dictResult);
 
                 //失败的明细要回写客户号错误
                 foreach (var key in dictResult.Keys)
